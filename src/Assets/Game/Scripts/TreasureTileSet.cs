@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class TreasureTileSet : MonoBehaviour
+{
+    public TreasureTileSet()
+    {
+
+    }
+
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace WandWars
+{
+    public class AIWorldModel : MonoBehaviour
+    {
+    }
+}

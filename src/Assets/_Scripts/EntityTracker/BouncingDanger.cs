@@ -1,0 +1,86 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace WandWars
+{
+    [RequireComponent(typeof(Ball))]
+    public class BouncingDanger : MonoBehaviour, IDanger
+    {
+        public Rigidbody2D PredictionRigidbody;
+
+        public Spell SpellScript;
+
+        public float Size = 1;
+
+        public LayerMask CollisionCheckMask = 512; // layermask number 512
+
+        private ISpell spell;
+
+        public int SpellTag { get { return spell == null || spell.Owner == null ? 0 : spell.Owner.SpellTag; } }
+
+        public ISpell Spell { get { return spell; } }
+
+        public Vector2 PredictedPosition { get; private set; }
+
+        private RaycastHit2D[] hits = new RaycastHit2D[1];
+
+        private void Awake()
+        {
+            if (SpellScript == null) spell = GetComponent<ISpell>(); else spell = SpellScript;
+        }
+
+        private void OnEnable()
+        {
+            EntityTracker.Instance.AddDanger(this);
+        }
+
+        private void OnDisable()
+        {
+            EntityTracker.Instance.RemoveDanger(this);
+        }
+
+        public IEnumerable<Tuple<Vector2, Vector2>> GetDangerExtentsIn(float time)
+        {
+            if (PredictionRigidbody == null) yield break;
+            PredictedPosition = PredictionRigidbody.position;
+            if (PredictionRigidbody.velocity.magnitude <= 0f) yield break;
+            var ballBoxSize = Size + .5f;
+            var delta = PredictionRigidbody.velocity * time;
+            var currentPos = PredictionRigidbody.position;
+            var futurePos = currentPos + delta;
+            var distanceSoFar = 0f;
+            var totalDistance = delta.magnitude;
+            var distance = totalDistance;
+            var direction = delta.normalized;
+            // this is a ray march
+            while (distance > 0f)
+            {
+                var hit = Physics2D.RaycastNonAlloc(currentPos, direction, hits, distance, CollisionCheckMask);
+                if (hit > 0)
+                {
+                    futurePos = hits[0].point - direction * .02f;
+                    direction = Vector3.Reflect(direction, hits[0].normal);
+                    distanceSoFar += hits[0].fraction;
+                    distance = distance * (1f - hits[0].fraction) - .01f; // little extra bit to compensate for the reflection not being perfect
+                }
+                else
+                {
+                    distanceSoFar += distance;
+                    distance = 0f;
+                }
+                var current = currentPos;
+                var end = futurePos;
+                while (Vector2.Distance(current, end) > 0f)
+                {
+                    var bottomLeft = current - Vector2.one * ballBoxSize;
+                    var topRight = current + Vector2.one * ballBoxSize;
+                    yield return Tuple.New(bottomLeft, topRight);
+                    current = Vector2.MoveTowards(current, end, ballBoxSize * 1.7f);
+                }
+                currentPos = futurePos;
+                futurePos = currentPos + direction * distance;
+            }
+            PredictedPosition = futurePos;
+        }
+    }
+}

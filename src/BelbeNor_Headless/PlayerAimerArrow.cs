@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace WandWars
+{
+	public class PlayerAimerArrow : MonoBehaviour
+	{
+		public SpriteRenderer Graphic;
+
+		public SpriteRenderer InnerGraphic;
+	}
+}

@@ -1,0 +1,10 @@
+namespace WandWars
+{
+    public class Arcano : PlayerController
+    {
+        public Arcano()
+        {
+
+        }
+    }
+}

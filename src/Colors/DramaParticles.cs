@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace WandWars
+{
+	public class DramaParticles : MonoBehaviour
+	{
+		public ParticleSystem[] StreakParticles;
+		public ParticleSystem[] LightningParticles;
+	}
+}

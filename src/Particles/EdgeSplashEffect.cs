@@ -1,0 +1,19 @@
+using UnityEngine;
+
+namespace WandWars
+{
+	public class EdgeSplashEffect : MonoBehaviour
+	{
+		public float Duration = 0.1f;
+
+		private void OnEnable()
+		{
+			this.ExecuteAfter(Duration, Recycle);
+		}
+
+		private void Recycle()
+		{
+			gameObject.Recycle();
+		}
+	}
+}

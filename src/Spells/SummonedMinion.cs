@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace WandWars {
+  public class SummonedMinion : MonoBehaviour {
+  }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+using Soundwave;
+using Staple;
+using Staple.Effects;
+
+namespace WandWars
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace WandWars
+{
+    public class HexoutHud : MonoBehaviour
+    {
+        public HUDModule[] Modules;
+    }
+}

@@ -1,0 +1,67 @@
+using UnityEngine;
+using System.Collections.Generic;
+using Staple;
+using UnityEngine.Events;
+
+namespace WandWars
+{
+	public class Egg : MonoBehaviour
+	{
+		public enum EggState
+		{
+			Normal,
+			Hatching
+		}
+
+		public EggState State;
+		public Transform CenterLocation;
+		public bool RottenEgg;
+
+		public UnityEvent OnPickedUp;
+		public UnityEvent OnDropped;
+
+		List<EggHoldZone> candidateZones = new List<EggHoldZone>();
+
+		public static List<Egg> All = new List<Egg>();
+
+		public PlayerNumber CurrentlyHeldByPlayerNumber {
+			get;
+			set;
+		}
+
+		void OnEnable() {
+			All.Add(this);
+		}
+
+		void OnDisable() {
+			All.Remove(this);
+		}
+
+		void Update() {
+			candidateZones.Clear();
+			CurrentlyHeldByPlayerNumber = PlayerNumber.None;
+
+			bool seen = false;
+			for (int i = 0; i < EggHoldZone.All.Count; i++) {
+				var zone = EggHoldZone.All[i];
+
+				zone.IsEggInside = false;
+
+				if (zone.Enabled && zone.IsInside(CenterLocation.position)) {
+					if (zone.PlayerNumber == PlayerNumber.None) {
+						seen = true;
+					}
+					else {
+						candidateZones.Add(zone);
+					}
+				}
+			}
+
+			if (!seen && candidateZones.Count > 0) {
+				candidateZones[0].TimeInsideZone.Value += (RottenEgg ? -1 : 1) * SingletonBehaviour<GameTime>.Instance.DeltaTime(0);
+				candidateZones[0].IsEggInside = true;
+				CurrentlyHeldByPlayerNumber = candidateZones[0].PlayerNumber;
+			}
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace WandWars
+{
+	[CreateAssetMenu]
+	public class BossSettingsResource : ScriptableObject
+	{
+		public BossSettings BossSettings;
+	}
+}

@@ -1,0 +1,13 @@
+using Staple.Internal;
+using UnityEngine;
+
+namespace WandWars
+{
+  public class IcicleFingersPerk : Perk
+  {
+    public override void OnPlayerSpawned(Player player, GameEntity entity)
+    {
+      entity.gameObject.AddComponent<OnCollisionFreeze>();
+    }
+  }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Staple.Effects
+{
+	public class EffectsRunner : Singleton<EffectsRunner> 
+	{
+		
+	}
+}
