@@ -1,0 +1,131 @@
+// The stand-in's Instantiate: a GameObject is cloned with its children and components, their serialized
+// fields copied, and references that point inside the original made to point at the matching part of the clone.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+namespace UnityEngine
+{
+    internal static class Cloner
+    {
+        private const BindingFlags InstanceFields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        internal static Object Clone(Object original, Transform parent, bool worldSpace, Vector3 position, Quaternion rotation)
+        {
+            if (original == null)
+                throw new ArgumentException("The Object you want to instantiate is null.");
+            GameObject source = original as GameObject ?? (original as Component)?.gameObject;
+            if (source == null)
+            {
+                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
+                CopyFields(original, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
+                copy.name = original.name + "(Clone)";
+                (copy as ScriptableObject)?.SendLoaded();
+                return copy;
+            }
+
+            var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+            var made = new List<GameObject>();
+            GameObject clone = CloneTree(source, map, made);
+            foreach (KeyValuePair<object, object> pair in new List<KeyValuePair<object, object>>(map))
+                if (pair.Key is Component from)
+                    CopyFields(from, pair.Value, map);
+            clone.name = source.name + "(Clone)";
+            clone.transform.AttachClone(parent);
+            if (worldSpace)
+            {
+                clone.transform.position = position;
+                clone.transform.rotation = rotation;
+            }
+            foreach (GameObject go in made)
+                FrameRunner.Register(go);
+            FrameRunner.HierarchyActivityChanged(clone, false);
+            return original is GameObject ? clone : (Object)map[original];
+        }
+
+        private static GameObject CloneTree(GameObject source, Dictionary<object, object> map, List<GameObject> made)
+        {
+            var clone = new GameObject(source.name, false);
+            clone.tag = source.tag;
+            clone.layer = source.layer;
+            if (!source.activeSelf)
+                clone.SetActiveSilently(false);
+            map[source] = clone;
+            made.Add(clone);
+            foreach (Component component in source.components)
+                map[component] = component is Transform && component.GetType() == clone.transform.GetType()
+                    ? clone.transform
+                    : clone.AddComponentInternal(component.GetType());
+            foreach (Transform child in source.transform.children)
+                CloneTree(child.gameObject, map, made).transform.AttachClone(clone.transform);
+            return clone;
+        }
+
+        private static void CopyFields(object from, object to, Dictionary<object, object> map)
+        {
+            for (Type type = from.GetType(); type != null && type != typeof(object); type = type.BaseType)
+            {
+                bool engineType = type.Assembly == typeof(Object).Assembly;
+                foreach (FieldInfo field in type.GetFields(InstanceFields))
+                    if (engineType ? !field.IsNotSerialized && !field.IsInitOnly : IsSerialized(field))
+                        field.SetValue(to, CopyValue(field.GetValue(from), map));
+            }
+        }
+
+        private static bool IsSerialized(FieldInfo field)
+        {
+            if (field.IsNotSerialized || field.IsInitOnly || field.IsLiteral)
+                return false;
+            if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null)
+                return false;
+            return IsSerializable(field.FieldType);
+        }
+
+        private static bool IsSerializable(Type type)
+        {
+            if (type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type))
+                return true;
+            if (type.IsArray)
+                return IsSerializable(type.GetElementType());
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                return IsSerializable(type.GetGenericArguments()[0]);
+            if (typeof(Delegate).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface)
+                return false;
+            return type.Assembly == typeof(Object).Assembly || type.IsSerializable && type.Assembly != typeof(object).Assembly;
+        }
+
+        private static object CopyValue(object value, Dictionary<object, object> map)
+        {
+            if (value == null || value is string || value.GetType().IsPrimitive || value.GetType().IsEnum || value is Delegate)
+                return value;
+            if (map.TryGetValue(value, out object mapped))
+                return mapped;
+            if (value is Object)
+                return value;
+            if (value is Array array)
+            {
+                var copy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
+                for (int i = 0; i < array.Length; i++)
+                    copy.SetValue(CopyValue(array.GetValue(i), map), i);
+                return copy;
+            }
+            if (value is IList list && value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var copy = (IList)Activator.CreateInstance(value.GetType());
+                foreach (object item in list)
+                    copy.Add(CopyValue(item, map));
+                return copy;
+            }
+            if (value.GetType().IsValueType)
+                return value;
+            object clone = value.GetType().GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
+                ? Activator.CreateInstance(value.GetType(), true)
+                : RuntimeHelpers.GetUninitializedObject(value.GetType());
+            map[value] = clone;
+            CopyFields(value, clone, map);
+            return clone;
+        }
+    }
+}
