@@ -1,6 +1,5 @@
 using InControl;
 using Staple;
-using Staple.Internal;
 using System;
 using System.Collections.Generic;
 using System.Collections;
@@ -269,7 +268,7 @@ namespace WandWars
 		{
 			foreach (GameEntity entity in Entities)
 			{
-				entity.TeleportOut(immediate: true);
+				entity.TeleportOut(destroyInstantly: true);
 				entity.Died -= OnEntityDeath;
 			}
 			Entities.Clear();
@@ -280,7 +279,7 @@ namespace WandWars
 			for (int i = 0; i < Entities.Count; i++)
 			{
 				GameEntity gameEntity = Entities[i];
-				gameEntity.Die(gameEntity.gameObject, forceDeath: true);
+				gameEntity.Die(gameEntity.gameObject);
 				i--;
 			}
 		}

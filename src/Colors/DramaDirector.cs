@@ -3,6 +3,7 @@ using UnityStandardAssets.ImageEffects;
 using System;
 using UnityEngine.Audio;
 using Staple;
+using Random = UnityEngine.Random;
 
 namespace WandWars
 {

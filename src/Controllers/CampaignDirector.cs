@@ -242,7 +242,7 @@ namespace WandWars {
           }
 
           foreach (var itemName in itemNames) {
-            WeightedItem item = null;
+            WeightedItem item;
             if (Game.GlobalResources.Items.TryGetValue(itemName, out item)) {
               var inst = Scene.InstantiateInScene<PowerupItem>(item.Prefab, p.PrimaryEntity.Feet.position, Quaternion.identity);
               p.PrimaryEntity.Inventory.AddPowerupToInventory(inst);

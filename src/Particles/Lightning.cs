@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using Staple;
 
 namespace WandWars
 {
@@ -36,7 +37,7 @@ namespace WandWars
 			{
 				yield return StartCoroutine(transform.MoveTo(node, 0.008f));
 			}
-			CameraController.Camera.Shake(0.9f, 0.25f, magnitude: 25);
+			CameraController.Camera.Shake(0.9f, 0.25f, speed: 25);
 		}
 
 		private Vector3[] CreateRandomNodes()

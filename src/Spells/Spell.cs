@@ -7,16 +7,14 @@ namespace WandWars {
   public enum SpellCastType {
     None,
     OnCast,
-    ManualTrigger
+    ManualTrigger,
+    Ultimate
   }
 
   public interface ISpell {
     SpellOwner Owner { get; set; }
     Vector2 Direction { get; set; }
-    GameEntity Caster { get; set; }
-    void Cast();
-    bool CanBeCastBy(GameEntity entity);
-    void PlayCastEffect();
+    Color SpellColor { get; }
   }
 
   public abstract class Spell : MonoBehaviour, ISpell {

@@ -8,7 +8,11 @@ namespace WandWars {
 
   public enum CinematicEventType {
     Cutscene,
-    Normal
+    Normal,
+    Death,
+    Explosion,
+    NonCinematicSpell,
+    TrialSpellScreenMoment
   }
 
   public class CinematicEvent {

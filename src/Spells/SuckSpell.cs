@@ -1,3 +1,4 @@
+using Staple;
 namespace WandWars {
   using System.Collections;
   using UnityEngine;

@@ -9,7 +9,7 @@ namespace WandWars {
 
     public override void Cast() {
       transform.SetParent(Caster.SpellsContainer);
-      GameEntity AIEntity = Level.PlayerSpawn.Spawn(RandomUtility.PickRandom(EntityPrefabs), position: Vector3.zero);
+      GameEntity AIEntity = Level.PlayerSpawn.Spawn(RandomUtility.PickRandom(EntityPrefabs), null, positionOverride: Vector3.zero);
       AIEntity.BecomeAMinionOf(Caster);
       AIEntity.gameObject.AddComponent<SummonedMinion>();
       AIEntity.Inventory.Disabled = true;
@@ -35,7 +35,7 @@ namespace WandWars {
     }
 
     public static void CastSummoningSpell(SpellOwner spellOwner, GameObject minionPrefab, GameObject castEffect, float effectDuration, Vector3 spawnPosition, float aiDifficulty) {
-      GameEntity AIEntity = Level.PlayerSpawn.Spawn(minionPrefab, position: spawnPosition);
+      GameEntity AIEntity = Level.PlayerSpawn.Spawn(minionPrefab, null, positionOverride: spawnPosition);
       AIEntity.BecomeAMinionOfPlayer(spellOwner);
       AIEntity.Inventory.Disabled = true;
 

@@ -1,5 +1,4 @@
 using Staple;
-using Staple.Internal;
 using System;
 using UnityEngine;
 

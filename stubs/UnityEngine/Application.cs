@@ -5,6 +5,15 @@ using System.IO;
 
 namespace UnityEngine
 {
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        LinuxPlayer = 13
+    }
+
     public static class Application
     {
         public static string dataPath = Path.Combine(Directory.GetCurrentDirectory(), "WandWars_Data");
@@ -12,6 +21,16 @@ namespace UnityEngine
         public static int targetFrameRate = -1;
 
         public static bool isEditor { get { return false; } }
+
+        /// <summary>The player platform of the system this process runs on.</summary>
+        public static RuntimePlatform platform
+        {
+            get
+            {
+                return OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer
+                    : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+            }
+        }
 
         /// <summary>True once the game asked to quit: the frame runner runs no more frames.</summary>
         internal static bool quitting;

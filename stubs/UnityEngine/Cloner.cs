@@ -65,12 +65,42 @@ namespace UnityEngine
 
         private static void CopyFields(object from, object to, Dictionary<object, object> map)
         {
-            for (Type type = from.GetType(); type != null && type != typeof(object); type = type.BaseType)
+            foreach (FieldInfo field in SerializedFields(from.GetType()))
+                field.SetValue(to, CopyValue(field.GetValue(from), map));
+        }
+
+        /// <summary>The fields that the engine serializes, of the type and its bases, the type's own first
+        /// (Instantiate copies them; Resources fills them from an asset file).</summary>
+        internal static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
+            for (; type != null && type != typeof(object); type = type.BaseType)
             {
                 bool engineType = type.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo field in type.GetFields(InstanceFields))
                     if (engineType ? !field.IsNotSerialized && !field.IsInitOnly : IsSerialized(field))
-                        field.SetValue(to, CopyValue(field.GetValue(from), map));
+                        yield return field;
+            }
+        }
+
+        /// <summary>Gives the script's serialized fields that are null what the engine's serializer gives them:
+        /// an empty string, array or list, or a new instance of a serializable class (to a depth of 10).</summary>
+        internal static void FillNulls(object target, int depth = 0)
+        {
+            if (depth >= 10 || target.GetType().Assembly == typeof(Object).Assembly)
+                return;
+            foreach (FieldInfo field in SerializedFields(target.GetType()))
+            {
+                Type type = field.FieldType;
+                if (field.GetValue(target) != null || typeof(Object).IsAssignableFrom(type) || type.IsValueType)
+                    continue;
+                object value = type == typeof(string) ? ""
+                    : type.IsArray ? Array.CreateInstance(type.GetElementType(), 0)
+                    : !type.IsAbstract && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
+                        ? Activator.CreateInstance(type, true) : null;
+                if (value == null)
+                    continue;
+                field.SetValue(target, value);
+                FillNulls(value, depth + 1);
             }
         }
 

@@ -40,6 +40,7 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour owner;
         internal readonly IEnumerator routine;
+        internal string methodName;
         private object _waitingFor;
         private float _resumeAt;
         internal bool done;

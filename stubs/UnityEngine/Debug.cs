@@ -21,5 +21,10 @@ namespace UnityEngine
         {
             Console.Error.WriteLine("Error: " + message);
         }
+
+        public static void LogError(object message, Object context)
+        {
+            LogError(message);
+        }
     }
 }

@@ -20,10 +20,16 @@ namespace UnityEngine
         /// <summary>Raised at the start of each frame, before any script hears of it (input is read here).</summary>
         public static event Action FrameStarted;
 
+        static FrameRunner()
+        {
+            FixedStepDone += Physics2D.Simulate;
+        }
+
         /// <summary>Runs one frame.</summary>
         public static void Step()
         {
             Time.BeginFrame(FrameTime);
+            Input.BeginFrame();
             FrameStarted?.Invoke();
             StartPending();
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time)
@@ -43,6 +49,7 @@ namespace UnityEngine
             foreach (MonoBehaviour behaviour in Running())
                 Send(behaviour, "LateUpdate");
             DestroyDue();
+            SceneManagement.SceneManager.LoadPending();
         }
 
         /// <summary>Runs the given number of frames.</summary>
@@ -68,6 +75,9 @@ namespace UnityEngine
                     DestroyNow(go);
             pendingDestroys.Clear();
             Errors.Clear();
+            Input.Reset();
+            Physics2D.Reset();
+            SceneManagement.SceneManager.Reset();
             Application.quitting = false;
             Time.Reset();
         }

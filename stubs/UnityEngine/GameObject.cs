@@ -87,6 +87,7 @@ namespace UnityEngine
             {
                 Component component = (Component)Activator.CreateInstance(type, true);
                 component.gameObject = this;
+                Cloner.FillNulls(component);
                 if (component is Transform replacement && components.Count > 0)
                 {
                     ((Transform)components[0]).ReplaceWith(replacement);

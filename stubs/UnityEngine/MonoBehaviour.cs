@@ -17,10 +17,35 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            var coroutine = new Coroutine(this, routine);
+            return StartCoroutine(routine, null);
+        }
+
+        /// <summary>Starts the coroutine that this script's method of that name returns (it takes no argument or the value).</summary>
+        public Coroutine StartCoroutine(string methodName, object value = null)
+        {
+            MethodInfo method = FindMessage(GetType(), methodName);
+            if (method == null)
+            {
+                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+                return null;
+            }
+            return StartCoroutine((IEnumerator)method.Invoke(this, method.GetParameters().Length == 0 ? null : new[] { value }), methodName);
+        }
+
+        private Coroutine StartCoroutine(IEnumerator routine, string methodName)
+        {
+            var coroutine = new Coroutine(this, routine) { methodName = methodName };
             coroutines.Add(coroutine);
             coroutine.Step();
             return coroutine;
+        }
+
+        /// <summary>Stops the coroutines started by that method name.</summary>
+        public void StopCoroutine(string methodName)
+        {
+            foreach (Coroutine c in coroutines.ToArray())
+                if (c.methodName == methodName)
+                    StopCoroutine(c);
         }
 
         public void StopCoroutine(Coroutine routine)

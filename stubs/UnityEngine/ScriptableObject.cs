@@ -10,6 +10,7 @@ namespace UnityEngine
         public static T CreateInstance<T>() where T : ScriptableObject
         {
             var instance = (T)Activator.CreateInstance(typeof(T), true);
+            Cloner.FillNulls(instance);
             instance.SendLoaded();
             return instance;
         }

@@ -1,4 +1,4 @@
-using System.Collections;using System.Collections.Generic;using System.Linq;using UnityEngine;using Staple;using Staple.Audio;
+using System.Collections;using System.Collections.Generic;using System.Linq;using UnityEngine;using Staple;
 
 namespace WandWars
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Staple;
-using Staple.Audio;
 using Staple.Effects;
 
 namespace WandWars

@@ -1,11 +1,11 @@
 using System.Collections;using System.Collections.Generic;using System.Linq;using UnityEngine;
 using Staple;
-using Staple.Collections;
 
 namespace WandWars
 {
 	public class Tile : MonoBehaviour 
 	{
+		public const float Size = TileMap.TileSize;
 		public TileType TileType;
 
 		[SerializeField]

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using Staple.Effects;
+using Staple;
 
 namespace WandWars {
     public class DeathCountdown : MonoBehaviour {

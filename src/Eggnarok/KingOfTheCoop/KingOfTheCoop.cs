@@ -54,9 +54,9 @@ namespace WandWars
 				ConfigureScoreModule((int)player.PlayerNumber, player, false);
 			}
 			
-			eggSpawners = FindObjectsOfType<EggSpawner>();
+			eggSpawners = Object.FindObjectsOfType<EggSpawner>();
 
-			eggHoldZones = FindObjectsOfType<EggHoldZone>();
+			eggHoldZones = Object.FindObjectsOfType<EggHoldZone>();
 			eggHoldZones = eggHoldZones.Where(x => x.PlayerNumber != PlayerNumber.None).ToArray();
 			for (int i = 0; i < eggHoldZones.Length; i++)
 			{
@@ -143,7 +143,7 @@ namespace WandWars
 			
 			for (int i = 0; i < currentEggs.Length; i++)
 			{
-				Destroy(currentEggs[i].gameObject);
+				Object.Destroy(currentEggs[i].gameObject);
 			}
 		}
 	

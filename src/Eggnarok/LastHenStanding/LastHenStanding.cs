@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Staple;
 
 namespace WandWars
 {	
@@ -51,7 +52,7 @@ namespace WandWars
 			
 			// HACK, because onPlayerDeath is called while applying damage to
 			// the player on a turret, thus killing the turret before it is done.
-			var turrets = FindObjectsOfType<Turret>();
+			var turrets = Object.FindObjectsOfType<Turret>();
 			for (int i = 0; i < turrets.Length; i++)
 			{
 				turrets[i].StopAfterNextFire = true;

@@ -160,9 +160,9 @@ namespace WandWars
                     if (level != null)
                     {
                         if (!level.NoMusic && level.Track != null)
-                            StartRoutine(SmoothlySwitchTracks(level.Track), "music_transition");
+                            this.StartRoutine(SmoothlySwitchTracks(level.Track), "music_transition");
                         else if (!level.NoMusic)
-                            StartRoutine(SmoothlySwitchTracks(GetNextTrack()), "music_transition");
+                            this.StartRoutine(SmoothlySwitchTracks(GetNextTrack()), "music_transition");
                     }
 
                     currentLoop = StartCoroutine(GameLoop());
@@ -178,16 +178,16 @@ namespace WandWars
             audioListener.SetParent(SceneLoader.CurrentScene.Camera.transform);
             audioListener.localPosition = new Vector3(0F, 0F, 5F);
 
-            StopAllRoutines("music_transition");
+            this.StopAllRoutines("music_transition");
 
             if (Game.GameStateMachine.CurrentState is GameLobby)
             {
-                StartRoutine(SmoothlySwitchTracks(MenuTrack),  "music_transition");
+                this.StartRoutine(SmoothlySwitchTracks(MenuTrack),  "music_transition");
                 currentLoop = StartCoroutine(LobbyLoop());
             }
             else
             {
-                StartRoutine(SmoothlySwitchTracks(null), "music_transition");
+                this.StartRoutine(SmoothlySwitchTracks(null), "music_transition");
             }
         }
 
@@ -206,8 +206,8 @@ namespace WandWars
                 savedMenuTrackTime = source.time;
             }
 
-            StopAllRoutines("music_fadeout");
-            StartRoutine(FadeOutMusic(state), "music_fadeout");
+            this.StopAllRoutines("music_fadeout");
+            this.StartRoutine(FadeOutMusic(state), "music_fadeout");
         }
 
         IEnumerator FadeOutMusic(GameState state)
@@ -215,7 +215,7 @@ namespace WandWars
             float waitTime = state is GameLobby ? LobbyFadeInWaitTime : TransitionWaitTime;
 
             fadingOut = true;
-            yield return StartRoutine(Auto.Float(source.volume, 0F, TrackFadeOutTime, val => source.volume = val), "music_fadeout");
+            yield return this.StartRoutine(Auto.Float(source.volume, 0F, TrackFadeOutTime, val => source.volume = val), "music_fadeout");
             yield return new WaitForSeconds(waitTime);
             fadingOut = false;
         }
@@ -239,7 +239,7 @@ namespace WandWars
 
             source.Play();
 
-            yield return StartRoutine(Auto.Float(source.volume, 1F, fadeTime, val => source.volume = val), "music_transition");
+            yield return this.StartRoutine(Auto.Float(source.volume, 1F, fadeTime, val => source.volume = val), "music_transition");
         }
 
         private void SetVolume(float percent, AudioMixerGroup mixerGroup, string exposedParameter, float max)

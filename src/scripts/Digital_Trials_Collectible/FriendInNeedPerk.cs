@@ -1,5 +1,4 @@
 using Staple;
-using Staple.Internal;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

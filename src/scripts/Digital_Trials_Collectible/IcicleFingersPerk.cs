@@ -1,4 +1,3 @@
-using Staple.Internal;
 using UnityEngine;
 
 namespace WandWars

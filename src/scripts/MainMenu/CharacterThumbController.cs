@@ -25,7 +25,7 @@ namespace WandWars
                 Destroy(existingThumb.gameObject);
             }
 
-            var characters = Game.GlobalResources.GetCharacters(childrenOnly: true).Where(x => x.HasCampaign).OrderBy(x => x.CampaignOrderIndex).ToList();
+            var characters = Game.GlobalResources.GetCharacters(includeLocked: true).Where(x => x.HasCampaign).OrderBy(x => x.CampaignOrderIndex).ToList();
 
             for (int i = 0; i < characters.Count; i++)
             {

@@ -12,6 +12,8 @@ namespace WandWars
         public PlayerAction Down;
         public PlayerAction Action3;
         public PlayerAction Action4;
+        public PlayerOneAxisAction MenuX;
+        public PlayerOneAxisAction MenuY;
 
         public MenuActions()
         {
@@ -28,6 +30,9 @@ namespace WandWars
             Right.StateThreshold = 0.75f;
             Up.StateThreshold = 0.75f;
             Down.StateThreshold = 0.75f;
+
+            MenuX = CreateOneAxisPlayerAction(Left, Right);
+            MenuY = CreateOneAxisPlayerAction(Down, Up);
         }
 
         public void CreateDefaultBindings()

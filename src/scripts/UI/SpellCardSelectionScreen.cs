@@ -57,7 +57,7 @@ namespace WandWars
 			}
 		}
 
-		public Coroutine Show(Sprite image, string description, Action onCardPickedUp, Action onCardLeft, bool showDisclaimer, bool showInstructions)
+		public Coroutine Show(Sprite image, string description, Action onCardPickedUp, Action onCardLeft, bool showDisclaimer = false, bool showInstructions = true)
 		{
 			return StartCoroutine(ShowAsync(image, description, onCardPickedUp, onCardLeft, showDisclaimer, showInstructions));
 		}

@@ -1,4 +1,3 @@
-using Staple.Internal;
 using System;
 using System.Collections.Generic;
 using System.Collections;

@@ -226,7 +226,7 @@ namespace WandWars
             {
                 canvasGroup.alpha = val;
             }));
-            Game.AudioManager.PlayOneShot(BannerSound);
+            AudioManager.Instance.Source.PlayOneShot(BannerSound);
             yield return StartCoroutine(MiscHelper.DoSizeFader(new Vector2(0f, 100f), new Vector2(Screen.width, 100f), BannerUnravelDuration, delegate(Vector2 val)
             {
                 BannerImage.rectTransform.sizeDelta = val;
@@ -240,7 +240,7 @@ namespace WandWars
             foreach (var animationTransform in animationTransforms)
             {
                 StartCoroutine(animationTransform.Key.TransformToPoint(animationTransform.Value, ScaleInDuration, EaseType, Vector3.zero, true));
-                Game.AudioManager.PlayOneShot(ScaleInSound);
+                AudioManager.Instance.Source.PlayOneShot(ScaleInSound);
 
 
                 var r = ScaleInDuration - ScaleInInterval;

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
-using Staple.Timing;
-using Staple.Audio;
 
 namespace WandWars
 {

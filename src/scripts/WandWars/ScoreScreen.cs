@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Staple;
-using Staple.Input;
 
 namespace WandWars
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Staple;
-using Staple.Internal;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Staple;
 
 namespace WandWars
 {
@@ -77,7 +78,7 @@ namespace WandWars
         }
       }
 
-      if (ShowSound != null) Game.Music.PlaySoundEffect(ShowSound, 1f, false);
+      if (ShowSound != null) AudioManager.Instance.Source.PlayOneShot(ShowSound, 1f);
       yield return Ease.ScaleTo(Backdrop, Vector3.one, BackdropScaleTime, Ease.FromType(BackdropEaseType));
       yield return StartCoroutine(Staple.MonoBehaviourExtensions.ExecutePeriodically(this, ShowItemInterval, loadoutItems.Count, (int i) =>
       {
@@ -88,8 +89,8 @@ namespace WandWars
       loadoutItems[0].Highlight(false);
       while (true)
       {
-        bool select = actions.MenuSelect.WasPressed;
-        bool back = actions.MenuBack.WasPressed;
+        bool select = actions.Accept.WasPressed;
+        bool back = actions.Back.WasPressed;
         Move.XAxisMenuItem(actions.MenuX, loadoutItems, ref currentIndex);
         Move.YAxisMenuItem(actions.MenuY, loadoutItems, ref currentIndex, Container.GetComponent<GridLayoutGroup>().constraintCount);
         if (back)

@@ -72,7 +72,7 @@ namespace WandWars
             this.transformFollower.Target = null;
             yield return base.StartCoroutine(Auto.ScaleTo(this.collider2D.transform, new Vector3(1f, 0f, 0f), 0.3f));
             UnityEngine.Object.Destroy(this.collider2D.gameObject);
-            base.Die(false);
+            base.Die();
             yield break;
         }
 

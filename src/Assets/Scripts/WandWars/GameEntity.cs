@@ -4,13 +4,6 @@ using System.Collections;
 using System;
 using System.Collections.Generic;
 using Staple;
-using Staple.Internal;
-using WandWars.Audio;
-using WandWars.CameraEffects;
-using WandWars.Cinematics;
-using WandWars.Game;
-using WandWars.Players;
-using WandWars.Powerups;
 
 namespace WandWars
 {

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Staple.Internal;
-using WandWars.Audio;
 
 namespace WandWars
 {
@@ -49,7 +47,7 @@ namespace WandWars
                 CurrentUltimate = InstantiateSpell(SpellPrefabs[CurrentSpellIndex]);
                 CurrentUltimate.gameObject.SetActive(false);
                 SingletonBehaviour<AudioSourcePool>.Instance.
-                    PlayAtPoint(CurrentUltimate.CastClip, transform.position, 1.0f, 1.0f, true, minTime:minUltimateCastTime);
+                    PlayAtPoint(CurrentUltimate.CastClip, transform.position, 1.0f, 1.0f, true, spatialBlend:minUltimateCastTime);
                 StartCoroutine(CastUltimateSpell());
                 return true;
             }
@@ -77,7 +75,7 @@ namespace WandWars
                 rigidbody2D.velocity = Vector2.zero;
                 CurrentUltimate = InstantiateSpell(SummoningSpell);
                 CurrentUltimate.gameObject.SetActive(false);
-                SingletonBehaviour<AudioSourcePool>.Instance.PlayAtPoint(CurrentUltimate.CastClip, transform.position, 1.0f, 1.0f, true, minTime: minUltimateCastTime);
+                SingletonBehaviour<AudioSourcePool>.Instance.PlayAtPoint(CurrentUltimate.CastClip, transform.position, 1.0f, 1.0f, true, spatialBlend: minUltimateCastTime);
                 StartCoroutine(CastUltimateSpell());
                 return true;
             }

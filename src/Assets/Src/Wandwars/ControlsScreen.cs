@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using InControl;
 using UnityEngine;
 using UnityEngine.UI;
+using Staple;
 
 namespace WandWars
 {

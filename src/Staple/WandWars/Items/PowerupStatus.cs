@@ -17,7 +17,9 @@ namespace WandWars
 
 		Mute = 1 << 4,
 
-		SpellCard = 1 << 5
+		SpellCard = 1 << 5,
+
+		Ultimate = 1 << 6
 	}
 
 	public static class PowerupExtensions

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Soundwave;
 using Staple;
 using Staple.Effects;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Staple;
 using Staple.Effects;
-using Soundwave;
 
 namespace WandWars
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Staple;
-using Soundwave;
 
 namespace WandWars
 {

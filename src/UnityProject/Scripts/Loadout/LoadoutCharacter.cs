@@ -7,6 +7,7 @@ namespace WandWars
         public string CharacterName;
         public Transform CharacterPosition;
         public string[] ShitToSay;
+        public int[] StartingItems = new int[0];
 
         public PlayerController PlayerController { get; set; }
         public Loadout CurrentLoadout { get; set; }

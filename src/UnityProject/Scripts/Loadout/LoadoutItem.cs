@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Staple;
 
 namespace WandWars
 {
@@ -111,6 +112,46 @@ namespace WandWars
             DisplayItem.transform.localScale = Vector3.zero;
             DisplayItem.gameObject.SetActive(false);
             SelectedImage.gameObject.SetActive(false);
+        }
+
+        public void Highlight(bool playSound = true)
+        {
+            if (SelectedImage.gameObject.activeSelf) return;
+            if (playSound) OnSelect(null);
+            else
+            {
+                SelectedImage.transform.localScale = Vector3.one;
+                SelectedImage.gameObject.SetActive(true);
+                DisplayNameTextField.text = DisplayName;
+            }
+        }
+
+        public void Unhighlight()
+        {
+            OnDeselect(null);
+        }
+
+        public void Select()
+        {
+            OnSubmit(null);
+        }
+
+        // The item's own input is what the EventSystem sends it, which a disabled behaviour does not hear.
+        public void DisableInput(bool disable)
+        {
+            enabled = !disable;
+        }
+
+        // An item's ID is its place in the global spawn list.
+        public bool Matches(int itemID)
+        {
+            return Game.GlobalResources.SpawnList.FindIndex(x => x.Name == ItemName) == itemID;
+        }
+
+        public void AddToLoadoutInstantly()
+        {
+            PlayerController.Inventory.AddPowerupToInventory(CreateItem(), true);
+            Loadout.Items.Add(ItemName);
         }
 
         private PowerupItem CreateItem()

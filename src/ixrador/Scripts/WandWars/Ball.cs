@@ -3,14 +3,10 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using Staple;
-using Staple.Internal;
-using Staple.Graphics;
-using StaplerAudioMixer;
-using Staple.ObjectPool;
 
 namespace WandWars
 {
-	public class Ball : MonoBehaviour, ILevelResetHandler, ISpell
+	public class Ball : MonoBehaviour, ILevelResetHandler, ISpell, ISpeedBuffable
 	{
 		public enum BallState 
 		{

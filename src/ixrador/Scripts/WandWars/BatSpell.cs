@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using Staple;
-using Staple.Graphics;
 
 namespace WandWars
 {

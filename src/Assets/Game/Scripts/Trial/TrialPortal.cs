@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Collections;
 using Staple.Effects;
+using Staple;
 
 namespace WandWars
 {

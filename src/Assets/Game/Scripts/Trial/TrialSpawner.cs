@@ -2,12 +2,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Staple;
-using Staple.EasingManager;
 using Staple.Effects;
-using Staple.Lua;
-using Staple.Sound;
 using UnityEngine;
-using UnityEngine.AI;
 
 namespace WandWars
 {

@@ -53,8 +53,8 @@ namespace WandWars
 		{
 			base.Start();
 
-			Level.IsInSpellstormMode = true;
-			Level.IsInTrialMode = true;
+			Level.Instance.IsInSpellstormMode = true;
+			Level.Instance.IsInTrialMode = true;
 
 			var hud = Scene.InstantiateInScene( resources.Hud );
 			hud.ConfigureColors( players );

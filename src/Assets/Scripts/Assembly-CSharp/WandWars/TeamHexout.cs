@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using Staple;
 
 namespace WandWars
 {
@@ -79,7 +80,7 @@ namespace WandWars
 		}
 
 		// PLAYERS
-		public override void SpawnCharacter( Player player, bool spawnBall, bool isInitial = false, PlayerSpawnPoint spawnPoint = null, bool activateImmunity = true )
+		public override void SpawnCharacter( Player player, bool spawnBall = false, bool isInitial = false, PlayerSpawnPoint spawnPoint = null, bool activateImmunity = true )
 		{
 			var entity = PlayerSpawn.SpawnCharacter( player, spawnPoint, activateImmunity, true, isInitial, true );
 			OnCharacterSpawned( player, isInitial, spawnBall, entity );

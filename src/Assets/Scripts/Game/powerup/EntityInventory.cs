@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Staple;
-using Staple.Internal;
 using UnityEngine;
 
 namespace WandWars
@@ -96,7 +95,7 @@ namespace WandWars
 			}
 		}
 
-		public void AddPowerupToInventory(PowerupItem powerupItem, bool disablePickupEffect)
+		public void AddPowerupToInventory(PowerupItem powerupItem, bool disablePickupEffect = false)
 		{
 			if (!this.CanPickupItem(powerupItem))
 			{

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Staple;
-using Staple.Internal;
 using UnityEngine;
 
 namespace WandWars

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.Events;
+using Staple;
 
 namespace WandWars
 {
@@ -88,8 +89,8 @@ namespace WandWars
                 Game.Settings.ScreenShakeAmount = (float)val;
             };
             screenShake.OnValueChanged.AddListener(() => {
-                CameraController.Camera.StopShake(immediate: true);
-                CameraController.Camera.Shake(0.5f, duration: 0.3f, axes: default(Vector2?), allowShakeMove: true, amount: 25);
+                CameraController.Camera.StopShake(snapToPreShake: true);
+                CameraController.Camera.Shake(0.5f, time: 0.3f, direction: default(Vector2?), snapToPreShakePos: true, speed: 25);
             });
 
             var vibration = CreateControl("Controller Vibration");

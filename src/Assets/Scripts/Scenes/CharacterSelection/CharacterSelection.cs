@@ -6,7 +6,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using InControl;
 using System.Linq;
-using RotaryHeart.Lib.SerializableDictionary;
 using Staple;
 
 namespace WandWars

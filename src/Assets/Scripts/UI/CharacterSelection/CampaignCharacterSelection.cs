@@ -5,6 +5,7 @@ using UnityEngine.Events;
 using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
+using Staple;
 
 namespace WandWars
 {

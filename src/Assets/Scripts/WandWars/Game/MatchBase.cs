@@ -632,11 +632,11 @@ namespace WandWars
             }
         }
 
-        public virtual void SpawnCharacter(Player player, bool spawnBall, bool isInitial = false,
+        public virtual void SpawnCharacter(Player player, bool spawnBall = false, bool isInitial = false,
             PlayerSpawnPoint spawnPoint = null, bool activateImmunity = true)
         {
             GameEntity entity = this.PlayerSpawn.SpawnCharacter(player, spawnPoint,
-                activateImmunity: activateImmunity, isInitial: isInitial);
+                useImmunity: activateImmunity, playVoice: isInitial);
             OnCharacterSpawned(player, isInitial, spawnBall, entity);
         }
 
@@ -805,7 +805,7 @@ namespace WandWars
             Spell.CleanUpAllSpells();
 
             var entities = SingletonBehaviour<EntityTracker>.Instance.Entities.ToArray();
-            Array.ForEach(entities, e => { Destroy(e.gameObject); });
+            Array.ForEach(entities, e => { GameObject.Destroy(e.gameObject); });
         }
 
         public Coroutine StartCameraFollow()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using WandWars;
-using WandWars.Debugging;
 
 namespace WandWars
 {

@@ -3,7 +3,6 @@ using Staple;
 using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
-using UrchinIslands;
 
 namespace WandWars
 {

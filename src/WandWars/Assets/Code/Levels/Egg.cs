@@ -5,7 +5,7 @@ using UnityEngine.Events;
 
 namespace WandWars
 {
-	public class Egg : MonoBehaviour
+	public class Egg : MonoBehaviour, ISmackable
 	{
 		public enum EggState
 		{
@@ -35,6 +35,11 @@ namespace WandWars
 
 		void OnDisable() {
 			All.Remove(this);
+		}
+
+		public bool ReceiveSmack(Vector2 force, GameObject source) {
+			GetComponent<Rigidbody2D>().AddForce(force, ForceMode2D.Impulse);
+			return true;
 		}
 
 		void Update() {

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Staple;
 using Random = UnityEngine.Random;
+using Staple.Effects;
  
 namespace WandWars
 {
@@ -249,12 +250,12 @@ namespace WandWars
 
                 if (!DisableSpellCinematic && !Level.Instance.DisableSpellCinematics)
                 {
-                    if (SpellCinematicType == CinematicEventType.Spell)
+                    if (SpellCinematicType == CinematicEventType.Cutscene)
                     {
                         Singleton<SpellDirector>.Instance.QueueCinematicEvent(
                            new CinematicEvent
                             {
-                                EventType = CinematicEventType.Spell,
+                                EventType = CinematicEventType.Cutscene,
                                 SpellName = ultimateItem.SpellCinematicName,
                                 Location = transform.position,
                                 LookAtDuration = 0.4f,
@@ -401,7 +402,7 @@ namespace WandWars
                 onAbilityThreeCooldown = true;
                 onAbilityThreeMovementCooldown = true;
                 
-                if (ArcaneShotDamageMode == ArcaneShot.DamageMode.In)
+                if (ArcaneShotDamageMode == ArcaneShot.DamageMode.Hex)
                 {
 	                CurrentArcaneShot = InstantiateSpell(Game.GlobalResources.ArcaneShot) as ArcaneShot;
                 }
@@ -712,7 +713,7 @@ namespace WandWars
         
         protected bool cannotControlMovement => onAbilityThreeMovementCooldown || CatchSpell.State == CatchSpell.CatchSpellState.Casting || CatchSpell.Holding || CastingUltimate || Taunting;
         protected virtual bool mustBeStationary => CatchSpell.Holding;
-        protected bool canCast => !onAbilityThreeCooldown && !AbilitiesDisabled && !CastingUltimate && CatchSpell.State == CatchSpell.CatchSpellState.Default && !Taunting;
+        protected bool canCast => !onAbilityThreeCooldown && !AbilitiesDisabled && !CastingUltimate && CatchSpell.State == CatchSpell.CatchSpellState.Ready && !Taunting;
 
     }
 }

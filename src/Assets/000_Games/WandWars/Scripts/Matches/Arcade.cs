@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using WandWars.MatchEvents;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -230,7 +229,7 @@ namespace WandWars
 
         public override void SpawnCharacter(Player player, bool spawnBall, bool isInitial = false, PlayerSpawnPoint spawnPoint = null, bool activateImmunity = true)
         {
-            var entity = PlayerSpawn.SpawnCharacter(player, spawnPoint, activateImmunity, spawnCinematic: true, isGameInitial: isInitial ,delayEnable :true);
+            var entity = PlayerSpawn.SpawnCharacter(player, spawnPoint, activateImmunity, withEffect: true, playVoice: isInitial);
             OnCharacterSpawned(player, isInitial, spawnBall, entity);
         }
 
@@ -362,8 +361,8 @@ namespace WandWars
             menuEnabled = false;
             var loserScreen = Scene.InstantiateInScene<LoserScreen>(resources.LoserScreen);
             loserScreen.SetPlayers(players.ToArray());
-            loserScreen.AddMenuOption("Retry", Retry, enable: true);
-            loserScreen.AddMenuOption("Menu", QuitToMainMenu,enable: true);
+            loserScreen.AddMenuOption("Retry", Retry, exitScoreScreen: true);
+            loserScreen.AddMenuOption("Menu", QuitToMainMenu,exitScoreScreen: true);
 
             yield return loserScreen.Show(rank, overwriteScore);
             // You lose! Retry or return to menu

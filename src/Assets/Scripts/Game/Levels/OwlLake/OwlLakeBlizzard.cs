@@ -1,3 +1,4 @@
+using Staple;
 namespace WandWars
 {
     using UnityEngine;

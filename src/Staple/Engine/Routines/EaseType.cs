@@ -1,0 +1,15 @@
+namespace Staple
+{
+    public enum EaseType
+    {
+        Linear,
+        QuadIn,
+        QuadOut,
+        CubeOut,
+        SineOut,
+        BackIn,
+        BackOut,
+        BackInOut,
+        ElasticOut,
+    }
+}

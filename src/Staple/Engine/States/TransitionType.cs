@@ -1,0 +1,9 @@
+namespace Staple
+{
+    public enum TransitionType
+    {
+        Fade,
+        Diamond,
+        Swipe,
+    }
+}

@@ -1,0 +1,30 @@
+namespace WandWars
+{
+    public enum AchievementID
+    {
+        THE_WIZARD,
+        THE_VAMPIRE,
+        THE_SORCERER,
+        ZERO_TO_HERO,
+        SUPERLUMINAL,
+        JUGGLENAUTS,
+        GHOSTBUSTERS,
+        ULTIMATE_MAGICAL_TRIUMPH,
+        NAPPA,
+        DOPPELGANGERS,
+        PRIME_DIRECTIVE,
+        BEAM_ME_UP_SCOTTY,
+        FIRECRACKERS,
+        SHIELDS_UP,
+        TREASURE_HUNTERS,
+        MY_PRECIOUS,
+        TWO_FOR_ONE,
+        LEAN_MEAT,
+        MAGESICLE,
+        COTTON_CANDY,
+        PROTECTOR_OF_THE_REALM,
+        FULLY_OPERATIONAL,
+        FROM_BEYOND_THE_GRAVE,
+        ILL_BE_BOK
+    }
+}

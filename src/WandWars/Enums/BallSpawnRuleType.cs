@@ -1,0 +1,9 @@
+namespace WandWars
+{
+    public enum BallSpawnRuleType
+    {
+        AllGetBall,
+        NoBall,
+        Specific
+    }
+}

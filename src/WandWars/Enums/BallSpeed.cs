@@ -1,0 +1,8 @@
+namespace WandWars
+{
+    public enum BallSpeed
+    {
+        Normal,
+        Fast
+    }
+}

@@ -1,0 +1,10 @@
+namespace WandWars
+{
+    public enum BoxCorner
+    {
+        TopLeft,
+        TopRight,
+        BottomRight,
+        BottomLeft
+    }
+}

@@ -1,0 +1,6 @@
+namespace WandWars
+{
+    public enum CenterOffsetType
+    {
+    }
+}

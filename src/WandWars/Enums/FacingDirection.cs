@@ -1,0 +1,10 @@
+namespace WandWars
+{
+    public enum FacingDirection
+    {
+        Up,
+        Right,
+        Down,
+        Left
+    }
+}

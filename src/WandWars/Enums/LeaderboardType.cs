@@ -1,0 +1,11 @@
+namespace WandWars
+{
+    public enum LeaderboardType
+    {
+        Solo,
+        Duo,
+        OnePlayer = Solo,
+        Single = Solo,
+        Multi = Duo
+    }
+}

@@ -1,0 +1,9 @@
+namespace WandWars
+{
+    public enum MatchState
+    {
+        InProgress,
+        ScoreScreen,
+        Failure
+    }
+}

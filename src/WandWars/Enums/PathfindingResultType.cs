@@ -1,0 +1,11 @@
+namespace WandWars
+{
+    public enum PathfindingResultType
+    {
+        None,
+        GoalFound,
+        GoalNotReached,
+        UnreachableStart,
+        UnreachableGoal
+    }
+}

@@ -1,0 +1,39 @@
+namespace WandWars
+{
+    public enum PerkType
+    {
+        Health,
+        SpawnWithShield,
+        QuickHex,
+        HexCount,
+        HexDuration,
+        HexResistance,
+        RandomPowerupOnSpawn,
+        SphereAcceleration,
+        SpellProc,
+        OnDamageProc,
+        FriendInNeed,
+        FullyLoaded,
+        ChickenFingers,
+        ImproveNova,
+        ImproveDeathRay,
+        ImproveFireball,
+        ImproveFirestorm,
+        ImproveFreeze,
+        ImproveBok,
+        ImproveBeast,
+        ImproveSentinel,
+        ImproveCloudBeings,
+        ImproveClone,
+        MasterCaster,
+        Unstoppaball,
+        PowerupDropRate,
+        Wololo,
+        CarryOn,
+        SlowEnemies,
+        Haste,
+        IcicleFingers,
+        TimeDilation,
+        FrozenHex
+    }
+}

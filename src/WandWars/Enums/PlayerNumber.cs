@@ -1,0 +1,11 @@
+namespace WandWars
+{
+    public enum PlayerNumber
+    {
+        One,
+        Two,
+        Three,
+        Four,
+        None
+    }
+}

@@ -1,0 +1,9 @@
+namespace WandWars
+{
+    public enum PowerupUseType
+    {
+        OnPickup,
+        PlayerActivated,
+        PlayerAimed
+    }
+}

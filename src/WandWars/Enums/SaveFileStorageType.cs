@@ -1,0 +1,10 @@
+namespace WandWars
+{
+    public enum SaveFileStorageType
+    {
+        PlayerPrefs,
+        Binary,
+        JSON,
+        Custom
+    }
+}

@@ -1,0 +1,13 @@
+namespace WandWars
+{
+    public enum TileType
+    {
+        Collider,
+        Destructible,
+        GlassCollider,
+        DestructibleTreasure,
+        Lethal,
+        MovingCollider,
+        MovingGlassCollider
+    }
+}

@@ -1,0 +1,9 @@
+namespace WandWars
+{
+    public enum VideoScalingMode
+    {
+        AspectStretch,
+        Stretch,
+        PixelPrecise
+    }
+}

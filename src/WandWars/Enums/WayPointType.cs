@@ -1,0 +1,7 @@
+namespace WandWars
+{
+    public enum WayPointType
+    {
+        BubbleBoss
+    }
+}

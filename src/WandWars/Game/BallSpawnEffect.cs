@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace WandWars
+{
+    public class BallSpawnEffect : MonoBehaviour
+    {
+        public float BallShowDelay;
+    }
+}

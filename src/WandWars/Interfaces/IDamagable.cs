@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace WandWars
+{
+    public interface IDamagable
+    {
+        GameObject gameObject { get; }
+
+        bool TakeDamage(int amount, GameObject damageSource);
+    }
+}

@@ -1,0 +1,7 @@
+namespace WandWars
+{
+    public interface ILevelStartHandler
+    {
+        void OnLevelStart();
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace WandWars
+{
+    public interface ISpeedBuffable
+    {
+        Transform transform { get; }
+
+        float SpeedBuff { get; set; }
+    }
+}

@@ -1,0 +1,56 @@
+// Stand-in for Steam's user, friends and leaderboard interfaces: Steam is not running, so every call is answered
+// with the invalid handle or nothing found, and no result is ever dispatched.
+namespace Steamworks
+{
+    public static class SteamUserStats
+    {
+        public static SteamAPICall_t FindLeaderboard(string pchLeaderboardName)
+        {
+            return default(SteamAPICall_t);
+        }
+
+        public static int GetLeaderboardEntryCount(SteamLeaderboard_t hSteamLeaderboard)
+        {
+            return 0;
+        }
+
+        public static SteamAPICall_t UploadLeaderboardScore(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardUploadScoreMethod eLeaderboardUploadScoreMethod, int nScore, int[] pScoreDetails, int cScoreDetailsCount)
+        {
+            return default(SteamAPICall_t);
+        }
+
+        public static SteamAPICall_t DownloadLeaderboardEntries(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardDataRequest eLeaderboardDataRequest, int nRangeStart, int nRangeEnd)
+        {
+            return default(SteamAPICall_t);
+        }
+
+        public static SteamAPICall_t DownloadLeaderboardEntriesForUsers(SteamLeaderboard_t hSteamLeaderboard, CSteamID[] prgUsers, int cUsers)
+        {
+            return default(SteamAPICall_t);
+        }
+
+        public static bool GetDownloadedLeaderboardEntry(SteamLeaderboardEntries_t hSteamLeaderboardEntries, int index, out LeaderboardEntry_t pLeaderboardEntry, int[] pDetails, int cDetailsMax)
+        {
+            pLeaderboardEntry = default(LeaderboardEntry_t);
+            return false;
+        }
+    }
+
+    public static class SteamUser
+    {
+        /// <summary>No one is signed in: the nil id.</summary>
+        public static CSteamID GetSteamID()
+        {
+            return default(CSteamID);
+        }
+    }
+
+    public static class SteamFriends
+    {
+        /// <summary>No friends list without Steam: no name is known.</summary>
+        public static string GetFriendPersonaName(CSteamID steamIDFriend)
+        {
+            return string.Empty;
+        }
+    }
+}
