@@ -16,7 +16,14 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static string dataPath = Path.Combine(Directory.GetCurrentDirectory(), "WandWars_Data");
+        private static string _dataPath = Path.Combine(Directory.GetCurrentDirectory(), "WandWars_Data");
+
+        /// <summary>The game's data folder, made if it is not there yet, as the installed game's always is.</summary>
+        public static string dataPath
+        {
+            get { return Directory.CreateDirectory(_dataPath).FullName; }
+            set { _dataPath = value; }
+        }
 
         public static int targetFrameRate = -1;
 
