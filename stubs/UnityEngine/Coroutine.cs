@@ -22,16 +22,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForSecondsRealtime : YieldInstruction
-    {
-        internal readonly float seconds;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            seconds = time;
-        }
-    }
-
     public sealed class WaitForFixedUpdate : YieldInstruction
     {
     }
@@ -60,8 +50,6 @@ namespace UnityEngine
                 return false;
             if (_waitingFor is WaitForSeconds)
                 return Time.time >= _resumeAt;
-            if (_waitingFor is WaitForSecondsRealtime)
-                return Time.unscaledTime >= _resumeAt;
             return !(_waitingFor is YieldInstruction y && y.KeepWaiting);
         }
 
@@ -89,8 +77,6 @@ namespace UnityEngine
                 _waitingFor = owner.StartCoroutine(nested);
             else if (_waitingFor is WaitForSeconds seconds)
                 _resumeAt = Time.time + seconds.seconds;
-            else if (_waitingFor is WaitForSecondsRealtime realtime)
-                _resumeAt = Time.unscaledTime + realtime.seconds;
         }
     }
 }

@@ -18,6 +18,7 @@ namespace UnityEngine
         E = 101,
         I = 105,
         K = 107,
+        R = 114,
         S = 115,
         V = 118,
         X = 120,
@@ -50,7 +51,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return pressedNow.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return releasedNow.Contains(key); }
 
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using FullSerializer;
 using Xunit;
 
 namespace WandWars.Tests
@@ -51,6 +52,26 @@ namespace WandWars.Tests
             Assert.Equal(0.25f, loaded.MusicVolume);
             Assert.Equal(75, loaded.MaxFPS);
             Assert.Equal(VideoScalingMode.PixelPrecise, loaded.ScalingMode);
+        }
+
+        public class SecretSave : SaveFile<SecretSave>
+        {
+            [fsProperty] private int code;
+
+            public int Code { get { return code; } set { code = value; } }
+        }
+
+        [Theory]
+        [InlineData(SaveFileStorageType.JSON)]
+        [InlineData(SaveFileStorageType.Binary)]
+        public void PrivateFsPropertyMemberIsKeptAsTextAndAsBytes(SaveFileStorageType storageType)
+        {
+            SecretSave save = SecretSave.Create(path);
+            save.StorageType = storageType;
+            save.Code = 7;
+            save.Save();
+
+            Assert.Equal(7, SecretSave.Load(path, storageType).Code);
         }
 
         [Fact]
