@@ -1,5 +1,6 @@
 namespace WandWars
 {
+    using InControl;
     using Staple;
     using System;
     using System.Collections;
@@ -25,6 +26,12 @@ namespace WandWars
         public static ISaveLoader SaveLoader;
 
         public string GameLobbySceneName = "GameLobby";
+
+        public AnnouncerController Announcer;
+        public Canvas HudCanvas;
+        public Dialog PauseDialog;
+        public ScoreScreen ScoreScreen;
+        public SkipInstructions SkipInstructions;
 
         public static List<IGameComponent> IGameComponents = new List<IGameComponent>();
 
@@ -64,6 +71,7 @@ namespace WandWars
 
             SaveLoader = CreateSaveLoader();
             yield return StartCoroutine(SaveLoader.Load());
+            InputManager.AttachDevice(new KeyboardDevice());
 
             InitializeLeaderboards();
             ApplyGameSettings();
@@ -101,6 +109,8 @@ namespace WandWars
 
         void OnNextStateTransitionStarted(GameState nextState)
         {
+            if (nextState is MatchBase match)
+                match.SetHelpers(Announcer, HudCanvas, PauseDialog, ScoreScreen, SkipInstructions);
             foreach (IGameComponent component in IGameComponents)
                 component.OnNextStateTransitionStarted(nextState);
         }

@@ -22,6 +22,7 @@ namespace WandWars
 		{
 			this.graph          = graph;
 			this.start          = start;
+			this.current        = start;
 
 			var frontier = new PriorityQueue();
 
@@ -65,6 +66,7 @@ namespace WandWars
 		{
 			this.graph          = graph;
 			this.start          = start;
+			this.current        = start;
 
 			var frontier = new PriorityQueue();
 

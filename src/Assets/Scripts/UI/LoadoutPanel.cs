@@ -70,6 +70,8 @@ namespace WandWars
       for (int i = 0; i < loadoutItems.Count; i++)
       {
         LoadoutItem item = loadoutItems[i];
+        item.PlayerController = loadoutCharacter.PlayerController;
+        item.Loadout = loadoutCharacter.CurrentLoadout;
         item.Unhighlight();
         foreach (int itemID in loadoutCharacter.StartingItems)
         {
@@ -132,6 +134,7 @@ namespace WandWars
           }
 
           gameObject.SetActive(false);
+          actions.Enabled = true;
           yield break;
         }
 

@@ -47,7 +47,7 @@ namespace WandWars
                 CurrentUltimate = InstantiateSpell(SpellPrefabs[CurrentSpellIndex]);
                 CurrentUltimate.gameObject.SetActive(false);
                 SingletonBehaviour<AudioSourcePool>.Instance.
-                    PlayAtPoint(CurrentUltimate.CastClip, transform.position, 1.0f, 1.0f, true, spatialBlend:minUltimateCastTime);
+                    PlayAtPoint(CurrentUltimate.CastClip, transform.position, 1.0f, 1.0f, true);
                 StartCoroutine(CastUltimateSpell());
                 return true;
             }
@@ -75,7 +75,7 @@ namespace WandWars
                 rigidbody2D.velocity = Vector2.zero;
                 CurrentUltimate = InstantiateSpell(SummoningSpell);
                 CurrentUltimate.gameObject.SetActive(false);
-                SingletonBehaviour<AudioSourcePool>.Instance.PlayAtPoint(CurrentUltimate.CastClip, transform.position, 1.0f, 1.0f, true, spatialBlend: minUltimateCastTime);
+                SingletonBehaviour<AudioSourcePool>.Instance.PlayAtPoint(CurrentUltimate.CastClip, transform.position, 1.0f, 1.0f, true);
                 StartCoroutine(CastUltimateSpell());
                 return true;
             }

@@ -3,14 +3,37 @@ using WandWars;
 
 // Holds the camera that draws the game and fits its viewport to the window as the video settings ask:
 // AspectStretch keeps TargetResolution's aspect, PixelPrecise the largest whole multiple of it, Stretch fills the window.
-public class GameRenderer : SingletonBehaviour<GameRenderer>
+public class GameRenderer : SingletonBehaviour<GameRenderer>, IGameComponent
 {
     public Camera GameCamera;
     public Vector2 TargetResolution = new Vector2(640, 360);
 
+    protected override void Awake()
+    {
+        base.Awake();
+        WandWars.Game.IGameComponents.Add(this);
+    }
+
+    public void OnStart()
+    {
+        UpdateScreenSize();
+    }
+
+    public void OnGameStateChanged(Staple.GameState state)
+    {
+    }
+
+    public void OnBeforeSceneChanged()
+    {
+    }
+
     public void OnSceneChanged()
     {
         UpdateGameScreenScaling();
+    }
+
+    public void OnNextStateTransitionStarted(Staple.GameState state)
+    {
     }
 
     /// <summary>Sets the window to the settings' size (when they give one) and full screen choice.</summary>

@@ -63,6 +63,7 @@ namespace WandWars
 
         public void OnStart()
         {
+            SyncAchievements();
         }
 
         public virtual void OnNextStateTransitionStarted(Staple.GameState state)
