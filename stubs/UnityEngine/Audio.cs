@@ -1,5 +1,6 @@
 // Plain stand-ins for Unity's audio (AudioClip, AudioSource, AudioListener): no sound is played. A source keeps its
-// settings and its playback clock: it is playing from Play until Stop, or until its clip's length has run out unless it loops.
+// settings and its playback clock: it is playing from Play until Stop, or until its clip's length has run out unless it loops,
+// and while a one-shot's clip (its length over the pitch, on the same real-time clock) has not run out.
 using System;
 using UnityEngine.Audio;
 
@@ -33,7 +34,7 @@ namespace UnityEngine
         public float minDistance = 1f;
         public float spatialBlend;
         [NonSerialized] private bool _playing;
-        [NonSerialized] private float _offset, _startedAt;
+        [NonSerialized] private float _offset, _startedAt, _oneShotEnd;
 
         /// <summary>The playback position in seconds: the position at Play plus the real time since, times the pitch.</summary>
         public float time
@@ -54,7 +55,11 @@ namespace UnityEngine
 
         public bool isPlaying
         {
-            get { return _playing && clip != null && (loop || _offset + (Time.unscaledTime - _startedAt) * pitch < clip.length); }
+            get
+            {
+                return Time.unscaledTime < _oneShotEnd
+                    || _playing && clip != null && (loop || _offset + (Time.unscaledTime - _startedAt) * pitch < clip.length);
+            }
         }
 
         public void Play()
@@ -67,12 +72,20 @@ namespace UnityEngine
         {
             _playing = false;
             _offset = 0f;
+            _oneShotEnd = 0f;
         }
 
-        /// <summary>Plays a clip once over whatever the source plays; nothing is heard, so nothing changes.</summary>
-        public void PlayOneShot(AudioClip clip) { }
+        /// <summary>Plays a clip once over whatever the source plays: the source is playing until that clip's end.</summary>
+        public void PlayOneShot(AudioClip clip)
+        {
+            PlayOneShot(clip, 1f);
+        }
 
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+            if (clip != null)
+                _oneShotEnd = Mathf.Max(_oneShotEnd, Time.unscaledTime + clip.length / Mathf.Abs(pitch));
+        }
 
         /// <summary>Nothing sounds, so the spectrum is silent: all zeros.</summary>
         public void GetSpectrumData(float[] samples, int channel, FFTWindow window)

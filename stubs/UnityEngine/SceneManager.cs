@@ -1,5 +1,8 @@
 // Plain stand-ins for Unity's scene loading: there are no scene files, so a load destroys every object that
-// DontDestroyOnLoad did not keep and opens an empty scene, at the end of the frame in which it was asked for.
+// DontDestroyOnLoad did not keep and opens the scene at the end of the frame in which it was asked for: empty, or
+// the objects that the builder given for its name with SetContent makes (a scene's content, built in code).
+using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
@@ -16,38 +19,47 @@ namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
     {
-        private static bool pending;
+        private static readonly Dictionary<string, Action> content = new Dictionary<string, Action>();
+        private static string pending;
         private static AsyncOperation pendingOperation;
+
+        /// <summary>Gives the builder that makes a scene's objects when the scene of that name loads (null: an empty scene).</summary>
+        public static void SetContent(string sceneName, Action build)
+        {
+            content[sceneName] = build;
+        }
 
         public static void LoadScene(string sceneName)
         {
-            pending = true;
+            pending = sceneName;
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
-            pending = true;
+            pending = sceneName;
             return pendingOperation = new AsyncOperation();
         }
 
         /// <summary>Called by the frame runner at the end of each frame: carries out a load asked for during it.</summary>
         internal static void LoadPending()
         {
-            if (!pending)
+            if (pending == null)
                 return;
             AsyncOperation operation = pendingOperation;
+            content.TryGetValue(pending, out Action build);
             Reset();
             foreach (GameObject go in FrameRunner.SceneObjects().Where(g => g.transform.parent == null && !g.keptOnLoad))
                 if (!go.destroyed)
                     FrameRunner.DestroyNow(go);
             Time.levelLoadTime = Time.time;
+            build?.Invoke();
             if (operation != null)
                 operation.isDone = true;
         }
 
         internal static void Reset()
         {
-            pending = false;
+            pending = null;
             pendingOperation = null;
         }
     }
