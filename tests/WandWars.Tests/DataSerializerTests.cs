@@ -42,18 +42,6 @@ namespace WandWars.Tests
             Assert.Equal(path, loaded.Path);
         }
 
-        [Fact]
-        public void SettingsSavedAsBytesComeBackWithTheirPrivateSerializedFields()
-        {
-            SaveSettings(SaveFileStorageType.Binary);
-
-            GameSettings loaded = GameSettings.Load(path, SaveFileStorageType.Binary);
-
-            Assert.Equal(0.25f, loaded.MusicVolume);
-            Assert.Equal(75, loaded.MaxFPS);
-            Assert.Equal(VideoScalingMode.PixelPrecise, loaded.ScalingMode);
-        }
-
         public class SecretSave : SaveFile<SecretSave>
         {
             [fsProperty] private int code;

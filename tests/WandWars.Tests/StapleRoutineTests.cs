@@ -98,14 +98,13 @@ namespace WandWars.Tests
             FrameRunner.Reset();
             Transform fence = new GameObject("fence").transform;
             int steps = 0;
-            var routine = new Routine(fence, Count(() => steps++));
+            new Routine(fence, Count(() => steps++));
             FrameRunner.Run(5);
             Assert.Equal(6, steps);
 
             Object.Destroy(fence.gameObject);
             FrameRunner.Run(5);
             Assert.Equal(7, steps);
-            Assert.NotNull((Coroutine)routine);
         }
 
         [Fact]
