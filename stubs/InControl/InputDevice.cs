@@ -117,7 +117,7 @@ namespace InControl
             float padX = Axis(InputControlType.DPadLeft, InputControlType.DPadRight);
             float padY = Axis(InputControlType.DPadDown, InputControlType.DPadUp);
             bool pad = padX * padX + padY * padY > stickX * stickX + stickY * stickY;
-            Direction.CommitWithAxis(pad ? padX : stickX);
+            Direction.CommitWithAxes(pad ? padX : stickX, pad ? padY : stickY);
         }
 
         private float Axis(InputControlType negative, InputControlType positive)

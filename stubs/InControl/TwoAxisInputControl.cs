@@ -1,5 +1,5 @@
-// Replacement of InControl's TwoAxisInputControl: a stick's or pad's direction; its horizontal axis, with
-// left and right as controls of their own, is what the game reads.
+// Replacement of InControl's TwoAxisInputControl: a stick's or pad's direction; its axes, with left, right, up and
+// down as controls of their own (the game reads the horizontal one; the input module all four).
 using UnityEngine;
 
 namespace InControl
@@ -8,14 +8,20 @@ namespace InControl
     {
         public readonly OneAxisInputControl Left = new OneAxisInputControl();
         public readonly OneAxisInputControl Right = new OneAxisInputControl();
+        public readonly OneAxisInputControl Up = new OneAxisInputControl();
+        public readonly OneAxisInputControl Down = new OneAxisInputControl();
 
         public float X { get; private set; }
+        public float Y { get; private set; }
 
-        internal void CommitWithAxis(float x)
+        internal void CommitWithAxes(float x, float y)
         {
             X = x;
+            Y = y;
             Left.CommitWithValue(Mathf.Max(0f, -x));
             Right.CommitWithValue(Mathf.Max(0f, x));
+            Up.CommitWithValue(Mathf.Max(0f, y));
+            Down.CommitWithValue(Mathf.Max(0f, -y));
         }
     }
 }

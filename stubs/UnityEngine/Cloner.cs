@@ -2,7 +2,9 @@
 // fields copied, and references that point inside the original made to point at the matching part of the clone.
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
@@ -82,26 +84,73 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Gives the script's serialized fields that are null what the engine's serializer gives them:
-        /// an empty string, array or list, or a new instance of a serializable class (to a depth of 10).</summary>
-        internal static void FillNulls(object target, int depth = 0)
+        /// <summary>Gives the script's serialized fields that are null what the engine's serializer gives them, at every
+        /// depth (in the fields of serializable classes and structs, and in the elements of arrays and lists): an empty
+        /// string, array or list, or a new instance of a serializable class (nested to a depth of 10). References to
+        /// engine objects stay null; an object met twice (a cycle) is filled once.</summary>
+        internal static void FillNulls(object target)
         {
-            if (depth >= 10 || target.GetType().Assembly == typeof(Object).Assembly)
+            if (FillableFields(target.GetType()).Length > 0)
+                FillNulls(target, new HashSet<object>(ReferenceEqualityComparer.Instance), 0);
+        }
+
+        private static void FillNulls(object target, HashSet<object> seen, int depth)
+        {
+            if (depth >= 10 || !seen.Add(target))
                 return;
-            foreach (FieldInfo field in SerializedFields(target.GetType()))
+            foreach (FieldInfo field in FillableFields(target.GetType()))
             {
-                Type type = field.FieldType;
-                if (field.GetValue(target) != null || typeof(Object).IsAssignableFrom(type) || type.IsValueType)
-                    continue;
-                object value = type == typeof(string) ? ""
+                object value = field.GetValue(target);
+                object filled = Filled(value, field.FieldType, seen, depth + 1);
+                if (filled != value || field.FieldType.IsValueType)
+                    field.SetValue(target, filled);
+            }
+        }
+
+        /// <summary>The value, made when null, with its own nulls filled (a struct is filled in its box).</summary>
+        private static object Filled(object value, Type type, HashSet<object> seen, int depth)
+        {
+            if (value == null)
+            {
+                if (depth >= 10)
+                    return null;
+                value = type == typeof(string) ? ""
                     : type.IsArray ? Array.CreateInstance(type.GetElementType(), 0)
                     : !type.IsAbstract && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
                         ? Activator.CreateInstance(type, true) : null;
-                if (value == null)
-                    continue;
-                field.SetValue(target, value);
-                FillNulls(value, depth + 1);
             }
+            if (value == null || value is string)
+                return value;
+            Type elementType = type.IsArray ? type.GetElementType()
+                : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
+            if (elementType == null)
+                FillNulls(value, seen, depth);
+            else if (IsFillable(elementType) && seen.Add(value))
+            {
+                var list = (IList)value;
+                for (int i = 0; i < list.Count; i++)
+                    list[i] = Filled(list[i], elementType, seen, depth + 1);
+            }
+            return value;
+        }
+
+        private static readonly ConcurrentDictionary<Type, FieldInfo[]> fillableFields = new ConcurrentDictionary<Type, FieldInfo[]>();
+
+        /// <summary>The serialized fields of a script's type that can hold a null at some depth (kept per type).</summary>
+        private static FieldInfo[] FillableFields(Type type)
+        {
+            return fillableFields.GetOrAdd(type, t => t.Assembly == typeof(Object).Assembly || t.IsPrimitive || t.IsEnum
+                ? new FieldInfo[0]
+                : SerializedFields(t).Where(f => IsFillable(f.FieldType)).ToArray());
+        }
+
+        /// <summary>A type whose values can be or hold a null to fill: a string, an array or list, a class other than
+        /// an engine object, or a script's struct with such fields.</summary>
+        private static bool IsFillable(Type type)
+        {
+            if (typeof(Object).IsAssignableFrom(type))
+                return false;
+            return type.IsValueType ? FillableFields(type).Length > 0 : true;
         }
 
         private static bool IsSerialized(FieldInfo field)

@@ -1,5 +1,6 @@
 // Plain stand-ins for Unity's 2D colliders: a circle or a box on the object's transform (offset, size and radius
-// scaled by the transform, the box turned with it). Physics2D answers its queries and finds contacts from these shapes.
+// scaled by the transform, the box turned with it), with the physics material it bounces with. Physics2D answers its
+// queries, finds contacts and pushes bodies out of solid colliders from these shapes.
 using System;
 
 namespace UnityEngine
@@ -8,6 +9,7 @@ namespace UnityEngine
     {
         public bool isTrigger;
         public Vector2 offset;
+        public PhysicsMaterial2D sharedMaterial;
 
         public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
 
@@ -73,6 +75,46 @@ namespace UnityEngine
                 if (Mathf.Abs(Vector2.Dot(other.center - center, axis)) >= Extent(axis) + other.Extent(axis))
                     return false;
             return true;
+        }
+
+        /// <summary>How far this shape is into the other, and the unit normal (from the other towards this) along which
+        /// it comes out: a circle away from the other's nearest point or centre, a box (or a circle whose centre is in a box)
+        /// along the axis of least overlap. False when they do not overlap.</summary>
+        public bool Penetration(Shape2D other, out Vector2 normal, out float depth)
+        {
+            if (!circle && other.circle)
+            {
+                bool overlaps = other.Penetration(this, out normal, out depth);
+                normal = -normal;
+                return overlaps;
+            }
+            Vector2 d = center - other.center;
+            if (circle && other.circle)
+            {
+                normal = d.sqrMagnitude > 1e-12f ? d.normalized : Vector2.up;
+                depth = radius + other.radius - d.magnitude;
+            }
+            else if (circle && !other.Contains(center))
+            {
+                Vector2 outward = center - other.ClosestPoint(center);
+                normal = outward.normalized;
+                depth = radius - outward.magnitude;
+            }
+            else
+            {
+                normal = Vector2.up;
+                depth = float.PositiveInfinity;
+                foreach (Vector2 axis in circle ? new[] { other.axisX, other.axisY } : new[] { axisX, axisY, other.axisX, other.axisY })
+                {
+                    float along = Vector2.Dot(d, axis), overlap = (circle ? radius : Extent(axis)) + other.Extent(axis) - Mathf.Abs(along);
+                    if (overlap < depth)
+                    {
+                        depth = overlap;
+                        normal = along < 0f ? -axis : axis;
+                    }
+                }
+            }
+            return depth > 0f;
         }
 
         private float Extent(Vector2 axis)

@@ -1,5 +1,6 @@
 // Plain stand-ins for Unity's UnityEngine.EventSystems: the enabled EventSystem is the current one; it keeps the
 // selected object and sends OnDeselect and OnSelect to the handlers on the objects that lose and gain the selection.
+// Submit and navigation come from the input module beside it (InControl's InControlInputModule).
 using System.Collections.Generic;
 using System.Linq;
 
@@ -15,9 +16,9 @@ namespace UnityEngine.EventSystems
         void OnDeselect(BaseEventData eventData);
     }
 
-    /// <summary>Nothing submits: the stand-in has no input module.</summary>
     public interface ISubmitHandler
     {
+        void OnSubmit(BaseEventData eventData);
     }
 
     public class BaseEventData

@@ -1,5 +1,6 @@
 // Plain stand-in for Unity's ParticleSystem: no particles are simulated or drawn. It keeps its settings and its
-// playback clock; its modules are views made on demand onto those settings.
+// playback clock; its modules are views made on demand onto those settings. It comes with its renderer, a
+// ParticleSystemRenderer, added beside it when it is added.
 namespace UnityEngine
 {
     public enum ParticleSystemSimulationSpace
@@ -8,6 +9,7 @@ namespace UnityEngine
         World
     }
 
+    [RequireComponent(typeof(ParticleSystemRenderer))]
     public sealed class ParticleSystem : Component
     {
         public float duration = 5f;
@@ -60,5 +62,10 @@ namespace UnityEngine
 
             public MinMaxCurve rate { get { return new MinMaxCurve { constantMax = _owner.emissionRate }; } }
         }
+    }
+
+    /// <summary>The renderer of a ParticleSystem: nothing is drawn; it keeps its material as any renderer.</summary>
+    public sealed class ParticleSystemRenderer : Renderer
+    {
     }
 }

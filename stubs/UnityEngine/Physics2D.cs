@@ -1,7 +1,9 @@
 // Plain stand-in for Unity's 2D physics world. Each fixed step the bodies move (Rigidbody2D.Step); then every two
 // enabled colliders that overlap, at least one on a body (a moving one unless a trigger takes part), not on the same
 // body and not ignored, are in contact: OnTrigger*2D (one is a trigger) or OnCollision*2D Enter, Stay and Exit go to
-// the scripts on both sides. There is no collision response. The queries are plain geometry on the colliders' shapes.
+// the scripts on both sides. Before those are sent, a dynamic body in a solid contact (no trigger) is pushed out of the
+// other collider and bounces off it (half way each when both are dynamic; kinematic bodies and static colliders are not
+// pushed). The queries are plain geometry on the colliders' shapes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -131,6 +133,9 @@ namespace UnityEngine
                     if (!ignored.Contains(pair) && !ignored.Contains((pair.Item2, pair.Item1)) && shapes[i].Overlaps(shapes[j]))
                         now[pair] = trigger;
                 }
+            foreach (var contact in now)
+                if (!contact.Value)
+                    Separate(contact.Key.Item1, contact.Key.Item2);
             Dictionary<(Collider2D, Collider2D), bool> before = contacts;
             contacts = now;
             foreach (var contact in now)
@@ -138,6 +143,28 @@ namespace UnityEngine
             foreach (var contact in before)
                 if (!now.ContainsKey(contact.Key))
                     SendBoth(contact.Key, contact.Value, "Exit");
+        }
+
+        /// <summary>Pushes the dynamic bodies of a solid contact apart, each out of the other's collider as the shapes are now
+        /// (an earlier push may have parted them), bouncing with the more bouncy of the two materials.</summary>
+        private static void Separate(Collider2D a, Collider2D b)
+        {
+            Rigidbody2D bodyA = a.attachedRigidbody, bodyB = b.attachedRigidbody;
+            bool movesA = bodyA != null && !bodyA.isKinematic, movesB = bodyB != null && !bodyB.isKinematic;
+            if (!movesA && !movesB || !a.Shape().Penetration(b.Shape(), out Vector2 normal, out float depth))
+                return;
+            float bounciness = Mathf.Max(Bounciness(a), Bounciness(b)), share = movesA && movesB ? 0.5f : 1f;
+            if (movesA)
+                bodyA.Push(normal, depth * share, bounciness);
+            if (movesB)
+                bodyB.Push(-normal, depth * share, bounciness);
+        }
+
+        private static float Bounciness(Collider2D collider)
+        {
+            Rigidbody2D body = collider.attachedRigidbody;
+            PhysicsMaterial2D material = collider.sharedMaterial != null ? collider.sharedMaterial : body != null ? body.sharedMaterial : null;
+            return material != null ? material.bounciness : 0f;
         }
 
         /// <summary>A pair in the order it was first met in, so that it matches from step to step.</summary>

@@ -1,6 +1,6 @@
 // Plain stand-ins for Unity's 2D bodies (Rigidbody2D, ConstantForce2D, PhysicsMaterial2D). A body keeps its state;
-// on each fixed step (see Physics2D) its forces change its velocity, its drag slows it and it moves by its velocity.
-// There is no gravity and no collision response.
+// on each fixed step (see Physics2D) its forces change its velocity, its drag slows it and it moves by its velocity;
+// a dynamic body is then pushed out of the solid colliders it has run into and bounces off them (Push). No gravity.
 using System;
 
 namespace UnityEngine
@@ -18,6 +18,7 @@ namespace UnityEngine
         public float mass = 1f;
         public bool isKinematic;
         public bool freezeRotation;
+        public PhysicsMaterial2D sharedMaterial;
         [NonSerialized] private Vector2 _force;
         [NonSerialized] private Vector2? _moveTo;
 
@@ -69,6 +70,16 @@ namespace UnityEngine
             _moveTo = null;
             _force = Vector2.zero;
         }
+
+        /// <summary>A solid contact's response: the body moves out by the depth along the unit normal, and the part of its
+        /// velocity against the normal turns back, scaled by the bounciness (0 stops it, 1 keeps its speed).</summary>
+        internal void Push(Vector2 normal, float depth, float bounciness)
+        {
+            position += normal * depth;
+            float into = Vector2.Dot(velocity, normal);
+            if (into < 0f)
+                velocity -= (1f + bounciness) * into * normal;
+        }
     }
 
     public sealed class ConstantForce2D : Behaviour
@@ -76,7 +87,10 @@ namespace UnityEngine
         public Vector2 force;
     }
 
+    /// <summary>How much a collider bounces: a body keeps that part of its speed against the collider (the more bouncy of
+    /// the two colliders' materials counts; a collider without one takes its body's).</summary>
     public sealed class PhysicsMaterial2D : Object
     {
+        public float bounciness;
     }
 }
