@@ -77,9 +77,10 @@ namespace UnityEngine
             Errors.Clear();
             Input.Reset();
             Physics2D.Reset();
-            SceneManagement.SceneManager.Reset();
+            SceneManagement.SceneManager.Reset(true);
             Application.quitting = false;
             Time.Reset();
+            Resources.Reset();
         }
 
         /// <summary>Raised after each fixed step's FixedUpdate calls: the physics step.</summary>
@@ -88,6 +89,14 @@ namespace UnityEngine
         internal static void Register(GameObject go)
         {
             objects.Add(go);
+        }
+
+        /// <summary>Takes an object and its children out of the scene: a prefab that Resources holds.</summary>
+        internal static void Unregister(GameObject go)
+        {
+            objects.Remove(go);
+            foreach (Transform child in go.transform.children)
+                Unregister(child.gameObject);
         }
 
         internal static IEnumerable<GameObject> SceneObjects()

@@ -57,8 +57,11 @@ namespace UnityEngine.SceneManagement
                 operation.isDone = true;
         }
 
-        internal static void Reset()
+        /// <summary>No load pending; on the frame runner's Reset (all) the scenes' builders are forgotten too.</summary>
+        internal static void Reset(bool all = false)
         {
+            if (all)
+                content.Clear();
             pending = null;
             pendingOperation = null;
         }
