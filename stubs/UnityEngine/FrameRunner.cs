@@ -35,18 +35,18 @@ namespace UnityEngine
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time)
             {
                 Time.BeginFixedStep();
-                foreach (MonoBehaviour behaviour in Running())
+                foreach (MonoBehaviour behaviour in Running("FixedUpdate"))
                     Send(behaviour, "FixedUpdate");
                 FixedStepDone?.Invoke();
                 StepCoroutines(true);
                 Time.EndFixedStep();
                 StartPending();
             }
-            foreach (MonoBehaviour behaviour in Running())
+            foreach (MonoBehaviour behaviour in Running("Update"))
                 Send(behaviour, "Update");
             RunInvokes();
             StepCoroutines(false);
-            foreach (MonoBehaviour behaviour in Running())
+            foreach (MonoBehaviour behaviour in Running("LateUpdate"))
                 Send(behaviour, "LateUpdate");
             DestroyDue();
             SceneManagement.SceneManager.LoadPending();
@@ -119,9 +119,11 @@ namespace UnityEngine
                             yield return mb;
         }
 
-        private static IEnumerable<MonoBehaviour> Running()
+        /// <summary>The started scripts that have a method for the message, each asked as its turn comes whether it still runs.</summary>
+        private static IEnumerable<MonoBehaviour> Running(string message)
         {
-            return Behaviours(true).ToArray().Where(mb => !mb.destroyed && mb.enabled && mb.gameObject.activeInHierarchy);
+            return Behaviours(true).Where(mb => MonoBehaviour.HasMessage(mb.GetType(), message)).ToArray()
+                .Where(mb => !mb.destroyed && mb.enabled && mb.gameObject.activeInHierarchy);
         }
 
         private static void StartPending()

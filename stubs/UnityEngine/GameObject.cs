@@ -122,7 +122,11 @@ namespace UnityEngine
 
         public T[] GetComponents<T>()
         {
-            return components.Where(c => !c.destroyed).OfType<T>().ToArray();
+            var found = new List<T>();
+            foreach (Component c in components)
+                if (c is T t && !c.destroyed)
+                    found.Add(t);
+            return found.ToArray();
         }
 
         public T GetComponentInChildren<T>()

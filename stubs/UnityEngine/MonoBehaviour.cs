@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
-        private static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
+        private static readonly Dictionary<(Type, string), (MethodInfo method, int parameters)> messageCache = new Dictionary<(Type, string), (MethodInfo, int)>();
 
         [NonSerialized] internal bool awoken, started, enableSent, destroySent;
         [NonSerialized] internal readonly List<Coroutine> coroutines = new List<Coroutine>();
@@ -23,13 +23,13 @@ namespace UnityEngine
         /// <summary>Starts the coroutine that this script's method of that name returns (it takes no argument or the value).</summary>
         public Coroutine StartCoroutine(string methodName, object value = null)
         {
-            MethodInfo method = FindMessage(GetType(), methodName);
+            var (method, parameters) = FindMessage(GetType(), methodName);
             if (method == null)
             {
                 Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
                 return null;
             }
-            return StartCoroutine((IEnumerator)method.Invoke(this, method.GetParameters().Length == 0 ? null : new[] { value }), methodName);
+            return StartCoroutine((IEnumerator)method.Invoke(this, parameters == 0 ? null : new[] { value }), methodName);
         }
 
         private Coroutine StartCoroutine(IEnumerator routine, string methodName)
@@ -78,10 +78,10 @@ namespace UnityEngine
         /// <summary>Sends an engine message to this script, if it has a method of that name; false if it has none.</summary>
         internal bool SendMessageInternal(string message, object argument = null)
         {
-            MethodInfo method = FindMessage(GetType(), message);
+            var (method, parameters) = FindMessage(GetType(), message);
             if (method == null)
                 return false;
-            object[] args = method.GetParameters().Length == 0 ? null : new[] { argument };
+            object[] args = parameters == 0 ? null : new[] { argument };
             object result;
             try
             {
@@ -97,12 +97,19 @@ namespace UnityEngine
             return true;
         }
 
-        private static MethodInfo FindMessage(Type type, string message)
+        /// <summary>True if the script type has a method for the engine message.</summary>
+        internal static bool HasMessage(Type type, string message)
+        {
+            return FindMessage(type, message).method != null;
+        }
+
+        private static (MethodInfo method, int parameters) FindMessage(Type type, string message)
         {
             lock (messageCache)
             {
-                if (messageCache.TryGetValue((type, message), out MethodInfo found))
-                    return found;
+                if (messageCache.TryGetValue((type, message), out var cached))
+                    return cached;
+                MethodInfo found = null;
                 for (Type t = type; found == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                     foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                         if (m.Name == message && m.GetParameters().Length <= 1 && !m.IsGenericMethod)
@@ -110,8 +117,7 @@ namespace UnityEngine
                             found = m;
                             break;
                         }
-                messageCache[(type, message)] = found;
-                return found;
+                return messageCache[(type, message)] = (found, found == null ? 0 : found.GetParameters().Length);
             }
         }
     }

@@ -65,7 +65,7 @@ namespace WandWars.Tests
 
         /// <summary>Every object destroyed, the devices detached, and the statics that a new process starts afresh given
         /// their first values: handlers and components of the destroyed scenes (InputManager's events, Game, SceneLoader,
-        /// Level, AudioManager), the scenes' contents, the lobby's first run; the temporary save folder deleted unless kept.</summary>
+        /// Level, AudioManager), the players' input switch, the lobby's first run; the temporary save folder deleted unless kept.</summary>
         private static void End(string keptDataPath)
         {
             FrameRunner.Reset();
@@ -75,10 +75,10 @@ namespace WandWars.Tests
                 InputManager.DetachDevice(device);
             Restart(typeof(Game));
             Restart(typeof(SceneLoader));
-            Restart(typeof(SceneManager));
             Restart(typeof(Level));
             Restart(typeof(AudioManager));
             Restart(typeof(MenuButton));
+            Restart(typeof(PlayerInput));
             Restart(typeof(GameLobby), ("firstRun", true), ("<MatchConfig>k__BackingField", new MatchConfig { MatchType = MatchType.Medley }));
             Restart(typeof(MainMenuPanel), ("firstLoad", true));
             if (tempDataPath != null && tempDataPath != keptDataPath && Directory.Exists(tempDataPath))
