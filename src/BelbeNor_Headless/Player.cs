@@ -165,6 +165,7 @@ namespace WandWars
 			PosessionTime = 0f;
 			PosessionNormalized = 0f;
 			Hexed = 0;
+			HexesCast = 0;
 			HexesHit = 0;
 			Points = 0;
 			ChickensEaten = new Staple.FractionInt(0, 0);

@@ -84,6 +84,10 @@ namespace WandWars
                 this.SpeechBubble = Scene.InstantiateInScene<CharacterSpeechBubble>(Game.GlobalResources.SpeechBubble, Vector3.zero, Quaternion.identity);
                 SpeechBubble.SetEntity(this);
             }
+
+            //court return tracker
+            var courtReturnTracker = Scene.InstantiateInScene<CourtReturnTracker>(Game.GlobalResources.CourtReturnTrackerPrefab, transform.position, Quaternion.identity);
+            courtReturnTracker.PlayerController = this;
         }
 
         protected override void Start()
