@@ -44,7 +44,7 @@ namespace WandWars.Tests
             var root = new GameObject(level);
             root.SetActive(false);
             var scene = root.AddComponent<Scene>();
-            Level levelScript = name == "tutorial" ? TutorialLevel(root) : root.AddComponent<Level>();
+            Level levelScript = name == "tutorial" ? TutorialLevel(root) : name.StartsWith("cutscene") ? root.AddComponent<CutsceneLevel>() : root.AddComponent<Level>();
             levelScript.Track = Art<AudioClip>("Music/" + level);
             levelScript.DestructibleTileHealthCurve = Curve();
             levelScript.EnableBallGlint = true;
@@ -127,6 +127,8 @@ namespace WandWars.Tests
                 timer.RemainingTime = 30f;
                 Node<TextMesh>("Text", timer);
                 timer.gameObject.SetActive(name == "eggarena_c");
+                if (name == "eggarena_c")
+                    ChickenSpawner(root);
             }
             ReleasePrefabs();
             root.SetActive(true);
@@ -210,7 +212,9 @@ namespace WandWars.Tests
         {
             var edge = Node<PlatformReactiveEdge>("FenceEdge", Prefabs, typeof(BoxCollider2D));
             edge.gameObject.layer = 9;
-            edge.GetComponent<BoxCollider2D>().size = new Vector2(30f, 0.4f);
+            // the inner face 0.2 inside the edge, 4 thick outwards (local up leaves the play area): a fast ball is pushed back in, not through, in a step
+            edge.GetComponent<BoxCollider2D>().size = new Vector2(30f, 4f);
+            edge.GetComponent<BoxCollider2D>().offset = new Vector2(0f, 1.8f);
             edge.FenceGraphic = Node<SpriteRenderer>("Graphic", edge);
             edge.HostileGraphic = Node("Hostile", edge, typeof(SpriteRenderer));
             edge.ReactToLayers = 1 << 10;
@@ -228,6 +232,7 @@ namespace WandWars.Tests
         private static GameObject EggPrefab()
         {
             GameObject go = Node("Egg", Prefabs, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(SpriteRenderer));
+            go.GetComponent<Rigidbody2D>().drag = 12f;
             var egg = go.AddComponent<Egg>();
             egg.CenterLocation = Node("Center", go).transform;
             return go;

@@ -225,6 +225,7 @@ namespace WandWars.Tests
             bot.SelectionOutline = Ui<Image>("Outline", bot);
             bot.ControlsCanvasGroup = Ui<CanvasGroup>("Controls", bot);
             bot.PlayerTypeCarousel = Choice("PlayerType", bot.ControlsCanvasGroup);
+            bot.PlayerTypeCarousel.UseVerticalActions = true; // up and down set the player type, left and right go to the next box
             return box;
         }
 

@@ -57,7 +57,7 @@ namespace WandWars.Tests
                 { "mega_spell", Ultimate("mega_spell", Spell<SuperluminalSpell>("MegaSpell")) },
                 { "haste", Item<PowerupItem>("haste", PowerupType.Haste, PowerupUseType.OnPickup, Node<TimeStretchPowerup>("HasteLogic", Prefabs)) },
                 { "nova", Ultimate("nova", nova) },
-                { "freeze", Ultimate("freeze", Spell<FreezeSpell>("Freeze")) },
+                { "freeze", Ultimate("freeze", FreezePrefab()) },
                 { "bok", Ultimate("bok", Spell<HexSpell>("Bok")) }
             };
             for (int i = 0; i < r.SpawnList.Count; i++)
@@ -187,11 +187,17 @@ namespace WandWars.Tests
             storm.Hud = arcade.TrialHUD;
             storm.Portal = arcade.TrialPortal;
             storm.LossDialog = Ui<CanvasGroup>("LossDialog", Prefabs).gameObject;
+            MenuDialog("Dialog", storm.LossDialog);
             storm.TrophyPrefab = Effect<SpriteRenderer>("Trophy").gameObject;
             storm.ConfettiPrefab = Particles("Confetti").gameObject;
-            foreach (BossSettings boss in storm.Bosses.Concat(storm.FinalBosses))
+            foreach (BossSettings boss in storm.Bosses.Concat(storm.FinalBosses).Append(Resources.Load<BossSettingsResource>("Campaign/black_knight").BossSettings))
                 boss.Prefabs = new[] { foes[arcade.Knights[0].Name] };
+            BuildArcadePrefabs(arcade);
+            BuildScreenPrefabs(arcade);
         }
+
+        static partial void BuildArcadePrefabs(ArcadeResources arcade);
+        static partial void BuildScreenPrefabs(ArcadeResources arcade);
 
         /// <summary>An avatar: feet, an animated body sprite with the shooting point, a hit collider on layer 16 and the voice.</summary>
         private static T AvatarPrefab<T>(string name, object parent) where T : EntityAvatar

@@ -177,6 +177,7 @@ namespace WandWars.Tests
             var effects = Node<EffectsPool>("EffectsPool", root);
             effects.DestructibleTileHitParticles = Node<ParticleSystem>("TileHit", effects);
             effects.DestructibleTileDebrisParticles = Node<ParticleSystem>("TileDebris", effects);
+            effects.EdgeSplashPrefab = Effect<EdgeSplashEffect>("EdgeSplash");
 
             var spells = Node<SpellDirector>("SpellDirector", root);
             spells.UltimateBackground = Node("UltimateBackground", spells);

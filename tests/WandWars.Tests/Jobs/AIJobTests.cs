@@ -1,0 +1,122 @@
+using System.Collections.Generic;
+using System.Linq;
+using InControl;
+using UnityEngine;
+using Xunit;
+
+namespace WandWars.Tests
+{
+    public class AIJobTests
+    {
+        /// <summary>The arena's wall: an L of tiles, (-1..2, 4..5) and (1..2, 5..6).</summary>
+        private static bool InWall(Vector2 at)
+        {
+            return at.x > -1f && at.x < 2f && at.y > 4f && at.y < 5f || at.x > 1f && at.x < 2f && at.y > 5f && at.y < 6f;
+        }
+
+        /// <summary>Beside the wall's ends, where a way round it passes (the node graph takes a tile's nodes half a
+        /// tile up, from its centre's height).</summary>
+        private static bool RoundTheWall(Vector2 at)
+        {
+            return at.y > 4.5f && at.y < 5f && (at.x < -1f || at.x > 2f);
+        }
+
+        [Fact]
+        public void ABotPathsRoundAWallToAnItemAndAimsAndCastsItsShotsAtItsFoe()
+        {
+            TestScene.Boot();
+            InputDevice pad = TestScene.AttachPad("Pad 1");
+            TestScene.ToLobby();
+            FrameRunner.FrameTime = 1f / 20f;
+            try
+            {
+                var human = new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, pad);
+                var bot = new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, null, null, true) { BotDifficulty = 100 };
+                GameLobby.Players = new List<Player> { human, bot };
+                GameLobby.SelectedStage = "EggArena_A";
+                GameLobby.MatchConfig.MatchType = MatchType.Hexout;
+                GameLobby.MatchConfig.ScoreLimit = 5;
+                GameLobby.Instance.CreateNextState();
+                Assert.True(FrameRunner.RunUntil(() => Game.State is HexOut && PlayerInput.Enabled && bot.PrimaryEntity?.GetComponent<AIPathingAgent>() != null, 600));
+                var controller = (PlayerController)bot.PrimaryEntity;
+                var agent = controller.GetComponent<AIPathingAgent>();
+                Assert.Equal(1f, controller.GetComponent<CharacterAI>().Difficulty);
+
+                // on the level's node graph a goal inside the wall can't be reached; one above it is, by a path round it
+                // (a search has a few milliseconds: on a busy machine it may take a second try, as the bot's own do)
+                Vector3 aboveTheWall = new Vector3(-0.25f, 5.6f);
+                Assert.False(agent.FindPath(new Vector3(0.5f, 4.5f)));
+                Assert.Null(agent.CurrentPath);
+                Assert.True(Enumerable.Range(0, 5).Any(_ => agent.FindPath(aboveTheWall)));
+                Assert.All(agent.CurrentPath, p => Assert.True(Pathfinding.Instance.NodeGraph.GetNode(p).Passable));
+                Assert.Contains(agent.CurrentPath, p => RoundTheWall(p));
+                Assert.True(Vector2.Distance(agent.CurrentPath.Last(), aboveTheWall) < 0.5f);
+
+                // an item put above the wall: the bot goes round the wall for it, and aims and casts its shots at the
+                // player standing still, who is hexed out
+                FrameRunner.FrameTime = 1f / 30f;
+                PowerupItem item = Staple.Scene.InstantiateInScene<PowerupItem>(Game.GlobalResources.Items["fireball"].Prefab, aboveTheWall, Quaternion.identity);
+                var way = new List<Vector2>();
+                for (int i = 0; i < 450 && !(item.IsInInventory && bot.Score.Value > 0); i++)
+                {
+                    FrameRunner.Step();
+                    if (!item.IsInInventory)
+                        way.Add(controller.transform.position);
+                }
+                Assert.True(item.IsInInventory);
+                Assert.Same(controller, item.Powerup.Entity);
+                Assert.DoesNotContain(way, p => InWall(p));
+                Assert.Contains(way, p => RoundTheWall(p));
+                Assert.True(bot.Score.Value > 0);
+                Assert.True(human.Deaths > 0);
+                Assert.Empty(FrameRunner.Errors);
+            }
+            finally
+            {
+                FrameRunner.FrameTime = 1f / 60f;
+            }
+        }
+
+        [Fact]
+        public void AKnightBossGoesForTheBallAndCastsItsSpellSequenceOnTime()
+        {
+            TestScene.Boot();
+            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
+            TestScene.ToLobby();
+            FrameRunner.FrameTime = 1f / 20f;
+            try
+            {
+                GameLobby.Players = new List<Player>
+                {
+                    new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, one),
+                    new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, two)
+                };
+                GameLobby.MatchConfig.MatchType = MatchType.Spellstorm;
+                GameLobby.Instance.CreateNextState();
+                Assert.True(FrameRunner.RunUntil(() => Game.State is Spellstorm s && s.BossFight?.CurrentBoss.Entity != null, 300));
+                var knight = (Knight)((Spellstorm)Game.State).BossFight.CurrentBoss.Entity;
+                var ai = knight.GetComponent<KnightAI>();
+                Assert.True(FrameRunner.RunUntil(() => knight.SpeechBubble.Speech.Button.gameObject.activeSelf, 300));
+                TestScene.Press(one, InputControlType.Action1);
+                Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled, 300));
+
+                // its spell sequence (from the boss's passives) sets the pattern; the knight moves, catches the ball and
+                // casts the first spell of the sequence when the pattern's first wait is over
+                int wait = ai.CastingPattern[0];
+                Spell first = knight.SpellPrefabs[ai.PatternSpellIndeces[0]];
+                float start = Time.time;
+                Vector3 from = knight.transform.position;
+                bool moved = false;
+                Assert.True(FrameRunner.RunUntil(() => (moved |= Vector2.Distance(knight.transform.position, from) > 1f) && knight.CastingUltimate, (wait + 4) * 20));
+                Assert.InRange(Time.time - start, wait, wait + 4f);
+                Assert.Equal(first.name + "(Clone)", knight.CurrentUltimate.name);
+                Assert.True(knight.CatchSpell.CatchCount > 0);
+                Assert.Empty(FrameRunner.Errors);
+            }
+            finally
+            {
+                FrameRunner.FrameTime = 1f / 60f;
+            }
+        }
+    }
+}

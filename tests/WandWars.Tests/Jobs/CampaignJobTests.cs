@@ -1,0 +1,161 @@
+using System;
+using System.Linq;
+using InControl;
+using Staple;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace WandWars.Tests
+{
+    public class CampaignJobTests
+    {
+        [Fact]
+        public void TheWizardsCampaignGoesFromItsCutsceneThroughItsWonLevelToTheVictorySceneAndIsSaved()
+        {
+            TestScene.Boot();
+            TestScene.RegisterCampaignScenes();
+            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
+            TestScene.ToLobby();
+            Assert.Equal(new[] { "wizard" }, ToCampaignSelection(one).CharacterBox.Characters.Select(c => c.ShortName));
+            StartCampaign(one);
+
+            // the tower's cutscene: each line waits for pad one's Accept; pad two's is not the wizard's
+            Assert.True(FrameRunner.RunUntil(() => Game.State is Cutscene && Waiting() != null, 900));
+            Assert.Equal("Cutscene_Tower", ((Cutscene)Game.State).LevelName);
+            Assert.Same(one, CampaignDirector.Player.InputDevice);
+            SpeechBubble line = Waiting();
+            TestScene.Press(two, InputControlType.Action1);
+            FrameRunner.Run(30);
+            Assert.Same(line, Waiting());
+            Talk(one, () => Game.State is Deathmatch);
+
+            // the vampire's arena, fought to the score limit: the ball caught and thrown at the vampire
+            var match = (Deathmatch)Game.State;
+            Assert.Equal("EggArena_A", match.LevelName);
+            Assert.Equal(1, CampaignDirector.LevelIndex);
+            Player wizard = CampaignDirector.Player, vampire = match.Players.Single(p => p.IsBot);
+            for (float end = Time.time + 150f; Time.time < end && match.Winner == null;)
+            {
+                Func<bool> roundOver = () => wizard.PrimaryEntity == null || vampire.PrimaryEntity == null || match.Winner != null;
+                FrameRunner.RunUntil(() => PlayerInput.Enabled && !roundOver() || match.Winner != null || Waiting() != null, 900);
+                if (Waiting() != null)
+                    TestScene.Press(one, InputControlType.Action1);
+                else if (TestScene.CatchBall(wizard, false, true, roundOver))
+                {
+                    TestScene.ThrowAt(wizard, vampire.PrimaryEntity);
+                    FrameRunner.RunUntil(roundOver, 60);
+                }
+            }
+            Assert.Same(wizard, match.Winner);
+            Assert.Equal(3, wizard.Score.Value);
+
+            // the vampire's last words, the score screen's Continue, the victory scene until Accept, then the lobby
+            Talk(one, () => match.MatchState == MatchState.ScoreScreen);
+            WaitForMenu();
+            Assert.Equal("Continue", match.ScoreScreen.MenuDialog.Buttons[0].ButtonText.text);
+            TestScene.Press(one, InputControlType.Action1);
+            VictorySceneHelper victory = null;
+            Assert.True(FrameRunner.RunUntil(() => Game.State is VictoryScene && (victory = Object.FindObjectOfType<VictorySceneHelper>())?.VictoryText.text.Length > 0, 600));
+            Assert.Equal("The wizard's tale is told.", victory.VictoryText.text);
+            Assert.Same(wizard.Character.Portrait, victory.Portrait.sprite);
+            Assert.Same(victory.NormalMedalSprite, victory.MedalImage.sprite);
+            FrameRunner.Run(150);
+            TestScene.Press(one, InputControlType.Action1);
+            Assert.True(FrameRunner.RunUntil(() => Game.State is GameLobby, 600));
+
+            // saved: the campaign completed on normal, its points, its achievement; back at the selection, the vampire's open
+            GameProgress saved = SaveFile<GameProgress>.Load(Application.dataPath + "/save.dat", SaveFileStorageType.Binary);
+            Assert.Equal(new[] { CampaignDifficulty.Normal }, saved.CampaignCompletion["wizard"]);
+            CampaignSession session = saved.CampaignSave["wizard"][CampaignDifficulty.Normal];
+            Assert.Equal(-1, session.LevelIndex);
+            Assert.True(session.Points > 0);
+            Assert.Equal(wizard.Points, session.Points);
+            Assert.True(saved.IsAchievementComplete(AchievementID.THE_WIZARD));
+            var selection = TestScene.WaitForPanel<CampaignCharacterSelection>();
+            Assert.Equal(new[] { "wizard", "vampire" }, selection.CharacterBox.Characters.Select(c => c.ShortName));
+            Assert.Empty(FrameRunner.Errors);
+        }
+
+        [Fact]
+        public void TheVampiresLostLevelOffersRetryWhichStartsItAgain()
+        {
+            TestScene.Boot();
+            TestScene.RegisterCampaignScenes();
+            InputDevice one = TestScene.AttachPad("Pad 1");
+            Game.Progress.CampaignCompletion["wizard"] = new[] { CampaignDifficulty.Normal }; // as a save after the wizard's campaign
+            TestScene.ToLobby();
+            var selection = ToCampaignSelection(one);
+            TestScene.Press(one, InputControlType.DPadRight);
+            Assert.Equal("vampire", selection.CharacterBox.SelectedCharacter.ShortName);
+            StartCampaign(one);
+
+            // the sorcerer's greeting waits for Accept and brings his sentinel; they win the rounds from an idle vampire
+            Assert.True(FrameRunner.RunUntil(() => Game.State is Deathmatch && Waiting() != null, 900));
+            var match = (Deathmatch)Game.State;
+            Assert.Equal("EggArena_B", match.LevelName);
+            Talk(one, () => PlayerInput.Enabled);
+            Assert.NotNull(Object.FindObjectOfType<Psychic>());
+            Assert.True(FrameRunner.RunUntil(() => match.MatchState == MatchState.ScoreScreen, 6000));
+            Assert.Same(match.Players.Single(p => p.IsBot), match.Winner);
+            WaitForMenu();
+            Assert.Equal(new[] { "Retry", "Quit" }, match.ScoreScreen.MenuDialog.Buttons.Select(b => b.ButtonText.text));
+            Assert.Equal(0, Game.Progress.GetCampaignSession("vampire", CampaignDifficulty.Normal).LevelIndex);
+            TestScene.Press(one, InputControlType.Action1);
+
+            // Retry: the same level from 0, and the fight starts without the greeting
+            Assert.True(FrameRunner.RunUntil(() => Game.State is Deathmatch retry && retry != match && PlayerInput.Enabled, 900));
+            var again = (Deathmatch)Game.State;
+            Assert.Equal("EggArena_B", again.LevelName);
+            Assert.Equal(0, CampaignDirector.LevelIndex);
+            Assert.Equal(1, CampaignDirector.CampaignLevel.NumberOfRetries);
+            Assert.All(again.Players, p => Assert.Equal(0, p.Score.Value));
+            Assert.Empty(FrameRunner.Errors);
+        }
+
+        /// <summary>From the main menu, on the pad: the campaign, chapter one, its character selection.</summary>
+        private static CampaignCharacterSelection ToCampaignSelection(InputDevice pad)
+        {
+            var menu = TestScene.WaitForPanel<MainMenuPanel>();
+            while (menu.MainMenuCarousel.CurrentItem.ButtonText.text != "campaign")
+                TestScene.Press(pad, InputControlType.DPadRight);
+            TestScene.Press(pad, InputControlType.Action1);
+            Assert.True(FrameRunner.RunUntil(() => GameLobby.CurrentPanel != menu && EventSystem.current.sendNavigationEvents, 300));
+            TestScene.Press(pad, InputControlType.Action1);
+            return TestScene.WaitForPanel<CampaignCharacterSelection>();
+        }
+
+        /// <summary>The selected character confirmed, the normal difficulty, a new game.</summary>
+        private static void StartCampaign(InputDevice pad)
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                TestScene.Press(pad, InputControlType.Action1);
+                FrameRunner.Run(10);
+            }
+        }
+
+        /// <summary>The speech bubble that waits for the player's Accept (null when none).</summary>
+        private static SpeechBubble Waiting()
+        {
+            return Object.FindObjectsOfType<SpeechBubble>().FirstOrDefault(bubble => bubble.Button.gameObject.activeSelf);
+        }
+
+        /// <summary>Accepts each line as it waits, until the condition.</summary>
+        private static void Talk(InputDevice pad, Func<bool> until)
+        {
+            for (int i = 0; i < 1800 && !until(); i++)
+                if (Waiting() != null)
+                    TestScene.Press(pad, InputControlType.Action1);
+                else
+                    FrameRunner.Run(1);
+            Assert.True(until());
+        }
+
+        private static void WaitForMenu()
+        {
+            Assert.True(FrameRunner.RunUntil(() => EventSystem.current.sendNavigationEvents && EventSystem.current.currentSelectedGameObject != null, 900));
+        }
+    }
+}

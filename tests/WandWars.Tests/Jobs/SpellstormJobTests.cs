@@ -1,0 +1,245 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using InControl;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace WandWars.Tests
+{
+    public class SpellstormJobTests
+    {
+        [Fact]
+        public void TheBossWaitsForPlayerOneFallsToBallHitsTheFightGoesOnThroughThePortalAndLostLivesOfferARetry()
+        {
+            TestScene.Boot();
+            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
+            TestScene.ToLobby();
+            try
+            {
+                GameLobby.Players = new List<Player>
+                {
+                    new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, one),
+                    new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, two)
+                };
+                GameLobby.MatchConfig.MatchType = MatchType.Spellstorm;
+                GameLobby.Instance.CreateNextState();
+                Spellstorm match = NextSpellstorm(null);
+                BossFight fight = match.BossFight;
+                Assert.Contains(match.LevelName, Game.SpellstormResources.Levels);
+                Assert.Equal(new[] { 0, 2 }, new[] { fight.BossIndex, fight.NumberOfBosses });
+                Assert.All(match.Players, p => Assert.Equal(2, p.Lives));
+
+                // the rant waits for player one's Accept: player two's is ignored
+                var knight = (Knight)fight.CurrentBoss.Entity;
+                AwaitRant(knight);
+                TestScene.Press(two, InputControlType.Action1);
+                FrameRunner.Run(10);
+                Assert.True(knight.SpeechBubble.Speech.Button.gameObject.activeSelf);
+                Assert.False(PlayerInput.Enabled);
+                TestScene.Press(one, InputControlType.Action1);
+                Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled && Ball.Balls.Count > 0, 300));
+
+                // hit by the players' balls until its health is gone, the boss drops hearts, items and a mega spell each
+                int gems = 0, megaSpells = 0, items = 0;
+                knight.Died += (entity, killSource) =>
+                {
+                    gems = PowerupItem.Items.Count(i => i.PowerupName == ArcadeDirector.ArcadeResources.RespawnGem.Name);
+                    megaSpells = PowerupItem.Items.Count(i => i.PowerupName == "mega_spell");
+                    items = PowerupItem.Items.Count;
+                };
+                for (int throws = 0; fight.IsCurrentBossAlive && throws < 40; throws++)
+                    ThrowAtBoss(match, knight);
+                Assert.False(fight.IsCurrentBossAlive);
+                BossFight.Boss beaten = fight.CurrentBoss;
+                Assert.Equal(new[] { 2 * 2, 2 }, new[] { beaten.DropHearts, beaten.NumberOfPlayers });
+                Assert.Equal(new[] { beaten.DropHearts, beaten.NumberOfPlayers }, new[] { gems, megaSpells });
+                Assert.True(items >= beaten.DropItems + gems + megaSpells);
+
+                // both step into the portal; a new Spellstorm goes on with the same fight's final boss, their lives kept
+                FrameRunner.FrameTime = 1f / 30f;
+                TrialPortal portal = null;
+                Assert.True(FrameRunner.RunUntil(() => (portal = Object.FindObjectOfType<TrialPortal>()) != null && portal.State == TrialPortal.PortalState.Open, 300));
+                for (int i = 0; i < 300 && portal.State != TrialPortal.PortalState.Closed; i++)
+                {
+                    foreach (Player player in match.Players)
+                        Hold(player.InputDevice, player.PrimaryEntity == null ? Vector2.zero : (Vector2)(portal.transform.position - player.PrimaryEntity.transform.position));
+                    FrameRunner.Step();
+                }
+                int[] lives = match.Players.Select(p => p.Lives).ToArray();
+                Assert.All(match.Players, p => Assert.True(p.EnteredPortal));
+                Spellstorm next = NextSpellstorm(match);
+                Assert.Same(fight, next.BossFight);
+                Assert.True(fight.IsOnLastBoss);
+                Assert.Equal(lives, next.Players.Select(p => p.Lives));
+
+                // the final boss's balls take every life; the loss dialog's Retry starts the storm again from its first boss
+                knight = (Knight)fight.CurrentBoss.Entity;
+                AwaitRant(knight);
+                TestScene.Press(one, InputControlType.Action1);
+                FrameRunner.FrameTime = 1f / 30f;
+                LetTheBossWin(next, knight);
+                Assert.Equal(MatchState.Failure, next.MatchState);
+                Dialog dialog = null;
+                Assert.True(FrameRunner.RunUntil(() => (dialog = Object.FindObjectOfType<Dialog>()) != null && EventSystem.current.currentSelectedGameObject != null, 600));
+                Assert.Equal(new[] { "Retry", "Menu" }, dialog.Buttons.Select(b => b.ButtonText.text));
+                TestScene.Press(one, InputControlType.Action1);
+                Spellstorm retry = NextSpellstorm(next);
+                Assert.NotSame(fight, retry.BossFight);
+                Assert.Equal(0, retry.BossFight.BossIndex);
+                Assert.All(retry.Players, p => Assert.Equal(2, p.Lives));
+                Assert.Empty(FrameRunner.Errors);
+            }
+            finally
+            {
+                FrameRunner.FrameTime = 1f / 60f;
+            }
+        }
+
+        [Fact]
+        public void TheSorcerersCampaignLevelIsAReverseSpellstormWithThePlayerAsTheBlackKnight()
+        {
+            TestScene.Boot();
+            InputDevice pad = TestScene.AttachPad("Pad 1");
+            TestScene.ToLobby();
+            TestScene.RegisterThroneRoom();
+            FrameRunner.FrameTime = 1f / 20f;
+            try
+            {
+                // a saved session of the sorcerer's campaign goes on at its second level, as the campaign's Continue starts it
+                Game.Progress.GetCampaignSession("sorcerer", CampaignDifficulty.Normal).LevelIndex = 1;
+                GameLobby.Instance.SetNextState(CampaignDirector.LoadCampaign("sorcerer", CampaignDifficulty.Normal, pad));
+                Assert.True(FrameRunner.RunUntil(() => Game.State is ReverseSpellstorm && CampaignDirector.Player?.PrimaryEntity != null, 300));
+                var match = (ReverseSpellstorm)Game.State;
+                Assert.Equal("Cutscene_Throne", match.LevelName);
+                Assert.Same(CampaignDirector.Campaign.Levels[1], CampaignDirector.CampaignLevel);
+
+                // the player (the sorcerer, on the pad) is the black knight; the wizard and the black mage are bots with 2 lives
+                Player sorcerer = CampaignDirector.Player;
+                Assert.Equal(new[] { "sorcerer", "wizard", "black mage" }, match.Players.Select(p => p.Character.ShortName));
+                Assert.Equal(new[] { false, true, true }, match.Players.Select(p => p.IsBot));
+                Assert.Same(pad, sorcerer.InputDevice);
+                var knight = Assert.IsType<Knight>(sorcerer.PrimaryEntity);
+                Assert.Equal("knight(Clone)", knight.name);
+                Assert.All(match.Players.Skip(1), p => Assert.Equal(2, p.Lives));
+                Assert.True(match.Players[2].DisableHud);
+
+                // the start dialogue waits for the player's Accept; then each gets an item giver and the fight starts
+                Assert.True(FrameRunner.RunUntil(() => knight.SpeechBubble.Speech.Button.gameObject.activeSelf, 300));
+                FrameRunner.Run(10);
+                Assert.False(PlayerInput.Enabled);
+                TestScene.Press(pad, InputControlType.Action1);
+                Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled, 300));
+                Assert.Equal(new[] { "firestorm", "mega_spell" }, match.Players.Skip(1).Select(p => p.PrimaryEntity.GetComponent<ItemGiver>().ItemPrefab.PowerupName));
+                Assert.True(Object.FindObjectOfType<KnightHUD>().Enabled);
+                Assert.True(FrameRunner.RunUntil(() => Ball.Balls.Count == 1, 60));
+
+                Assert.Equal(MatchState.InProgress, match.MatchState);
+                Assert.Empty(FrameRunner.Errors);
+            }
+            finally
+            {
+                FrameRunner.FrameTime = 1f / 60f;
+            }
+        }
+
+        /// <summary>Runs until a Spellstorm after the given one has spawned its boss.</summary>
+        private static Spellstorm NextSpellstorm(Spellstorm previous)
+        {
+            Assert.True(FrameRunner.RunUntil(() => Game.State is Spellstorm s && s != previous && s.BossFight?.CurrentBoss.Entity != null, 600));
+            return (Spellstorm)Game.State;
+        }
+
+        private static void AwaitRant(Knight knight)
+        {
+            FrameRunner.FrameTime = 1f / 20f;
+            Assert.True(FrameRunner.RunUntil(() => knight.SpeechBubble.Speech.Button.gameObject.activeSelf, 300));
+            FrameRunner.FrameTime = 1f / 60f;
+        }
+
+        /// <summary>A player flies up to the boss (the boss's throws at them meanwhile stopped at his back), catches the ball
+        /// moved to his side, aims it ahead of the boss with the stick and lets go when the boss can't catch it; runs until it
+        /// hits or goes by.</summary>
+        private static void ThrowAtBoss(Spellstorm match, Knight knight)
+        {
+            Player player = null;
+            FrameRunner.FrameTime = 1f / 30f;
+            Assert.True(FrameRunner.RunUntil(() => (player = match.Players.FirstOrDefault(p => p.PrimaryEntity != null)) != null && Ball.Balls.Count > 0, 300));
+            var controller = (PlayerController)player.PrimaryEntity;
+            InputDevice device = player.InputDevice;
+            Ball ball = Ball.Balls[0];
+            Func<Vector2> toKnight = () => knight.transform.position - controller.transform.position;
+            for (int i = 0; i < 100 && controller != null && (toKnight().magnitude > 2.5f || ball.CurrentCatchSpell != null || !controller.CanCast
+                || knight.CatchSpell.State != CatchSpell.CatchSpellState.Ready); i++)
+            {
+                if (ball.CurrentCatchSpell == null && ball.Owner == knight.SpellOwner && ball.Rigidbody2D.velocity.magnitude > 0.5f)
+                {
+                    ball.transform.position = controller.transform.position - (Vector3)(toKnight().normalized * 1.2f);
+                    ball.Rigidbody2D.velocity = Vector2.zero;
+                }
+                Hold(device, toKnight());
+                FrameRunner.Step();
+            }
+            FrameRunner.FrameTime = 1f / 60f;
+            if (controller == null)
+                return;
+            ball.transform.position = controller.transform.position + (Vector3)(toKnight().normalized * 0.8f);
+            ball.Rigidbody2D.velocity = Vector2.zero;
+            device.SetControlValue(InputControlType.Action1, 1f);
+            FrameRunner.RunUntil(() => controller == null || controller.CatchSpell.Holding, 10);
+            Func<Vector2> lead = () => (Vector2)knight.transform.position - (Vector2)ball.transform.position
+                + knight.Rigidbody2D.velocity * Vector2.Distance(knight.transform.position, ball.transform.position) / ball.Speed;
+            for (int i = 0; i < 150 && controller != null && controller.CatchSpell.Holding; i++)
+            {
+                Hold(device, lead());
+                FrameRunner.Step();
+                if (controller != null && Vector2.Angle(controller.CatchSpell.Direction, lead()) < 2f && !knight.ImmuneToDamage
+                    && knight.CatchSpell.State != CatchSpell.CatchSpellState.Casting)
+                    break;
+            }
+            device.SetControlValue(InputControlType.Action1, 0f);
+            FrameRunner.Step();
+            Hold(device, Vector2.zero);
+            int health = knight.Health;
+            FrameRunner.RunUntil(() => knight.Health < health || !match.BossFight.IsCurrentBossAlive
+                || ball.CurrentCatchSpell != null && ball.CurrentCatchSpell != controller?.CatchSpell, 30);
+        }
+
+        /// <summary>The players let the boss be. The ball, once it has lain free for a second, is moved to the boss's side for
+        /// it to catch; once the boss has thrown it, it is moved back along its flight to a step short of a player who can be hit.</summary>
+        private static void LetTheBossWin(Spellstorm match, Knight knight)
+        {
+            int free = 0;
+            for (int i = 0; i < 900 && match.MatchState != MatchState.Failure; i++)
+            {
+                Ball ball = Ball.Balls.FirstOrDefault();
+                GameEntity target = match.Players.Select(p => p.PrimaryEntity).FirstOrDefault(e => e != null && e.gameObject.activeInHierarchy && !e.ImmuneToDamage);
+                if (ball == null || ball.CurrentCatchSpell != null)
+                    free = 0;
+                else if (ball.Owner == knight.SpellOwner && ball.Rigidbody2D.velocity.magnitude > 0.5f)
+                {
+                    if (target != null)
+                        ball.transform.position = target.ColliderCenter - (Vector3)ball.Rigidbody2D.velocity * Time.fixedDeltaTime;
+                }
+                else if (++free > 30)
+                {
+                    ball.transform.position = knight.transform.position + new Vector3(knight.LookDirection.x * 0.8f, 0f);
+                    ball.Rigidbody2D.velocity = Vector2.zero;
+                    free = 0;
+                }
+                FrameRunner.Step();
+            }
+        }
+
+        private static void Hold(InputDevice device, Vector2 stick)
+        {
+            stick = stick.normalized;
+            device.SetControlValue(InputControlType.LeftStickRight, Mathf.Max(0f, stick.x));
+            device.SetControlValue(InputControlType.LeftStickLeft, Mathf.Max(0f, -stick.x));
+            device.SetControlValue(InputControlType.LeftStickUp, Mathf.Max(0f, stick.y));
+            device.SetControlValue(InputControlType.LeftStickDown, Mathf.Max(0f, -stick.y));
+        }
+    }
+}
