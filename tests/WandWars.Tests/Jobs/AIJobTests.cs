@@ -32,12 +32,8 @@ namespace WandWars.Tests
             {
                 var human = new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, pad);
                 var bot = new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, null, null, true) { BotDifficulty = 100 };
-                GameLobby.Players = new List<Player> { human, bot };
-                GameLobby.SelectedStage = "EggArena_A";
-                GameLobby.MatchConfig.MatchType = MatchType.Hexout;
-                GameLobby.MatchConfig.ScoreLimit = 5;
-                GameLobby.Instance.CreateNextState();
-                Assert.True(FrameRunner.RunUntil(() => Game.State is HexOut && PlayerInput.Enabled && bot.PrimaryEntity?.GetComponent<AIPathingAgent>() != null, 600));
+                TestScene.StartMatch<HexOut>(MatchType.Hexout, 5, human, bot);
+                Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled && bot.PrimaryEntity?.GetComponent<AIPathingAgent>() != null, 600));
                 var controller = (PlayerController)bot.PrimaryEntity;
                 var agent = controller.GetComponent<AIPathingAgent>();
                 Assert.Equal(1f, controller.GetComponent<CharacterAI>().Difficulty);
@@ -86,13 +82,7 @@ namespace WandWars.Tests
             FrameRunner.FrameTime = 1f / 20f;
             try
             {
-                GameLobby.Players = new List<Player>
-                {
-                    new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, one),
-                    new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, two)
-                };
-                GameLobby.MatchConfig.MatchType = MatchType.Spellstorm;
-                GameLobby.Instance.CreateNextState();
+                TestScene.StartMatch<Spellstorm>(MatchType.Spellstorm, 4, TestScene.Duel(one, two));
                 Assert.True(FrameRunner.RunUntil(() => Game.State is Spellstorm s && s.BossFight?.CurrentBoss.Entity != null, 300));
                 var knight = (Knight)((Spellstorm)Game.State).BossFight.CurrentBoss.Entity;
                 var ai = knight.GetComponent<KnightAI>();
@@ -107,7 +97,8 @@ namespace WandWars.Tests
                 float start = Time.time;
                 Vector3 from = knight.transform.position;
                 bool moved = false;
-                Assert.True(FrameRunner.RunUntil(() => (moved |= Vector2.Distance(knight.transform.position, from) > 1f) && knight.CastingUltimate, (wait + 4) * 20));
+                // (the frames by the game's clock, which slows down at moments)
+                Assert.True(FrameRunner.RunUntil(() => (moved |= Vector2.Distance(knight.transform.position, from) > 1f) && knight.CastingUltimate, (wait + 4) * 40));
                 Assert.InRange(Time.time - start, wait, wait + 4f);
                 Assert.Equal(first.name + "(Clone)", knight.CurrentUltimate.name);
                 Assert.True(knight.CatchSpell.CatchCount > 0);

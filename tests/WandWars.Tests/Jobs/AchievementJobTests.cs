@@ -18,7 +18,7 @@ namespace WandWars.Tests
             InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
             TestScene.ToLobby();
             string save = Path.Combine(Application.dataPath, "save.dat");
-            Deathmatch match = TestScene.StartDeathmatch(one, two, 1);
+            Deathmatch match = TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 1, TestScene.Duel(one, two));
             Player winner = KillTheOther(match), loser = match.Players.Single(p => p != winner);
             Assert.Equal(MatchState.ScoreScreen, match.MatchState);
 
@@ -35,7 +35,7 @@ namespace WandWars.Tests
             int points = winner.Points + loser.Points;
 
             // a rematch won the same way completes it again: nothing is written
-            WaitForMenu();
+            TestScene.WaitForMenu();
             DateTime written = File.GetLastWriteTimeUtc(save);
             TestScene.Press(one, InputControlType.DPadDown);
             TestScene.Press(one, InputControlType.Action1);
@@ -71,48 +71,11 @@ namespace WandWars.Tests
         /// match's score screen. Returns the thrower. The waits run in coarse frames.</summary>
         private static Player KillTheOther(MatchBase match)
         {
-            try
-            {
-                FrameRunner.FrameTime = 1f / 20f;
-                Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled && Ball.Balls.Count == 1 && Ball.Balls[0].Owner != null, 300));
-                FrameRunner.FrameTime = 1f / 60f;
-                Ball ball = Ball.Balls[0];
-                Player thrower = ball.Owner.Player, target = match.Players.Single(p => p != thrower);
-                var controller = (PlayerController)thrower.PrimaryEntity;
-                InputDevice device = thrower.InputDevice;
-                device.SetControlValue(InputControlType.Action1, 1f);
-                Assert.True(FrameRunner.RunUntil(() => controller.CatchSpell.Holding, 30));
-                Vector2 aim = (target.PrimaryEntity.transform.position - ball.transform.position).normalized;
-                Hold(device, aim);
-                FrameRunner.RunUntil(() => Vector2.Angle(controller.CatchSpell.Direction, aim) < 1.5f, 25);
-                device.SetControlValue(InputControlType.Action1, 0f);
-                Hold(device, Vector2.zero);
-                Assert.True(FrameRunner.RunUntil(() => !target.HasEntities, 90));
-                FrameRunner.FrameTime = 1f / 20f;
-                Assert.True(FrameRunner.RunUntil(() => match.MatchState == MatchState.ScoreScreen, 400));
-                return thrower;
-            }
-            finally
-            {
-                FrameRunner.FrameTime = 1f / 60f;
-            }
-        }
-
-        /// <summary>Runs (in coarse frames) until the score screen's menu takes a choice.</summary>
-        private static void WaitForMenu()
-        {
+            Player thrower = TestScene.WinARound(match);
             FrameRunner.FrameTime = 1f / 20f;
-            bool shown = FrameRunner.RunUntil(() => EventSystem.current.sendNavigationEvents && EventSystem.current.currentSelectedGameObject != null, 300);
+            Assert.True(FrameRunner.RunUntil(() => match.MatchState == MatchState.ScoreScreen, 400));
             FrameRunner.FrameTime = 1f / 60f;
-            Assert.True(shown);
-        }
-
-        private static void Hold(InputDevice device, Vector2 stick)
-        {
-            device.SetControlValue(InputControlType.LeftStickRight, Mathf.Max(0f, stick.x));
-            device.SetControlValue(InputControlType.LeftStickLeft, Mathf.Max(0f, -stick.x));
-            device.SetControlValue(InputControlType.LeftStickUp, Mathf.Max(0f, stick.y));
-            device.SetControlValue(InputControlType.LeftStickDown, Mathf.Max(0f, -stick.y));
+            return thrower;
         }
     }
 }

@@ -29,7 +29,7 @@ namespace WandWars.Tests
             Assert.True(FrameRunner.RunUntil(() => music.clip == audio.MenuTrack && music.isPlaying && music.volume > 0.5f, 400));
 
             // leaving it fades the menu track out; the match plays its level's track
-            Deathmatch match = TestScene.StartDeathmatch(one, two);
+            Deathmatch match = TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 2, TestScene.Duel(one, two));
             Assert.Same(audio.MenuTrack, music.clip);
             Assert.True(FrameRunner.RunUntil(() => music.volume == 0f, 200));
             Assert.Same(audio.MenuTrack, music.clip);

@@ -40,7 +40,7 @@ namespace WandWars.Tests
                     coveredAtStart = diamond.gameObject.activeSelf && diamond.Mask.localScale == Vector3.zero;
                     cameraAtStart = CameraController.Camera.transform.position;
                 };
-                TestScene.StartDeathmatch(one, two);
+                TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 2, TestScene.Duel(one, two));
                 Assert.True(FrameRunner.RunUntil(() => started, 300));
                 Assert.True(coveredAtLoad);
                 Assert.True(coveredAtStart);

@@ -53,7 +53,7 @@ namespace WandWars.Tests
 
             // the vampire's last words, the score screen's Continue, the victory scene until Accept, then the lobby
             Talk(one, () => match.MatchState == MatchState.ScoreScreen);
-            WaitForMenu();
+            TestScene.WaitForMenu();
             Assert.Equal("Continue", match.ScoreScreen.MenuDialog.Buttons[0].ButtonText.text);
             TestScene.Press(one, InputControlType.Action1);
             VictorySceneHelper victory = null;
@@ -99,7 +99,7 @@ namespace WandWars.Tests
             Assert.NotNull(Object.FindObjectOfType<Psychic>());
             Assert.True(FrameRunner.RunUntil(() => match.MatchState == MatchState.ScoreScreen, 6000));
             Assert.Same(match.Players.Single(p => p.IsBot), match.Winner);
-            WaitForMenu();
+            TestScene.WaitForMenu();
             Assert.Equal(new[] { "Retry", "Quit" }, match.ScoreScreen.MenuDialog.Buttons.Select(b => b.ButtonText.text));
             Assert.Equal(0, Game.Progress.GetCampaignSession("vampire", CampaignDifficulty.Normal).LevelIndex);
             TestScene.Press(one, InputControlType.Action1);
@@ -151,11 +151,6 @@ namespace WandWars.Tests
                 else
                     FrameRunner.Run(1);
             Assert.True(until());
-        }
-
-        private static void WaitForMenu()
-        {
-            Assert.True(FrameRunner.RunUntil(() => EventSystem.current.sendNavigationEvents && EventSystem.current.currentSelectedGameObject != null, 900));
         }
     }
 }

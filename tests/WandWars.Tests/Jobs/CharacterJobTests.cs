@@ -19,17 +19,7 @@ namespace WandWars.Tests
             FrameRunner.FrameTime = 1f / 20f;
             try
             {
-                GameLobby.Players = new List<Player>
-                {
-                    new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, pad),
-                    new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, keyboard)
-                };
-                GameLobby.SelectedStage = "EggArena_A";
-                GameLobby.MatchConfig.MatchType = MatchType.Deathmatch;
-                GameLobby.MatchConfig.ScoreLimit = 1;
-                GameLobby.Instance.CreateNextState();
-                Assert.True(FrameRunner.RunUntil(() => Game.State is Deathmatch, 300));
-                var match = (Deathmatch)Game.State;
+                var match = TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 1, TestScene.Duel(pad, keyboard));
                 Player padPlayer = match.Players[0], keysPlayer = match.Players[1];
 
                 // on their spawn points, before "fight", directions and buttons do nothing (the arena's powerup spawner is
@@ -43,7 +33,7 @@ namespace WandWars.Tests
                 Vector3 wizardAt = wizard.transform.position, vampireAt = vampire.transform.position;
                 foreach (Player player in match.Players)
                 {
-                    TestScene.Hold(player, Vector2.up);
+                    TestScene.Hold(player.InputDevice, Vector2.up);
                     TestScene.Button(player, InputControlType.Action3, true);
                 }
                 FrameRunner.Run(20);
@@ -53,7 +43,7 @@ namespace WandWars.Tests
                 Assert.Equal(0, padPlayer.HexesCast + keysPlayer.HexesCast);
                 foreach (Player player in match.Players)
                 {
-                    TestScene.Hold(player, Vector2.zero);
+                    TestScene.Hold(player.InputDevice, Vector2.zero);
                     TestScene.Button(player, InputControlType.Action3, false);
                 }
 
@@ -63,15 +53,15 @@ namespace WandWars.Tests
                 FrameRunner.FrameTime = 1f / 60f;
                 TestScene.Button(padPlayer, InputControlType.Action3, true);
                 Vector2 towards = (wizard.transform.position - vampire.transform.position).normalized;
-                TestScene.Hold(keysPlayer, towards);
+                TestScene.Hold(keysPlayer.InputDevice, towards);
                 FrameRunner.Run(8);
-                TestScene.Hold(keysPlayer, Vector2.zero);
+                TestScene.Hold(keysPlayer.InputDevice, Vector2.zero);
                 FrameRunner.Run(10);
                 Assert.True(Vector2.Dot(vampire.transform.position - vampireAt, towards) > 1f);
-                TestScene.Hold(padPlayer, -towards);
+                TestScene.Hold(padPlayer.InputDevice, -towards);
                 Assert.True(FrameRunner.RunUntil(() => wizard.CurrentArcaneShot.PercentCharge > 0.65f && Vector2.Angle(wizard.CurrentArcaneShot.Direction, -towards) < 3f, 90));
                 TestScene.Button(padPlayer, InputControlType.Action3, false);
-                TestScene.Hold(padPlayer, Vector2.zero);
+                TestScene.Hold(padPlayer.InputDevice, Vector2.zero);
                 Assert.True(FrameRunner.RunUntil(() => vampire.AnyRoutinesRunning("hex"), 60));
                 Assert.Equal(new[] { 1, 1, 1 }, new[] { padPlayer.HexesCast, padPlayer.HexesHit, keysPlayer.Hexed });
 

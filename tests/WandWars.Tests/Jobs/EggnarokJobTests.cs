@@ -20,14 +20,7 @@ namespace WandWars.Tests
             FrameRunner.FrameTime = 1f / 20f;
             try
             {
-                GameLobby.Players = new List<Player>
-                {
-                    new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, one),
-                    new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, two)
-                };
-                GameLobby.MatchConfig.MatchType = MatchType.Eggnarok;
-                GameLobby.Instance.CreateNextState();
-                Assert.True(FrameRunner.RunUntil(() => Game.State is Eggnarok, 300));
+                TestScene.StartMatch<Eggnarok>(MatchType.Eggnarok, 3, TestScene.Duel(one, two));
 
                 // the three in a shuffled turn, each decided in a round by its own rule; the wins carry on to the next
                 var played = new List<MatchBase>();
@@ -106,9 +99,9 @@ namespace WandWars.Tests
             Transform body = player.PrimaryEntity.transform;
             Vector2 toCoop = (coop.transform.position - body.position).normalized;
             Egg.All[0].transform.position = body.position + (Vector3)(toCoop * 0.7f);
-            Hold(player.InputDevice, toCoop);
+            TestScene.Hold(player.InputDevice, toCoop);
             FrameRunner.Run(1);
-            Hold(player.InputDevice, Vector2.zero);
+            TestScene.Hold(player.InputDevice, Vector2.zero);
             TestScene.Press(player.InputDevice, InputControlType.Action1);
             return coop;
         }
@@ -141,21 +134,13 @@ namespace WandWars.Tests
             {
                 GameEntity beast = Beast(player), target = prey();
                 Vector2 toPrey = target != null && beast != null ? target.transform.position - beast.transform.position : Vector2.zero;
-                Hold(device, toPrey.normalized);
+                TestScene.Hold(device, toPrey.normalized);
                 device.SetControlValue(InputControlType.Action1, toPrey != Vector2.zero && toPrey.magnitude < 0.8f && !device.Action1.IsPressed ? 1f : 0f);
                 return done();
             }, 300);
-            Hold(device, Vector2.zero);
+            TestScene.Hold(device, Vector2.zero);
             device.SetControlValue(InputControlType.Action1, 0f);
             return caught;
-        }
-
-        internal static void Hold(InputDevice device, Vector2 stick)
-        {
-            device.SetControlValue(InputControlType.LeftStickRight, Mathf.Max(0f, stick.x));
-            device.SetControlValue(InputControlType.LeftStickLeft, Mathf.Max(0f, -stick.x));
-            device.SetControlValue(InputControlType.LeftStickUp, Mathf.Max(0f, stick.y));
-            device.SetControlValue(InputControlType.LeftStickDown, Mathf.Max(0f, -stick.y));
         }
     }
 }

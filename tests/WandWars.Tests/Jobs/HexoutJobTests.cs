@@ -16,7 +16,7 @@ namespace WandWars.Tests
                 Player wizard = match.Players[0], vampire = match.Players[1];
 
                 // the wizard's charged hex outs the vampire: a point, and the vampire is back in the same round
-                Hex(wizard, vampire);
+                Assert.True(TestScene.Hex(wizard, vampire));
                 Assert.Equal(1, wizard.Score.Value);
                 Assert.True(FrameRunner.RunUntil(() => vampire.HasEntities && vampire.PrimaryEntity.gameObject.activeInHierarchy, 120));
                 Assert.Equal(1, match.RoundNumber);
@@ -32,7 +32,7 @@ namespace WandWars.Tests
                 Assert.Equal(MatchState.InProgress, match.MatchState);
 
                 // the second hex reaches the limit: the round, the only one, ends and the wizard has the match
-                Hex(wizard, vampire);
+                Assert.True(TestScene.Hex(wizard, vampire));
                 Assert.Equal(2, wizard.Score.Value);
                 Assert.True(FrameRunner.RunUntil(() => match.MatchState == MatchState.ScoreScreen, 400));
                 Assert.Same(wizard, match.Winner);
@@ -54,11 +54,11 @@ namespace WandWars.Tests
                 List<Team> teams = Game.GlobalResources.Teams;
 
                 // players One and Three are the red team: a hex each makes the team's two
-                Hex(match.Players[0], match.Players[1]);
+                Assert.True(TestScene.Hex(match.Players[0], match.Players[1]));
                 Assert.Equal(1, teams[0].Score.Value);
                 Assert.Equal(0, teams[1].Score.Value);
                 Assert.Equal(MatchState.InProgress, match.MatchState);
-                Hex(match.Players[2], match.Players[3]);
+                Assert.True(TestScene.Hex(match.Players[2], match.Players[3]));
                 Assert.Equal(2, teams[0].Score.Value);
                 Assert.True(FrameRunner.RunUntil(() => match.MatchState == MatchState.ScoreScreen, 400));
                 Assert.Same(teams[0], match.Winner);
@@ -85,47 +85,9 @@ namespace WandWars.Tests
             }
             TestScene.ToLobby();
             FrameRunner.FrameTime = 1f / 20f;
-            GameLobby.Players = players;
-            GameLobby.SelectedStage = "EggArena_A";
-            GameLobby.MatchConfig.MatchType = type;
-            GameLobby.MatchConfig.ScoreLimit = 2;
-            GameLobby.Instance.CreateNextState();
-            Assert.True(FrameRunner.RunUntil(() => Game.State is T, 300));
-            var match = (T)Game.State;
+            var match = TestScene.StartMatch<T>(type, 2, players.ToArray());
             Assert.True(FrameRunner.RunUntil(() => match.RoundNumber == 1 && PlayerInput.Enabled, 600));
             return match;
-        }
-
-        /// <summary>When both can play, the shooter holds the hex button with the stick on the target until the charged
-        /// hex flies and outs the target.</summary>
-        private static void Hex(Player shooter, Player target)
-        {
-            FrameRunner.FrameTime = 1f / 20f;
-            Assert.True(FrameRunner.RunUntil(() => target.HasEntities && target.PrimaryEntity.gameObject.activeInHierarchy
-                && !target.PrimaryEntity.ImmuneToDamage && ((PlayerController)shooter.PrimaryEntity).CanCast, 100));
-            FrameRunner.FrameTime = 1f / 60f;
-            InputDevice device = shooter.InputDevice;
-            Transform from = shooter.PrimaryEntity.transform, victim = target.PrimaryEntity.transform;
-            device.SetControlValue(InputControlType.Action3, 1f);
-            bool outed = FrameRunner.RunUntil(() =>
-            {
-                if (victim != null)
-                    Aim(device, victim.position - from.position);
-                return victim == null;
-            }, 150);
-            device.SetControlValue(InputControlType.Action3, 0f);
-            Aim(device, Vector2.zero);
-            FrameRunner.Run(1);
-            Assert.True(outed);
-        }
-
-        private static void Aim(InputDevice device, Vector2 stick)
-        {
-            stick = stick.normalized;
-            device.SetControlValue(InputControlType.LeftStickRight, Mathf.Max(0f, stick.x));
-            device.SetControlValue(InputControlType.LeftStickLeft, Mathf.Max(0f, -stick.x));
-            device.SetControlValue(InputControlType.LeftStickUp, Mathf.Max(0f, stick.y));
-            device.SetControlValue(InputControlType.LeftStickDown, Mathf.Max(0f, -stick.y));
         }
     }
 }

@@ -17,16 +17,7 @@ namespace WandWars.Tests
             FrameRunner.FrameTime = 1f / 20f;
             try
             {
-                GameLobby.Players = new List<Player>
-                {
-                    new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, one),
-                    new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, two)
-                };
-                GameLobby.SelectedStage = "EggArena_A";
-                GameLobby.MatchConfig.MatchType = MatchType.Hexout;
-                GameLobby.Instance.CreateNextState();
-                Assert.True(FrameRunner.RunUntil(() => Game.State is HexOut, 300));
-                var match = (HexOut)Game.State;
+                var match = TestScene.StartMatch<HexOut>(MatchType.Hexout, 4, TestScene.Duel(one, two));
                 Player wizard = match.Players[0], vampire = match.Players[1];
 
                 // the level as its inspector sets it: treasure tiles of 2 hits, a chest with every second one broken

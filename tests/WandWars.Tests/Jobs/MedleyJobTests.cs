@@ -18,15 +18,7 @@ namespace WandWars.Tests
             FrameRunner.FrameTime = 1f / 20f;
             try
             {
-                GameLobby.Players = new List<Player>
-                {
-                    new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, one),
-                    new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, two)
-                };
-                GameLobby.MatchConfig.MatchType = MatchType.Medley;
-                GameLobby.MatchConfig.ScoreLimit = 2;
-                GameLobby.Instance.CreateNextState();
-                Assert.True(FrameRunner.RunUntil(() => Game.State is Medley, 300));
+                TestScene.StartMatch<Medley>(MatchType.Medley, 2, TestScene.Duel(one, two));
 
                 // the sub-matches' own limits (the egg matches are decided in a round); with two players no team match comes
                 var limits = new Dictionary<MatchType, int> { { MatchType.Deathmatch, 3 }, { MatchType.Merlinball, 5 }, { MatchType.Hexout, 10 } };
@@ -96,7 +88,7 @@ namespace WandWars.Tests
                 EggnarokJobTests.EatAChicken(player);
             else if (match is HexOut)
                 for (int shot = 0; shot < 20 && player.Score.Value < match.Config.ScoreLimit; shot++)
-                    Hex(player, other);
+                    TestScene.Hex(player, other);
             else
                 for (int throws = 0; throws < 12 && match.Winner == null; throws++)
                 {
@@ -135,32 +127,11 @@ namespace WandWars.Tests
             if (FrameRunner.RunUntil(() => controller.CatchSpell.Holding, 30))
             {
                 Vector2 aim = (at - controller.CatchSpell.HeldBalls[0].Ball.transform.position).normalized;
-                EggnarokJobTests.Hold(device, aim);
+                TestScene.Hold(device, aim);
                 FrameRunner.RunUntil(() => Vector2.Angle(controller.CatchSpell.Direction, aim) < 1.5f, 25);
             }
             device.SetControlValue(InputControlType.Action1, 0f);
-            EggnarokJobTests.Hold(device, Vector2.zero);
-            FrameRunner.Run(1);
-        }
-
-        /// <summary>When both can play, the shooter holds the hex button with the stick on the target until the charged
-        /// hex flies and outs it (or is spent).</summary>
-        private static void Hex(Player shooter, Player target)
-        {
-            Assert.True(FrameRunner.RunUntil(() => target.HasEntities && target.PrimaryEntity.gameObject.activeInHierarchy
-                && !target.PrimaryEntity.ImmuneToDamage && ((PlayerController)shooter.PrimaryEntity).CanCast, 100));
-            InputDevice device = shooter.InputDevice;
-            int score = shooter.Score.Value;
-            Transform from = shooter.PrimaryEntity.transform, victim = target.PrimaryEntity.transform;
-            device.SetControlValue(InputControlType.Action3, 1f);
-            FrameRunner.RunUntil(() =>
-            {
-                if (victim != null)
-                    EggnarokJobTests.Hold(device, (victim.position - from.position).normalized);
-                return shooter.Score.Value > score;
-            }, 80);
-            device.SetControlValue(InputControlType.Action3, 0f);
-            EggnarokJobTests.Hold(device, Vector2.zero);
+            TestScene.Hold(device, Vector2.zero);
             FrameRunner.Run(1);
         }
     }

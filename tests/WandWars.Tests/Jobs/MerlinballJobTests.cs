@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using InControl;
@@ -18,17 +19,11 @@ namespace WandWars.Tests
             FrameRunner.FrameTime = 1f / 20f;
             try
             {
-                GameLobby.Players = new List<Player>
+                var match = TestScene.StartMatch<MerlinBall>(MatchType.Merlinball, 2, new[]
                 {
                     new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, one, teams[0]),
                     new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, two, teams[1])
-                };
-                GameLobby.SelectedStage = "EggArena_A";
-                GameLobby.MatchConfig.MatchType = MatchType.Merlinball;
-                GameLobby.MatchConfig.ScoreLimit = 2;
-                GameLobby.Instance.CreateNextState();
-                Assert.True(FrameRunner.RunUntil(() => Game.State is MerlinBall, 300));
-                var match = (MerlinBall)Game.State;
+                });
                 Assert.Equal("MerlinBall", match.LevelName);
                 Player wizard = match.Players[0];
                 Assert.True(FrameRunner.RunUntil(() => match.RoundNumber == 1 && PlayerInput.Enabled && Ball.Balls.Count == 1, 600));
@@ -96,30 +91,19 @@ namespace WandWars.Tests
                 at.y = other.PrimaryEntity.transform.position.y > 0f ? -1f : 1f;
             Vector3 side = ball.position + new Vector3(0f, body.position.y > ball.position.y ? 1.8f : -1.8f);
             Vector3 behind = ball.position + (ball.position - at).normalized * 1.6f;
-            Assert.True(FrameRunner.RunUntil(() => Hold(device, side - body.position) < 0.4f, 240));
-            Assert.True(FrameRunner.RunUntil(() => Hold(device, behind - body.position) < 0.4f, 240));
-            Assert.True(FrameRunner.RunUntil(() => Hold(device, ball.position - body.position) < 1.4f
+            Func<Vector2, float> towards = to => { TestScene.Stick(device, to); return to.magnitude; };
+            Assert.True(FrameRunner.RunUntil(() => towards(side - body.position) < 0.4f, 240));
+            Assert.True(FrameRunner.RunUntil(() => towards(behind - body.position) < 0.4f, 240));
+            Assert.True(FrameRunner.RunUntil(() => towards(ball.position - body.position) < 1.4f
                 && Vector2.Angle(controller.LastMoveDirection, ball.position - body.position) < 20f, 60));
             device.SetControlValue(InputControlType.Action1, 1f);
-            Hold(device, Vector2.zero);
+            TestScene.Stick(device, Vector2.zero);
             Assert.True(FrameRunner.RunUntil(() => controller.CatchSpell.Holding, 30));
             Vector2 aim = (at - ball.position).normalized;
-            Hold(device, aim);
+            TestScene.Stick(device, aim);
             FrameRunner.RunUntil(() => Vector2.Angle(controller.CatchSpell.Direction, aim) < 1.5f, 25);
             device.SetControlValue(InputControlType.Action1, 0f);
-            Hold(device, Vector2.zero);
-        }
-
-        /// <summary>Holds the stick in the direction; the distance that it was given.</summary>
-        private static float Hold(InputDevice device, Vector2 stick)
-        {
-            float distance = stick.magnitude;
-            stick = stick.normalized;
-            device.SetControlValue(InputControlType.LeftStickRight, Mathf.Max(0f, stick.x));
-            device.SetControlValue(InputControlType.LeftStickLeft, Mathf.Max(0f, -stick.x));
-            device.SetControlValue(InputControlType.LeftStickUp, Mathf.Max(0f, stick.y));
-            device.SetControlValue(InputControlType.LeftStickDown, Mathf.Max(0f, -stick.y));
-            return distance;
+            TestScene.Stick(device, Vector2.zero);
         }
     }
 }

@@ -20,17 +20,7 @@ namespace WandWars.Tests
             {
                 // a progress in which, of the spawn list, only the shield is unlocked
                 Game.Progress.UnlockedContent.RemoveAll(id => id != "shield" && Game.GlobalResources.SpawnList.Any(item => item.Name == id));
-                GameLobby.Players = new List<Player>
-                {
-                    new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, one),
-                    new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, two)
-                };
-                GameLobby.SelectedStage = "EggArena_A";
-                GameLobby.MatchConfig.MatchType = MatchType.Deathmatch;
-                GameLobby.MatchConfig.ScoreLimit = 1;
-                GameLobby.Instance.CreateNextState();
-                Assert.True(FrameRunner.RunUntil(() => Game.State is Deathmatch, 300));
-                var match = (Deathmatch)Game.State;
+                var match = TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 1, TestScene.Duel(one, two));
 
                 // the arena's spawner puts out items, one to a point at most, and only unlocked ones
                 Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled && Ball.Balls.Count == 1 && Ball.Balls[0].Owner != null, 600));

@@ -28,9 +28,9 @@ namespace WandWars.Tests
             TestScene.WaitForPanel<MainMenuPanel>();
 
             // a match won: its points fill the bar past the pumpkin, which pops up until a player goes on
-            Deathmatch match = TestScene.StartDeathmatch(one, two, 1);
+            Deathmatch match = TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 1, TestScene.Duel(one, two));
             ScoreScreenProgress progress = match.ScoreScreen.Progress;
-            WinARound(match);
+            TestScene.WinARound(match);
             Assert.True(RunInLongerFrames(() => progress.UnlockPopup.activeSelf, 200)); // the round's end, the score screen
             Assert.Equal("New character unlocked!", progress.UnlockMessage.text);
             Assert.Equal("The Pumpkin", progress.UnlockName.text);
@@ -93,24 +93,6 @@ namespace WandWars.Tests
             Assert.Empty(FrameRunner.Errors);
         }
 
-        /// <summary>The wizard whose ball it is catches it, aims at the other with the stick and lets go.</summary>
-        private static void WinARound(MatchBase match)
-        {
-            Assert.True(RunInLongerFrames(() => PlayerInput.Enabled && Ball.Balls.Count == 1 && Ball.Balls[0].Owner != null, 300));
-            Ball ball = Ball.Balls[0];
-            Player thrower = ball.Owner.Player, target = match.Players.Single(p => p != thrower);
-            var controller = (PlayerController)thrower.PrimaryEntity;
-            InputDevice device = thrower.InputDevice;
-            device.SetControlValue(InputControlType.Action1, 1f);
-            Assert.True(FrameRunner.RunUntil(() => controller.CatchSpell.Holding, 30));
-            Vector2 aim = (target.PrimaryEntity.transform.position - ball.transform.position).normalized;
-            Stick(device, aim);
-            FrameRunner.RunUntil(() => Vector2.Angle(controller.CatchSpell.Direction, aim) < 1.5f, 25);
-            device.SetControlValue(InputControlType.Action1, 0f);
-            Stick(device, Vector2.zero);
-            Assert.True(FrameRunner.RunUntil(() => !target.HasEntities, 90));
-        }
-
         /// <summary>Runs frames of a tenth of a second (fewer frames for the same time) until the condition holds.</summary>
         private static bool RunInLongerFrames(Func<bool> condition, int maxFrames)
         {
@@ -123,14 +105,6 @@ namespace WandWars.Tests
             {
                 FrameRunner.FrameTime = 1f / 60f;
             }
-        }
-
-        private static void Stick(InputDevice device, Vector2 stick)
-        {
-            device.SetControlValue(InputControlType.LeftStickRight, Mathf.Max(0f, stick.x));
-            device.SetControlValue(InputControlType.LeftStickLeft, Mathf.Max(0f, -stick.x));
-            device.SetControlValue(InputControlType.LeftStickUp, Mathf.Max(0f, stick.y));
-            device.SetControlValue(InputControlType.LeftStickDown, Mathf.Max(0f, -stick.y));
         }
     }
 }

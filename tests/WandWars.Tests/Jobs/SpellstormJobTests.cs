@@ -19,13 +19,7 @@ namespace WandWars.Tests
             TestScene.ToLobby();
             try
             {
-                GameLobby.Players = new List<Player>
-                {
-                    new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, one),
-                    new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, two)
-                };
-                GameLobby.MatchConfig.MatchType = MatchType.Spellstorm;
-                GameLobby.Instance.CreateNextState();
+                TestScene.StartMatch<Spellstorm>(MatchType.Spellstorm, 4, TestScene.Duel(one, two));
                 Spellstorm match = NextSpellstorm(null);
                 BossFight fight = match.BossFight;
                 Assert.Contains(match.LevelName, Game.SpellstormResources.Levels);
@@ -65,7 +59,7 @@ namespace WandWars.Tests
                 for (int i = 0; i < 300 && portal.State != TrialPortal.PortalState.Closed; i++)
                 {
                     foreach (Player player in match.Players)
-                        Hold(player.InputDevice, player.PrimaryEntity == null ? Vector2.zero : (Vector2)(portal.transform.position - player.PrimaryEntity.transform.position));
+                        TestScene.Stick(player.InputDevice, player.PrimaryEntity == null ? Vector2.zero : (Vector2)(portal.transform.position - player.PrimaryEntity.transform.position));
                     FrameRunner.Step();
                 }
                 int[] lives = match.Players.Select(p => p.Lives).ToArray();
@@ -179,7 +173,7 @@ namespace WandWars.Tests
                     ball.transform.position = controller.transform.position - (Vector3)(toKnight().normalized * 1.2f);
                     ball.Rigidbody2D.velocity = Vector2.zero;
                 }
-                Hold(device, toKnight());
+                TestScene.Stick(device, toKnight());
                 FrameRunner.Step();
             }
             FrameRunner.FrameTime = 1f / 60f;
@@ -193,7 +187,7 @@ namespace WandWars.Tests
                 + knight.Rigidbody2D.velocity * Vector2.Distance(knight.transform.position, ball.transform.position) / ball.Speed;
             for (int i = 0; i < 150 && controller != null && controller.CatchSpell.Holding; i++)
             {
-                Hold(device, lead());
+                TestScene.Stick(device, lead());
                 FrameRunner.Step();
                 if (controller != null && Vector2.Angle(controller.CatchSpell.Direction, lead()) < 2f && !knight.ImmuneToDamage
                     && knight.CatchSpell.State != CatchSpell.CatchSpellState.Casting)
@@ -201,7 +195,7 @@ namespace WandWars.Tests
             }
             device.SetControlValue(InputControlType.Action1, 0f);
             FrameRunner.Step();
-            Hold(device, Vector2.zero);
+            TestScene.Stick(device, Vector2.zero);
             int health = knight.Health;
             FrameRunner.RunUntil(() => knight.Health < health || !match.BossFight.IsCurrentBossAlive
                 || ball.CurrentCatchSpell != null && ball.CurrentCatchSpell != controller?.CatchSpell, 30);
@@ -231,15 +225,6 @@ namespace WandWars.Tests
                 }
                 FrameRunner.Step();
             }
-        }
-
-        private static void Hold(InputDevice device, Vector2 stick)
-        {
-            stick = stick.normalized;
-            device.SetControlValue(InputControlType.LeftStickRight, Mathf.Max(0f, stick.x));
-            device.SetControlValue(InputControlType.LeftStickLeft, Mathf.Max(0f, -stick.x));
-            device.SetControlValue(InputControlType.LeftStickUp, Mathf.Max(0f, stick.y));
-            device.SetControlValue(InputControlType.LeftStickDown, Mathf.Max(0f, -stick.y));
         }
     }
 }

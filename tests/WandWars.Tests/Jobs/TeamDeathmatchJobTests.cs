@@ -20,14 +20,8 @@ namespace WandWars.Tests
             try
             {
                 // players one and three in the red team, two and four in the blue, as the team panel sets them
-                GameLobby.Players = Enumerable.Range(0, 4)
-                    .Select(i => new Player(Game.GlobalResources.FindCharacter(characters[i]), (PlayerNumber)i, pads[i], teams[i % 2])).ToList();
-                GameLobby.SelectedStage = "EggArena_A";
-                GameLobby.MatchConfig.MatchType = MatchType.TeamDeathmatch;
-                GameLobby.MatchConfig.ScoreLimit = 1;
-                GameLobby.Instance.CreateNextState();
-                Assert.True(FrameRunner.RunUntil(() => Game.State is TeamDeathmatch, 300));
-                var match = (TeamDeathmatch)Game.State;
+                var match = TestScene.StartMatch<TeamDeathmatch>(MatchType.TeamDeathmatch, 1, Enumerable.Range(0, 4)
+                    .Select(i => new Player(Game.GlobalResources.FindCharacter(characters[i]), (PlayerNumber)i, pads[i], teams[i % 2])).ToArray());
                 Assert.Equal(new[] { 2, 2 }, teams.Select(t => t.Players.Count));
 
                 // the player with the ball throws it at one of the other team, who falls
@@ -47,7 +41,7 @@ namespace WandWars.Tests
                 Assert.Equal(1, other.AlivePlayers);
                 Assert.Equal(MatchState.InProgress, match.MatchState);
                 Assert.True(FrameRunner.RunUntil(() => !second.HasEntities || StepIntoPath(second, ball), 600));
-                TestScene.Hold(second, Vector2.zero);
+                TestScene.Hold(second.InputDevice, Vector2.zero);
                 Assert.Equal(new[] { first, second }, thrower.Kills.Select(k => k.Victim));
 
                 // the round is the thrower's team's, whose score reaches the limit of one: it wins, named on the score screen
@@ -69,7 +63,7 @@ namespace WandWars.Tests
         {
             Vector2 from = ball.transform.position, velocity = ball.Rigidbody2D.velocity, at = player.PrimaryEntity.transform.position;
             float coming = Vector2.Dot(at - from, velocity) / velocity.sqrMagnitude;
-            TestScene.Hold(player, coming > 0f ? (from + velocity * coming - at).normalized : Vector2.zero);
+            TestScene.Hold(player.InputDevice, coming > 0f ? (from + velocity * coming - at).normalized : Vector2.zero);
             return false;
         }
     }

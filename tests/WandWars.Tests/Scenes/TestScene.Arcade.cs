@@ -98,10 +98,10 @@ namespace WandWars.Tests
             FrameRunner.RunUntil(() =>
             {
                 Vector2 at = controller.transform.position, spot = (Vector2)foe.transform.position + (at - (Vector2)foe.transform.position).normalized * 3f;
-                Aim(pad, (spot - at) * 2f - controller.Rigidbody2D.velocity * 0.5f);
+                Hold(pad, (spot - at) * 2f - controller.Rigidbody2D.velocity * 0.5f);
                 return (spot - at).magnitude < 0.3f && controller.Rigidbody2D.velocity.magnitude < 0.5f;
             }, 300);
-            Aim(pad, Vector2.zero);
+            Hold(pad, Vector2.zero);
         }
 
         private static bool Hex(PlayerController controller, GameEntity foe)
@@ -114,11 +114,11 @@ namespace WandWars.Tests
             {
                 ArcaneShot shot = controller.CurrentArcaneShot;
                 bool charging = shot != null && shot != previous;
-                Aim(pad, charging ? foe.transform.position - shot.transform.position : Vector3.zero);
+                Hold(pad, charging ? foe.transform.position - shot.transform.position : Vector3.zero);
                 return charging && shot.State != ArcaneShot.ArcaneShotState.Charging;
             }, 150);
             pad.SetControlValue(InputControlType.Action3, 0f);
-            Aim(pad, Vector2.zero);
+            Hold(pad, Vector2.zero);
             return FrameRunner.RunUntil(() => foe.Avatar != foe.OriginalAvatar, 60);
         }
 
@@ -132,10 +132,10 @@ namespace WandWars.Tests
             pad.SetControlValue(InputControlType.Action1, 1f);
             bool caught = FrameRunner.RunUntil(() => controller.CatchSpell.Holding, 30);
             Vector2 aim = (foe.transform.position - ball.transform.position).normalized;
-            Aim(pad, aim);
+            Hold(pad, aim);
             FrameRunner.RunUntil(() => Vector2.Angle(controller.CatchSpell.Direction, aim) < 1.5f, 25);
             pad.SetControlValue(InputControlType.Action1, 0f);
-            Aim(pad, Vector2.zero);
+            Hold(pad, Vector2.zero);
             return caught && FrameRunner.RunUntil(() => foe == null || foe.Health <= 0 || !foe.gameObject.activeInHierarchy, 60);
         }
 
@@ -146,10 +146,10 @@ namespace WandWars.Tests
             bool gone = RunTrialUntil(() =>
             {
                 Vector2 away = player.HasEntities ? to - (Vector2)player.PrimaryEntity.Feet.position : Vector2.zero;
-                Aim(player.InputDevice, away.magnitude > 0.1f ? away : Vector2.zero);
+                Hold(player.InputDevice, away.magnitude > 0.1f ? away : Vector2.zero);
                 return !player.HasEntities;
             }, maxFrames);
-            Aim(player.InputDevice, Vector2.zero);
+            Hold(player.InputDevice, Vector2.zero);
             return gone;
         }
 
@@ -172,28 +172,6 @@ namespace WandWars.Tests
                     FrameRunner.Step();
             }
             return condition();
-        }
-
-        /// <summary>Holds the left stick so far in the direction (at most fully; zero lets it go); on the keyboard, the arrow
-        /// keys nearest to the direction.</summary>
-        public static void Aim(InputDevice device, Vector2 stick)
-        {
-            stick = stick.magnitude > 1f ? stick.normalized : stick;
-            if (device is KeyboardDevice)
-            {
-                stick = stick.normalized;
-                KeyboardSettings keys = Game.KeyboardSettings;
-                foreach (var (key, held) in new[] { (keys.Right, stick.x > 0.38f), (keys.Left, stick.x < -0.38f), (keys.Up, stick.y > 0.38f), (keys.Down, stick.y < -0.38f) })
-                    if (held)
-                        Input.PressKey(key);
-                    else
-                        Input.ReleaseKey(key);
-                return;
-            }
-            device.SetControlValue(InputControlType.LeftStickRight, Mathf.Max(0f, stick.x));
-            device.SetControlValue(InputControlType.LeftStickLeft, Mathf.Max(0f, -stick.x));
-            device.SetControlValue(InputControlType.LeftStickUp, Mathf.Max(0f, stick.y));
-            device.SetControlValue(InputControlType.LeftStickDown, Mathf.Max(0f, -stick.y));
         }
     }
 }

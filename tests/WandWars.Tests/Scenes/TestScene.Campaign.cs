@@ -117,15 +117,5 @@ namespace WandWars.Tests
             Vector2 to = point - (Vector2)ball.transform.position, velocity = ball.Rigidbody2D.velocity.normalized;
             return Vector2.Dot(velocity, to) > 0f && Mathf.Abs(velocity.x * to.y - velocity.y * to.x) < distance;
         }
-
-        /// <summary>Holds the device's left stick in the direction (zero: lets it go).</summary>
-        public static void Stick(InputDevice device, Vector2 direction)
-        {
-            direction = direction.normalized;
-            device.SetControlValue(InputControlType.LeftStickRight, Mathf.Max(0f, direction.x));
-            device.SetControlValue(InputControlType.LeftStickLeft, Mathf.Max(0f, -direction.x));
-            device.SetControlValue(InputControlType.LeftStickUp, Mathf.Max(0f, direction.y));
-            device.SetControlValue(InputControlType.LeftStickDown, Mathf.Max(0f, -direction.y));
-        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using InControl;
 using UnityEngine;
+using Xunit;
 
 namespace WandWars.Tests
 {
@@ -9,11 +10,12 @@ namespace WandWars.Tests
     // steering to a place, a throw), and the item prefabs that the spawn lists do not hold.
     public static partial class TestScene
     {
-        /// <summary>Holds the player's direction: a pad's left stick at it, the keyboard's arrow keys of its eighth (none
-        /// for a part under sin 22.5° of a whole push).</summary>
-        public static void Hold(Player player, Vector2 direction)
+        /// <summary>Holds the device's direction (a longer one at length 1; zero lets go): a pad's left stick at it, the
+        /// keyboard's arrow keys of its eighth (none for a part under sin 22.5° of a whole push).</summary>
+        public static void Hold(InputDevice device, Vector2 direction)
         {
-            if (player.InputDevice is KeyboardDevice)
+            direction = direction.magnitude > 1f ? direction.normalized : direction;
+            if (device is KeyboardDevice)
             {
                 KeyboardSettings keys = Game.KeyboardSettings;
                 Key(keys.Right, direction.x > 0.38f);
@@ -22,10 +24,16 @@ namespace WandWars.Tests
                 Key(keys.Down, direction.y < -0.38f);
                 return;
             }
-            player.InputDevice.SetControlValue(InputControlType.LeftStickRight, Mathf.Max(0f, direction.x));
-            player.InputDevice.SetControlValue(InputControlType.LeftStickLeft, Mathf.Max(0f, -direction.x));
-            player.InputDevice.SetControlValue(InputControlType.LeftStickUp, Mathf.Max(0f, direction.y));
-            player.InputDevice.SetControlValue(InputControlType.LeftStickDown, Mathf.Max(0f, -direction.y));
+            device.SetControlValue(InputControlType.LeftStickRight, Mathf.Max(0f, direction.x));
+            device.SetControlValue(InputControlType.LeftStickLeft, Mathf.Max(0f, -direction.x));
+            device.SetControlValue(InputControlType.LeftStickUp, Mathf.Max(0f, direction.y));
+            device.SetControlValue(InputControlType.LeftStickDown, Mathf.Max(0f, -direction.y));
+        }
+
+        /// <summary>Holds the device's direction pushed all the way (zero lets go).</summary>
+        public static void Stick(InputDevice device, Vector2 direction)
+        {
+            Hold(device, direction.normalized);
         }
 
         /// <summary>Holds a button down or lets it go: a pad's, or the key that the keyboard settings give the action.</summary>
@@ -69,13 +77,13 @@ namespace WandWars.Tests
                     GameEntity entity = player.PrimaryEntity;
                     Vector2 to = point - (Vector2)entity.transform.position;
                     Vector2 push = (to.normalized * Mathf.Min(8f, to.magnitude * 4f) - entity.Velocity) * (player.InputDevice is KeyboardDevice ? 0.19f : 0.15f);
-                    Hold(player, there(player) ? Vector2.zero : push.magnitude > 1f ? push.normalized : push);
+                    Hold(player.InputDevice, there(player) ? Vector2.zero : push);
                 }
                 still = moves.All(m => there(m.player)) ? still + 1 : 0;
                 return still > 3;
             }, maxFrames);
             foreach (var move in moves)
-                Hold(move.player, Vector2.zero);
+                Hold(move.player.InputDevice, Vector2.zero);
             return arrived;
         }
 
@@ -85,7 +93,7 @@ namespace WandWars.Tests
         {
             var controller = (PlayerController)player.PrimaryEntity;
             Ball ball = Ball.Balls.OrderBy(b => Vector2.Distance(b.transform.position, controller.transform.position)).First();
-            Hold(player, (ball.transform.position - controller.transform.position).normalized);
+            Hold(player.InputDevice, (ball.transform.position - controller.transform.position).normalized);
             Button(player, InputControlType.Action1, true);
             bool caught = FrameRunner.RunUntil(() => controller.CatchSpell.Holding, 30);
             FrameRunner.RunUntil(() =>
@@ -93,12 +101,59 @@ namespace WandWars.Tests
                 Vector2 aim = (target.PrimaryEntity.transform.position - ball.transform.position).normalized;
                 if (player.InputDevice is KeyboardDevice)
                     aim = Eighth(aim);
-                Hold(player, aim);
+                Hold(player.InputDevice, aim);
                 return Vector2.Angle(controller.CatchSpell.Direction, aim) < 1.5f;
             }, 25);
             Button(player, InputControlType.Action1, false);
-            Hold(player, Vector2.zero);
+            Hold(player.InputDevice, Vector2.zero);
             return caught;
+        }
+
+        /// <summary>Once the round is on (waited for in coarse frames), the player whose ball it is throws it at the other,
+        /// who dies, and the round ends; the thrower, or null when the match ended first.</summary>
+        public static Player WinARound(MatchBase match)
+        {
+            FrameRunner.FrameTime = 1f / 20f;
+            try
+            {
+                if (!FrameRunner.RunUntil(() => PlayerInput.Enabled && Ball.Balls.Count == 1 && Ball.Balls[0].Owner != null
+                    || match.MatchState != MatchState.InProgress, 600) || match.MatchState != MatchState.InProgress)
+                    return null;
+                FrameRunner.FrameTime = 1f / 60f;
+                Player thrower = Ball.Balls[0].Owner.Player, target = match.Players.Single(p => p != thrower);
+                Assert.True(Throw(thrower, target));
+                Assert.True(FrameRunner.RunUntil(() => !target.HasEntities, 90));
+                FrameRunner.FrameTime = 1f / 20f;
+                FrameRunner.RunUntil(() => !PlayerInput.Enabled || match.MatchState != MatchState.InProgress, 300);
+                return thrower;
+            }
+            finally
+            {
+                FrameRunner.FrameTime = 1f / 60f;
+            }
+        }
+
+        /// <summary>When both can play, the shooter holds the hex button with the stick on the target until the charged
+        /// hex flies; true when it outs the target.</summary>
+        public static bool Hex(Player shooter, Player target)
+        {
+            FrameRunner.FrameTime = 1f / 20f;
+            Assert.True(FrameRunner.RunUntil(() => target.HasEntities && target.PrimaryEntity.gameObject.activeInHierarchy
+                && !target.PrimaryEntity.ImmuneToDamage && ((PlayerController)shooter.PrimaryEntity).CanCast, 100));
+            FrameRunner.FrameTime = 1f / 60f;
+            InputDevice device = shooter.InputDevice;
+            Transform from = shooter.PrimaryEntity.transform, victim = target.PrimaryEntity.transform;
+            device.SetControlValue(InputControlType.Action3, 1f);
+            bool outed = FrameRunner.RunUntil(() =>
+            {
+                if (victim != null)
+                    Stick(device, victim.position - from.position);
+                return victim == null;
+            }, 150);
+            device.SetControlValue(InputControlType.Action3, 0f);
+            Stick(device, Vector2.zero);
+            FrameRunner.Run(1);
+            return outed;
         }
 
         /// <summary>The direction that the keyboard's arrow keys give for a direction: the middle of its eighth.</summary>

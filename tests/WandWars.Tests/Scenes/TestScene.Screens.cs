@@ -1,13 +1,14 @@
 using System;
-using System.Collections.Generic;
+using System.Linq;
 using InControl;
 using Staple;
 using UnityEngine;
+using Xunit;
 
 namespace WandWars.Tests
 {
     // For the leaderboard, achievement, audio and camera job tests: the loser screen's own parts, a start with saved
-    // settings, and a versus match started from the lobby as its stage selection starts it.
+    // settings, and a match started from the lobby as its stage selection starts it.
     public static partial class TestScene
     {
         /// <summary>The loser screen's parts that are the game's own components (when not built yet): the Retry/Menu
@@ -33,22 +34,28 @@ namespace WandWars.Tests
             return Boot(Application.dataPath);
         }
 
-        /// <summary>From the lobby's main menu: the wizard on the first pad against the vampire on the second, a
-        /// Deathmatch of that length on EggArena_A made by the lobby; runs until it is the game's state (its arena still
-        /// loading behind the transition).</summary>
-        public static Deathmatch StartDeathmatch(InputDevice one, InputDevice two, int scoreLimit = 2)
+        /// <summary>The wizard on the first device against the vampire on the second.</summary>
+        public static Player[] Duel(InputDevice one, InputDevice two)
         {
-            GameLobby.Players = new List<Player>
+            return new[]
             {
                 new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, one),
                 new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, two)
             };
-            GameLobby.SelectedStage = "EggArena_A";
-            GameLobby.MatchConfig.MatchType = MatchType.Deathmatch;
+        }
+
+        /// <summary>From the lobby's main menu: a match of the type and length between the players, on EggArena_A (a
+        /// Spellstorm on one of its own arenas), made by the lobby; runs until it is the game's state (its arena still loading
+        /// behind the transition).</summary>
+        public static T StartMatch<T>(MatchType type, int scoreLimit, params Player[] players) where T : MatchBase
+        {
+            GameLobby.Players = players.ToList();
+            GameLobby.SelectedStage = type == MatchType.Spellstorm ? null : "EggArena_A";
+            GameLobby.MatchConfig.MatchType = type;
             GameLobby.MatchConfig.ScoreLimit = scoreLimit;
             GameLobby.Instance.CreateNextState();
-            FrameRunner.RunUntil(() => Game.State is Deathmatch, 300);
-            return Game.State as Deathmatch;
+            Assert.True(FrameRunner.RunUntil(() => Game.State is T, 300));
+            return (T)Game.State;
         }
     }
 }

@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Xunit;
 using Object = UnityEngine.Object;
 using SceneManager = UnityEngine.SceneManagement.SceneManager;
 
@@ -107,6 +108,15 @@ namespace WandWars.Tests
         {
             return Game.State is GameLobby && GameLobby.CurrentPanel is T panel && panel.gameObject.activeInHierarchy
                 && EventSystem.current.sendNavigationEvents;
+        }
+
+        /// <summary>Runs (in coarse frames) until a menu or dialog takes a choice: navigation on and an option selected.</summary>
+        public static void WaitForMenu()
+        {
+            FrameRunner.FrameTime = 1f / 20f;
+            bool shown = FrameRunner.RunUntil(() => EventSystem.current.sendNavigationEvents && EventSystem.current.currentSelectedGameObject != null, 600);
+            FrameRunner.FrameTime = 1f / 60f;
+            Assert.True(shown);
         }
 
         /// <summary>A game pad plugged in.</summary>
