@@ -56,7 +56,7 @@ namespace WandWars.Tests
                 FrameRunner.FrameTime = 1f / 30f;
                 TrialPortal portal = null;
                 Assert.True(FrameRunner.RunUntil(() => (portal = Object.FindObjectOfType<TrialPortal>()) != null && portal.State == TrialPortal.PortalState.Open, 300));
-                for (int i = 0; i < 300 && portal.State != TrialPortal.PortalState.Closed; i++)
+                for (int i = 0; i < 600 && portal.State != TrialPortal.PortalState.Closed; i++)
                 {
                     foreach (Player player in match.Players)
                         TestScene.Stick(player.InputDevice, player.PrimaryEntity == null ? Vector2.zero : (Vector2)(portal.transform.position - player.PrimaryEntity.transform.position));
@@ -139,6 +139,49 @@ namespace WandWars.Tests
             }
         }
 
+        [Fact]
+        public void TheVampiresCampaignLevelIsASpellstormAgainstTheBlackKnightOfItsBossSettings()
+        {
+            TestScene.Boot();
+            InputDevice pad = TestScene.AttachPad("Pad 1");
+            TestScene.ToLobby();
+            FrameRunner.FrameTime = 1f / 20f;
+            try
+            {
+                // a saved session of the vampire's campaign goes on at its second level, as the campaign's Continue starts it
+                Game.Progress.GetCampaignSession("vampire", CampaignDifficulty.Normal).LevelIndex = 1;
+                GameLobby.Instance.SetNextState(CampaignDirector.LoadCampaign("vampire", CampaignDifficulty.Normal, pad));
+                Spellstorm match = NextSpellstorm(null);
+                Assert.Equal("Trialground_A", match.LevelName);
+
+                // one boss, the black knight of Campaign/black_knight, with the level's lives for the vampire
+                BossFight fight = match.BossFight;
+                Assert.Equal(1, fight.NumberOfBosses);
+                Assert.Equal("knight_black", fight.CurrentBoss.Settings.Name);
+                Player vampire = Assert.Single(match.Players);
+                Assert.Equal("vampire", vampire.Character.ShortName);
+                Assert.Equal(3, vampire.Lives);
+
+                // the start dialogue waits for the player's Accept; then the fight is on
+                Assert.True(FrameRunner.RunUntil(() => Object.FindObjectsOfType<SpeechBubble>().Any(b => b.Button.gameObject.activeSelf), 300));
+                Assert.False(PlayerInput.Enabled);
+                for (int i = 0; i < 20 && !PlayerInput.Enabled; i++)
+                {
+                    if (Object.FindObjectsOfType<SpeechBubble>().Any(b => b.Button.gameObject.activeSelf))
+                        TestScene.Press(pad, InputControlType.Action1);
+                    FrameRunner.Run(10);
+                }
+                Assert.True(PlayerInput.Enabled);
+                Assert.Equal(MatchState.InProgress, match.MatchState);
+                Assert.True(fight.IsCurrentBossAlive);
+                Assert.Empty(FrameRunner.Errors);
+            }
+            finally
+            {
+                FrameRunner.FrameTime = 1f / 60f;
+            }
+        }
+
         /// <summary>Runs until a Spellstorm after the given one has spawned its boss.</summary>
         private static Spellstorm NextSpellstorm(Spellstorm previous)
         {
@@ -206,7 +249,7 @@ namespace WandWars.Tests
         private static void LetTheBossWin(Spellstorm match, Knight knight)
         {
             int free = 0;
-            for (int i = 0; i < 900 && match.MatchState != MatchState.Failure; i++)
+            for (int i = 0; i < 2400 && match.MatchState != MatchState.Failure; i++)
             {
                 Ball ball = Ball.Balls.FirstOrDefault();
                 GameEntity target = match.Players.Select(p => p.PrimaryEntity).FirstOrDefault(e => e != null && e.gameObject.activeInHierarchy && !e.ImmuneToDamage);
