@@ -143,7 +143,7 @@ namespace WandWars.Tests
         }
 
         /// <summary>Accepts each line as it waits, until the condition.</summary>
-        private static void Talk(InputDevice pad, Func<bool> until)
+        internal static void Talk(InputDevice pad, Func<bool> until)
         {
             for (int i = 0; i < 1800 && !until(); i++)
                 if (Waiting() != null)

@@ -93,19 +93,29 @@ namespace WandWars.Tests
         }
 
         [Fact]
-        public void TheSorcerersCampaignLevelIsAReverseSpellstormWithThePlayerAsTheBlackKnight()
+        public void TheSorcerersCampaignGoesFromItsCutsceneToAReverseSpellstormWithThePlayerAsTheBlackKnight()
         {
             TestScene.Boot();
+            TestScene.RegisterCampaignScenes();
             InputDevice pad = TestScene.AttachPad("Pad 1");
             TestScene.ToLobby();
             TestScene.RegisterThroneRoom();
             FrameRunner.FrameTime = 1f / 20f;
             try
             {
-                // a saved session of the sorcerer's campaign goes on at its second level, as the campaign's Continue starts it
-                Game.Progress.GetCampaignSession("sorcerer", CampaignDifficulty.Normal).LevelIndex = 1;
+                // the campaign's cutscene: its words, and its scripted events (the sorcerer steps in, casts a dark bolt and
+                // calls up a squire; the wizard teleports out), lead on to the second level
                 GameLobby.Instance.SetNextState(CampaignDirector.LoadCampaign("sorcerer", CampaignDifficulty.Normal, pad));
-                Assert.True(FrameRunner.RunUntil(() => Game.State is ReverseSpellstorm && CampaignDirector.Player?.PrimaryEntity != null, 300));
+                Assert.True(FrameRunner.RunUntil(() => Game.State is Cutscene, 300));
+                bool bolt = false, squire = false;
+                CampaignJobTests.Talk(pad, () =>
+                {
+                    bolt |= Object.FindObjectOfType<DamagingProjectile>() != null;
+                    squire |= Object.FindObjectsOfType<Knight>().Any(k => k.name.StartsWith("squire"));
+                    return Game.State is ReverseSpellstorm && CampaignDirector.Player?.PrimaryEntity != null;
+                });
+                Assert.True(bolt);
+                Assert.True(squire);
                 var match = (ReverseSpellstorm)Game.State;
                 Assert.Equal("Cutscene_Throne", match.LevelName);
                 Assert.Same(CampaignDirector.Campaign.Levels[1], CampaignDirector.CampaignLevel);

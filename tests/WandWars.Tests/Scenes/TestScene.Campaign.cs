@@ -37,6 +37,9 @@ namespace WandWars.Tests
                 });
             SceneManager.SetContent("VictoryScene", BuildVictoryScene);
             Resources.Add("Campaign/magic_circle", Effect<SimpleAnimation>("MagicCircle").gameObject);
+            var bolt = Spell<DamagingProjectile>("DarkBolt");
+            Node<SpriteRenderer>("Sprite", bolt);
+            Resources.Add("Spells/dark_bolt", bolt.gameObject);
         }
 
         private static void BuildVictoryScene()
