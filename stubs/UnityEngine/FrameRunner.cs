@@ -67,9 +67,10 @@ namespace UnityEngine
             return condition();
         }
 
-        /// <summary>Destroys every object of the scene, kept ones too, and starts the clock again.</summary>
+        /// <summary>Destroys every object of the scene, kept ones too, and starts the clock again at the first frame length.</summary>
         public static void Reset()
         {
+            FrameTime = 1f / 60f;
             foreach (GameObject go in objects.ToArray())
                 if (go.transform.parent == null)
                     DestroyNow(go);

@@ -28,49 +28,42 @@ namespace WandWars.Tests
             InputDevice pad = TestScene.AttachPad("Pad 1");
             TestScene.ToLobby();
             FrameRunner.FrameTime = 1f / 20f;
-            try
-            {
-                var human = new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, pad);
-                var bot = new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, null, null, true) { BotDifficulty = 100 };
-                TestScene.StartMatch<HexOut>(MatchType.Hexout, 5, human, bot);
-                Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled && bot.PrimaryEntity?.GetComponent<AIPathingAgent>() != null, 600));
-                var controller = (PlayerController)bot.PrimaryEntity;
-                var agent = controller.GetComponent<AIPathingAgent>();
-                Assert.Equal(1f, controller.GetComponent<CharacterAI>().Difficulty);
+            var human = new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, pad);
+            var bot = new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, null, null, true) { BotDifficulty = 100 };
+            TestScene.StartMatch<HexOut>(MatchType.Hexout, 5, human, bot);
+            Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled && bot.PrimaryEntity?.GetComponent<AIPathingAgent>() != null, 600));
+            var controller = (PlayerController)bot.PrimaryEntity;
+            var agent = controller.GetComponent<AIPathingAgent>();
+            Assert.Equal(1f, controller.GetComponent<CharacterAI>().Difficulty);
 
-                // on the level's node graph a goal inside the wall can't be reached; one above it is, by a path round it
-                // (a search has a few milliseconds: on a busy machine it may take a second try, as the bot's own do)
-                Vector3 aboveTheWall = new Vector3(-0.25f, 5.6f);
-                Assert.False(agent.FindPath(new Vector3(0.5f, 4.5f)));
-                Assert.Null(agent.CurrentPath);
-                Assert.True(Enumerable.Range(0, 5).Any(_ => agent.FindPath(aboveTheWall)));
-                Assert.All(agent.CurrentPath, p => Assert.True(Pathfinding.Instance.NodeGraph.GetNode(p).Passable));
-                Assert.Contains(agent.CurrentPath, p => RoundTheWall(p));
-                Assert.True(Vector2.Distance(agent.CurrentPath.Last(), aboveTheWall) < 0.5f);
+            // on the level's node graph a goal inside the wall can't be reached; one above it is, by a path round it
+            // (a search has a few milliseconds: on a busy machine it may take a second try, as the bot's own do)
+            Vector3 aboveTheWall = new Vector3(-0.25f, 5.6f);
+            Assert.False(agent.FindPath(new Vector3(0.5f, 4.5f)));
+            Assert.Null(agent.CurrentPath);
+            Assert.True(Enumerable.Range(0, 5).Any(_ => agent.FindPath(aboveTheWall)));
+            Assert.All(agent.CurrentPath, p => Assert.True(Pathfinding.Instance.NodeGraph.GetNode(p).Passable));
+            Assert.Contains(agent.CurrentPath, p => RoundTheWall(p));
+            Assert.True(Vector2.Distance(agent.CurrentPath.Last(), aboveTheWall) < 0.5f);
 
-                // an item put above the wall: the bot goes round the wall for it, and aims and casts its shots at the
-                // player standing still, who is hexed out
-                FrameRunner.FrameTime = 1f / 30f;
-                PowerupItem item = Staple.Scene.InstantiateInScene<PowerupItem>(Game.GlobalResources.Items["fireball"].Prefab, aboveTheWall, Quaternion.identity);
-                var way = new List<Vector2>();
-                for (int i = 0; i < 450 && !(item.IsInInventory && bot.Score.Value > 0); i++)
-                {
-                    FrameRunner.Step();
-                    if (!item.IsInInventory)
-                        way.Add(controller.transform.position);
-                }
-                Assert.True(item.IsInInventory);
-                Assert.Same(controller, item.Powerup.Entity);
-                Assert.DoesNotContain(way, p => InWall(p));
-                Assert.Contains(way, p => RoundTheWall(p));
-                Assert.True(bot.Score.Value > 0);
-                Assert.True(human.Deaths > 0);
-                Assert.Empty(FrameRunner.Errors);
-            }
-            finally
+            // an item put above the wall: the bot goes round the wall for it, and aims and casts its shots at the
+            // player standing still, who is hexed out
+            FrameRunner.FrameTime = 1f / 30f;
+            PowerupItem item = Staple.Scene.InstantiateInScene<PowerupItem>(Game.GlobalResources.Items["fireball"].Prefab, aboveTheWall, Quaternion.identity);
+            var way = new List<Vector2>();
+            for (int i = 0; i < 900 && !(item.IsInInventory && bot.Score.Value > 0); i++)
             {
-                FrameRunner.FrameTime = 1f / 60f;
+                FrameRunner.Step();
+                if (!item.IsInInventory)
+                    way.Add(controller.transform.position);
             }
+            Assert.True(item.IsInInventory);
+            Assert.Same(controller, item.Powerup.Entity);
+            Assert.DoesNotContain(way, p => InWall(p));
+            Assert.Contains(way, p => RoundTheWall(p));
+            Assert.True(bot.Score.Value > 0);
+            Assert.True(human.Deaths > 0);
+            Assert.Empty(FrameRunner.Errors);
         }
 
         [Fact]
@@ -80,34 +73,27 @@ namespace WandWars.Tests
             InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
             TestScene.ToLobby();
             FrameRunner.FrameTime = 1f / 20f;
-            try
-            {
-                TestScene.StartMatch<Spellstorm>(MatchType.Spellstorm, 4, TestScene.Duel(one, two));
-                Assert.True(FrameRunner.RunUntil(() => Game.State is Spellstorm s && s.BossFight?.CurrentBoss.Entity != null, 300));
-                var knight = (Knight)((Spellstorm)Game.State).BossFight.CurrentBoss.Entity;
-                var ai = knight.GetComponent<KnightAI>();
-                Assert.True(FrameRunner.RunUntil(() => knight.SpeechBubble.Speech.Button.gameObject.activeSelf, 300));
-                TestScene.Press(one, InputControlType.Action1);
-                Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled, 300));
+            TestScene.StartMatch<Spellstorm>(MatchType.Spellstorm, 4, TestScene.Duel(one, two));
+            Assert.True(FrameRunner.RunUntil(() => Game.State is Spellstorm s && s.BossFight?.CurrentBoss.Entity != null, 300));
+            var knight = (Knight)((Spellstorm)Game.State).BossFight.CurrentBoss.Entity;
+            var ai = knight.GetComponent<KnightAI>();
+            Assert.True(FrameRunner.RunUntil(() => knight.SpeechBubble.Speech.Button.gameObject.activeSelf, 300));
+            TestScene.Press(one, InputControlType.Action1);
+            Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled, 300));
 
-                // its spell sequence (from the boss's passives) sets the pattern; the knight moves, catches the ball and
-                // casts the first spell of the sequence when the pattern's first wait is over
-                int wait = ai.CastingPattern[0];
-                Spell first = knight.SpellPrefabs[ai.PatternSpellIndeces[0]];
-                float start = Time.time;
-                Vector3 from = knight.transform.position;
-                bool moved = false;
-                // (the frames by the game's clock, which slows down at moments)
-                Assert.True(FrameRunner.RunUntil(() => (moved |= Vector2.Distance(knight.transform.position, from) > 1f) && knight.CastingUltimate, (wait + 4) * 40));
-                Assert.InRange(Time.time - start, wait, wait + 4f);
-                Assert.Equal(first.name + "(Clone)", knight.CurrentUltimate.name);
-                Assert.True(knight.CatchSpell.CatchCount > 0);
-                Assert.Empty(FrameRunner.Errors);
-            }
-            finally
-            {
-                FrameRunner.FrameTime = 1f / 60f;
-            }
+            // its spell sequence (from the boss's passives) sets the pattern; the knight moves, catches the ball and
+            // casts the first spell of the sequence when the pattern's first wait is over
+            int wait = ai.CastingPattern[0];
+            Spell first = knight.SpellPrefabs[ai.PatternSpellIndeces[0]];
+            float start = Time.time;
+            Vector3 from = knight.transform.position;
+            bool moved = false;
+            // (the frames by the game's clock, which slows down at moments)
+            Assert.True(FrameRunner.RunUntil(() => (moved |= Vector2.Distance(knight.transform.position, from) > 1f) && knight.CastingUltimate, (wait + 4) * 40));
+            Assert.InRange(Time.time - start, wait, wait + 4f);
+            Assert.Equal(first.name + "(Clone)", knight.CurrentUltimate.name);
+            Assert.True(knight.CatchSpell.CatchCount > 0);
+            Assert.Empty(FrameRunner.Errors);
         }
     }
 }

@@ -72,7 +72,6 @@ namespace WandWars.Tests
             }
             finally
             {
-                FrameRunner.FrameTime = 1f / 60f;
                 Screen.SetResolution(1920, 1080, true);
             }
         }

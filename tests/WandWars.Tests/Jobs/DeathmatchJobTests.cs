@@ -17,51 +17,44 @@ namespace WandWars.Tests
             InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
             TestScene.ToLobby();
             FrameRunner.FrameTime = 1f / 20f;
-            try
-            {
-                var match = TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 2, TestScene.Duel(one, two));
+            var match = TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 2, TestScene.Duel(one, two));
 
-                // mid-round, Start pauses the game in the pause dialog; Start again resumes it
-                Assert.True(FrameRunner.RunUntil(() => match.RoundNumber == 1 && PlayerInput.Enabled, 600));
-                TestScene.Press(one, InputControlType.Start);
-                Assert.True(match.PauseDialogActive);
-                Assert.True(GameTime.Instance.Paused);
-                Assert.Equal(new[] { "RESUME", "REMATCH", "QUIT" }, match.PauseDialog.Buttons.Select(b => b.ButtonText.text));
-                TestScene.Press(one, InputControlType.Start);
-                Assert.False(match.PauseDialogActive);
-                Assert.False(GameTime.Instance.Paused);
+            // mid-round, Start pauses the game in the pause dialog; Start again resumes it
+            Assert.True(FrameRunner.RunUntil(() => match.RoundNumber == 1 && PlayerInput.Enabled, 600));
+            TestScene.Press(one, InputControlType.Start);
+            Assert.True(match.PauseDialogActive);
+            Assert.True(GameTime.Instance.Paused);
+            Assert.Equal(new[] { "RESUME", "REMATCH", "QUIT" }, match.PauseDialog.Buttons.Select(b => b.ButtonText.text));
+            TestScene.Press(one, InputControlType.Start);
+            Assert.False(match.PauseDialogActive);
+            Assert.False(GameTime.Instance.Paused);
 
-                // a kill by the other's ball scores a round for the thrower, until one has 2
-                List<Player> throwers = FightToTheEnd(match);
-                Player winner = throwers.Last(), loser = match.Players.Single(p => p != winner);
-                Assert.Equal(2, winner.Score.Value);
-                Assert.Equal(throwers.Count(p => p == loser), loser.Score.Value);
-                Assert.Same(winner, match.Winner);
+            // a kill by the other's ball scores a round for the thrower, until one has 2
+            List<Player> throwers = FightToTheEnd(match);
+            Player winner = throwers.Last(), loser = match.Players.Single(p => p != winner);
+            Assert.Equal(2, winner.Score.Value);
+            Assert.Equal(throwers.Count(p => p == loser), loser.Score.Value);
+            Assert.Same(winner, match.Winner);
 
-                // the score screen names the winner and offers New Arena, Rematch and Menu
-                TestScene.WaitForMenu();
-                Assert.Equal(winner.Name + " Wins!", match.ScoreScreen.WinnerText.text);
-                Assert.Equal(new[] { "New Arena", "Rematch", "Menu" }, match.ScoreScreen.MenuDialog.Buttons.Select(b => b.ButtonText.text));
+            // the score screen names the winner and offers New Arena, Rematch and Menu
+            TestScene.WaitForMenu();
+            Assert.Equal(winner.Name + " Wins!", match.ScoreScreen.WinnerText.text);
+            Assert.Equal(new[] { "New Arena", "Rematch", "Menu" }, match.ScoreScreen.MenuDialog.Buttons.Select(b => b.ButtonText.text));
 
-                // Rematch: a new match of the same players on the same arena, from 0
-                Choose(one, 1);
-                Assert.True(FrameRunner.RunUntil(() => Game.State is Deathmatch rematch && rematch != match && rematch.RoundNumber == 1, 600));
-                var again = (Deathmatch)Game.State;
-                Assert.Equal(match.Players, again.Players);
-                Assert.Equal("EggArena_A", again.LevelName);
-                Assert.All(again.Players, p => Assert.Equal(0, p.Score.Value));
+            // Rematch: a new match of the same players on the same arena, from 0
+            Choose(one, 1);
+            Assert.True(FrameRunner.RunUntil(() => Game.State is Deathmatch rematch && rematch != match && rematch.RoundNumber == 1, 600));
+            var again = (Deathmatch)Game.State;
+            Assert.Equal(match.Players, again.Players);
+            Assert.Equal("EggArena_A", again.LevelName);
+            Assert.All(again.Players, p => Assert.Equal(0, p.Score.Value));
 
-                // Menu, at the end of the rematch, goes back to the lobby
-                FightToTheEnd(again);
-                TestScene.WaitForMenu();
-                Choose(one, 2);
-                Assert.True(FrameRunner.RunUntil(() => Game.State is GameLobby, 300));
-                Assert.Empty(FrameRunner.Errors);
-            }
-            finally
-            {
-                FrameRunner.FrameTime = 1f / 60f;
-            }
+            // Menu, at the end of the rematch, goes back to the lobby
+            FightToTheEnd(again);
+            TestScene.WaitForMenu();
+            Choose(one, 2);
+            Assert.True(FrameRunner.RunUntil(() => Game.State is GameLobby, 300));
+            Assert.Empty(FrameRunner.Errors);
         }
 
         /// <summary>Each round the wizard whose ball it is catches it, aims at the other with the stick and lets go;

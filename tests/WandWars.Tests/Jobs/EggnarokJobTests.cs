@@ -18,69 +18,62 @@ namespace WandWars.Tests
             InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
             TestScene.ToLobby();
             FrameRunner.FrameTime = 1f / 20f;
-            try
-            {
-                TestScene.StartMatch<Eggnarok>(MatchType.Eggnarok, 3, TestScene.Duel(one, two));
+            TestScene.StartMatch<Eggnarok>(MatchType.Eggnarok, 3, TestScene.Duel(one, two));
 
-                // the three in a shuffled turn, each decided in a round by its own rule; the wins carry on to the next
-                var played = new List<MatchBase>();
-                for (int i = 0; i < 3; i++)
+            // the three in a shuffled turn, each decided in a round by its own rule; the wins carry on to the next
+            var played = new List<MatchBase>();
+            for (int i = 0; i < 3; i++)
+            {
+                MatchBase match = NextSubMatch<Eggnarok>(played);
+                Player wizard = match.Players[0], vampire = match.Players[1];
+                Assert.Equal(i, Eggnarok.CurrentMatchNumber);
+                Assert.Equal(i, wizard.Score.Value);
+                Assert.Equal(3, wizard.Score.Max);
+                if (match is KingOfTheCoop)
                 {
-                    MatchBase match = NextSubMatch<Eggnarok>(played);
-                    Player wizard = match.Players[0], vampire = match.Players[1];
-                    Assert.Equal(i, Eggnarok.CurrentMatchNumber);
-                    Assert.Equal(i, wizard.Score.Value);
-                    Assert.Equal(3, wizard.Score.Max);
-                    if (match is KingOfTheCoop)
-                    {
-                        // an egg left in a coop that nobody keeps counts for nobody
-                        EggHoldZone unkept = EggHoldZone.All.First(zone => !zone.Enabled);
-                        Egg.All[0].transform.position = unkept.transform.position;
-                        FrameRunner.Run(30);
-                        Assert.Equal(0f, unkept.TimeInsideZone.Value);
-                        Assert.Null(match.Winner);
+                    // an egg left in a coop that nobody keeps counts for nobody
+                    EggHoldZone unkept = EggHoldZone.All.First(zone => !zone.Enabled);
+                    Egg.All[0].transform.position = unkept.transform.position;
+                    FrameRunner.Run(30);
+                    Assert.Equal(0f, unkept.TimeInsideZone.Value);
+                    Assert.Null(match.Winner);
 
-                        // the egg smacked into the wizard's own coop, kept there for the zone's time, wins
-                        EggHoldZone coop = CarryEggHome(wizard);
-                        Assert.True(FrameRunner.RunUntil(() => match.Winner != null, 100));
-                        Assert.True(coop.TimeInsideZone.IsAtMax);
-                    }
-                    else if (match is LastHenStanding)
-                    {
-                        // one is the beast and the other a hen, in turn: the wizard's beast eats the hen, the last one left
-                        EatTheOther(wizard, vampire);
-                        Assert.True(FrameRunner.RunUntil(() => match.Winner != null, 100));
-                        Assert.True(wizard.HasEntities);
-                    }
-                    else
-                    {
-                        // both are beasts: the wizard eats a chicken, the vampire none, and the timer runs out
-                        var timer = Object.FindObjectOfType<LevelTimer>();
-                        EatAChicken(wizard);
-                        Assert.Equal(0, vampire.ChickensEaten.Value);
-                        Assert.Null(match.Winner);
-                        Assert.True(FrameRunner.RunUntil(() => match.Winner != null, 1200));
-                        Assert.True(timer.RemainingTime < 0f);
-                    }
-                    Assert.Same(wizard, match.Winner);
-                    Assert.Equal(i + 1, wizard.Score.Value);
-                    Assert.Equal(0, vampire.Score.Value);
+                    // the egg smacked into the wizard's own coop, kept there for the zone's time, wins
+                    EggHoldZone coop = CarryEggHome(wizard);
+                    Assert.True(FrameRunner.RunUntil(() => match.Winner != null, 100));
+                    Assert.True(coop.TimeInsideZone.IsAtMax);
                 }
-                Assert.Equal(new[] { typeof(HenHunt), typeof(KingOfTheCoop), typeof(LastHenStanding) }, played.Select(m => m.GetType()).OrderBy(t => t.Name));
+                else if (match is LastHenStanding)
+                {
+                    // one is the beast and the other a hen, in turn: the wizard's beast eats the hen, the last one left
+                    EatTheOther(wizard, vampire);
+                    Assert.True(FrameRunner.RunUntil(() => match.Winner != null, 100));
+                    Assert.True(wizard.HasEntities);
+                }
+                else
+                {
+                    // both are beasts: the wizard eats a chicken, the vampire none, and the timer runs out
+                    var timer = Object.FindObjectOfType<LevelTimer>();
+                    EatAChicken(wizard);
+                    Assert.Equal(0, vampire.ChickensEaten.Value);
+                    Assert.Null(match.Winner);
+                    Assert.True(FrameRunner.RunUntil(() => match.Winner != null, 1200));
+                    Assert.True(timer.RemainingTime < 0f);
+                }
+                Assert.Same(wizard, match.Winner);
+                Assert.Equal(i + 1, wizard.Score.Value);
+                Assert.Equal(0, vampire.Score.Value);
+            }
+            Assert.Equal(new[] { typeof(HenHunt), typeof(KingOfTheCoop), typeof(LastHenStanding) }, played.Select(m => m.GetType()).OrderBy(t => t.Name));
 
-                // the third win is the match: the score screen names the wizard, with no New Arena for Eggnarok
-                MatchBase last = played[2];
-                Assert.True(FrameRunner.RunUntil(() => last.MatchState == MatchState.ScoreScreen && EventSystem.current.sendNavigationEvents
-                    && EventSystem.current.currentSelectedGameObject != null, 900));
-                Assert.Same(last, Game.State);
-                Assert.Equal(last.Players[0].Name + " Wins!", last.ScoreScreen.WinnerText.text);
-                Assert.Equal(new[] { "Rematch", "Menu" }, last.ScoreScreen.MenuDialog.Buttons.Select(b => b.ButtonText.text));
-                Assert.Empty(FrameRunner.Errors);
-            }
-            finally
-            {
-                FrameRunner.FrameTime = 1f / 60f;
-            }
+            // the third win is the match: the score screen names the wizard, with no New Arena for Eggnarok
+            MatchBase last = played[2];
+            Assert.True(FrameRunner.RunUntil(() => last.MatchState == MatchState.ScoreScreen && EventSystem.current.sendNavigationEvents
+                && EventSystem.current.currentSelectedGameObject != null, 900));
+            Assert.Same(last, Game.State);
+            Assert.Equal(last.Players[0].Name + " Wins!", last.ScoreScreen.WinnerText.text);
+            Assert.Equal(new[] { "Rematch", "Menu" }, last.ScoreScreen.MenuDialog.Buttons.Select(b => b.ButtonText.text));
+            Assert.Empty(FrameRunner.Errors);
         }
 
         /// <summary>Runs until the series (a T) has gone on to a sub-match not yet played and its fight has started.</summary>

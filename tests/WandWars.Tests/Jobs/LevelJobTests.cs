@@ -15,57 +15,50 @@ namespace WandWars.Tests
             InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
             TestScene.ToLobby();
             FrameRunner.FrameTime = 1f / 20f;
-            try
-            {
-                var match = TestScene.StartMatch<HexOut>(MatchType.Hexout, 4, TestScene.Duel(one, two));
-                Player wizard = match.Players[0], vampire = match.Players[1];
+            var match = TestScene.StartMatch<HexOut>(MatchType.Hexout, 4, TestScene.Duel(one, two));
+            Player wizard = match.Players[0], vampire = match.Players[1];
 
-                // the level as its inspector sets it: treasure tiles of 2 hits, a chest with every second one broken
-                Level.Instance.DestructibleTileHealthCurve = new AnimationCurve(new Keyframe(0f, 2f / 12f, 0f, 0f), new Keyframe(1f, 2f / 12f, 0f, 0f));
-                Level.Instance.TilesPerTreasure = 2;
-                Assert.True(FrameRunner.RunUntil(() => match.RoundNumber == 1 && PlayerInput.Enabled, 600));
+            // the level as its inspector sets it: treasure tiles of 2 hits, a chest with every second one broken
+            Level.Instance.DestructibleTileHealthCurve = new AnimationCurve(new Keyframe(0f, 2f / 12f, 0f, 0f), new Keyframe(1f, 2f / 12f, 0f, 0f));
+            Level.Instance.TilesPerTreasure = 2;
+            Assert.True(FrameRunner.RunUntil(() => match.RoundNumber == 1 && PlayerInput.Enabled, 600));
 
-                // the arena's L of walls: each wall's sprite is its style's one for the walls beside it (up 1, right 2, down 4, left 8)
-                SpriteSet walls = TileMap.Instance.TileStyles.Single(s => s.TileType == TileType.Collider).SpriteSets[0];
-                Assert.Equal(new[] { 2, 10, 9, 4 }, TestScene.WallTiles.Select(at =>
-                    System.Array.IndexOf(walls.Sprites, TileMap.Tiles[TileType.Collider].Single(t => t.X == at.x && t.Y == at.y).GetComponentInChildren<SpriteRenderer>().sprite)));
+            // the arena's L of walls: each wall's sprite is its style's one for the walls beside it (up 1, right 2, down 4, left 8)
+            SpriteSet walls = TileMap.Instance.TileStyles.Single(s => s.TileType == TileType.Collider).SpriteSets[0];
+            Assert.Equal(new[] { 2, 10, 9, 4 }, TestScene.WallTiles.Select(at =>
+                System.Array.IndexOf(walls.Sprites, TileMap.Tiles[TileType.Collider].Single(t => t.X == at.x && t.Y == at.y).GetComponentInChildren<SpriteRenderer>().sprite)));
 
-                // two treasure tiles in the wizard's line of fire, the far one clear of the near one's fall: hexes break
-                // each in two hits, and only the second one drops a chest
-                FrameRunner.FrameTime = 1f / 60f;
-                var body = (PlayerController)wizard.PrimaryEntity;
-                float facing = body.LookDirection.x, x = body.transform.position.x, y = body.transform.position.y - 0.5f;
-                DestructibleTile near = TestScene.AddTile<DestructibleTreasureTile>(TileType.DestructibleTreasure, new Vector2(facing > 0f ? x + 0.9f : x - 1.9f, y), TileMap.Instance);
-                DestructibleTile far = TestScene.AddTile<DestructibleTreasureTile>(TileType.DestructibleTreasure, new Vector2(facing > 0f ? x + 3f : x - 4f, y), TileMap.Instance);
-                FrameRunner.Run(2);
-                Assert.Equal(2, near.Health);
-                Hex(body, 15, () => near.Health == 1);
-                Hex(body, 15, () => near.Health == 0);
-                FrameRunner.Run(12);
-                Assert.Empty(Object.FindObjectsOfType<TreasureChest>());
-                Assert.Equal(2, far.Health);
-                Hex(body, 50, () => far.Health == 1);
-                Hex(body, 50, () => far.Health == 0);
-                Assert.True(FrameRunner.RunUntil(() => Object.FindObjectsOfType<TreasureChest>().Length == 1, 12));
-                Assert.Equal(far.Center, Object.FindObjectOfType<TreasureChest>().transform.position);
+            // two treasure tiles in the wizard's line of fire, the far one clear of the near one's fall: hexes break
+            // each in two hits, and only the second one drops a chest
+            FrameRunner.FrameTime = 1f / 60f;
+            var body = (PlayerController)wizard.PrimaryEntity;
+            float facing = body.LookDirection.x, x = body.transform.position.x, y = body.transform.position.y - 0.5f;
+            DestructibleTile near = TestScene.AddTile<DestructibleTreasureTile>(TileType.DestructibleTreasure, new Vector2(facing > 0f ? x + 0.9f : x - 1.9f, y), TileMap.Instance);
+            DestructibleTile far = TestScene.AddTile<DestructibleTreasureTile>(TileType.DestructibleTreasure, new Vector2(facing > 0f ? x + 3f : x - 4f, y), TileMap.Instance);
+            FrameRunner.Run(2);
+            Assert.Equal(2, near.Health);
+            Hex(body, 15, () => near.Health == 1);
+            Hex(body, 15, () => near.Health == 0);
+            FrameRunner.Run(12);
+            Assert.Empty(Object.FindObjectsOfType<TreasureChest>());
+            Assert.Equal(2, far.Health);
+            Hex(body, 50, () => far.Health == 1);
+            Hex(body, 50, () => far.Health == 0);
+            Assert.True(FrameRunner.RunUntil(() => Object.FindObjectsOfType<TreasureChest>().Length == 1, 12));
+            Assert.Equal(far.Center, Object.FindObjectOfType<TreasureChest>().transform.position);
 
-                // a lethal tile under the vampire: it starts turning on, and hurts the vampire once it is on, not before
-                GameEntity victim = vampire.PrimaryEntity;
-                LethalTile lethal = TestScene.AddTile<LethalTile>(TileType.Lethal, (Vector2)victim.Feet.position - new Vector2(0.5f, 0.5f), TileMap.Instance);
-                lethal.GetComponent<BoxCollider2D>().isTrigger = true;
-                Assert.True(FrameRunner.RunUntil(() => lethal.State == TimedTile.TimedTileState.TransitionToOn, 5));
-                float stepped = Time.time;
-                Assert.False(FrameRunner.RunUntil(() => victim == null, (int)((lethal.TransitionToOnTime - 0.05f) * 60f)));
-                Assert.True(FrameRunner.RunUntil(() => victim == null, 10));
-                Assert.True(Time.time - stepped >= lethal.TransitionToOnTime);
-                Assert.Equal(TimedTile.TimedTileState.On, lethal.State);
-                Assert.Equal(1, vampire.Suicides);
-                Assert.Empty(FrameRunner.Errors);
-            }
-            finally
-            {
-                FrameRunner.FrameTime = 1f / 60f;
-            }
+            // a lethal tile under the vampire: it starts turning on, and hurts the vampire once it is on, not before
+            GameEntity victim = vampire.PrimaryEntity;
+            LethalTile lethal = TestScene.AddTile<LethalTile>(TileType.Lethal, (Vector2)victim.Feet.position - new Vector2(0.5f, 0.5f), TileMap.Instance);
+            lethal.GetComponent<BoxCollider2D>().isTrigger = true;
+            Assert.True(FrameRunner.RunUntil(() => lethal.State == TimedTile.TimedTileState.TransitionToOn, 5));
+            float stepped = Time.time;
+            Assert.False(FrameRunner.RunUntil(() => victim == null, (int)((lethal.TransitionToOnTime - 0.05f) * 60f)));
+            Assert.True(FrameRunner.RunUntil(() => victim == null, 10));
+            Assert.True(Time.time - stepped >= lethal.TransitionToOnTime);
+            Assert.Equal(TimedTile.TimedTileState.On, lethal.State);
+            Assert.Equal(1, vampire.Suicides);
+            Assert.Empty(FrameRunner.Errors);
         }
 
         /// <summary>The character holds the hex button for the frames and lets go; runs until the hex has done its work.</summary>

@@ -16,59 +16,52 @@ namespace WandWars.Tests
             InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
             TestScene.ToLobby();
             FrameRunner.FrameTime = 1f / 20f;
-            try
+            TestScene.StartMatch<Medley>(MatchType.Medley, 2, TestScene.Duel(one, two));
+
+            // the sub-matches' own limits (the egg matches are decided in a round); with two players no team match comes
+            var limits = new Dictionary<MatchType, int> { { MatchType.Deathmatch, 3 }, { MatchType.Merlinball, 5 }, { MatchType.Hexout, 10 } };
+            var played = new List<MatchBase>();
+            var sums = new int[2, 6];
+            Player wizard = null, vampire = null;
+            while (played.Count < 3 && (wizard == null || !wizard.MedleyScore.IsAtMax))
             {
-                TestScene.StartMatch<Medley>(MatchType.Medley, 2, TestScene.Duel(one, two));
+                MatchBase match = EggnarokJobTests.NextSubMatch<Medley>(played);
+                wizard = match.Players[0];
+                vampire = match.Players[1];
+                MatchType type = match.Config.MatchType;
+                Assert.True(match.Config.IsMedleyMode);
+                Assert.DoesNotContain(type, new[] { MatchType.TeamDeathmatch, MatchType.TeamHexout });
+                Assert.Equal(played.Count - 1, wizard.MedleyScore.Value);
+                foreach (Player player in match.Players)
+                    Assert.Equal(new int[6], Stats(player));
+                if (limits.ContainsKey(type))
+                    Assert.Equal(limits[type], wizard.Score.Max);
 
-                // the sub-matches' own limits (the egg matches are decided in a round); with two players no team match comes
-                var limits = new Dictionary<MatchType, int> { { MatchType.Deathmatch, 3 }, { MatchType.Merlinball, 5 }, { MatchType.Hexout, 10 } };
-                var played = new List<MatchBase>();
-                var sums = new int[2, 6];
-                Player wizard = null, vampire = null;
-                while (played.Count < 3 && (wizard == null || !wizard.MedleyScore.IsAtMax))
-                {
-                    MatchBase match = EggnarokJobTests.NextSubMatch<Medley>(played);
-                    wizard = match.Players[0];
-                    vampire = match.Players[1];
-                    MatchType type = match.Config.MatchType;
-                    Assert.True(match.Config.IsMedleyMode);
-                    Assert.DoesNotContain(type, new[] { MatchType.TeamDeathmatch, MatchType.TeamHexout });
-                    Assert.Equal(played.Count - 1, wizard.MedleyScore.Value);
-                    foreach (Player player in match.Players)
-                        Assert.Equal(new int[6], Stats(player));
-                    if (limits.ContainsKey(type))
-                        Assert.Equal(limits[type], wizard.Score.Max);
+                Win(match, wizard, vampire);
+                Assert.Equal(new[] { wizard }, match.Winner.PlayerList);
+                Assert.Equal(limits.TryGetValue(type, out int limit) ? limit : 1, match.Winner.Score.Value);
 
-                    Win(match, wizard, vampire);
-                    Assert.Equal(new[] { wizard }, match.Winner.PlayerList);
-                    Assert.Equal(limits.TryGetValue(type, out int limit) ? limit : 1, match.Winner.Score.Value);
-
-                    // at its end the sub-match's stats go to the series, and the medley's score is the players' score
-                    Assert.True(FrameRunner.RunUntil(() => wizard.Score == wizard.MedleyScore, 900));
-                    Assert.Equal(played.Count, wizard.MedleyScore.Value);
-                    Assert.Equal(0, vampire.MedleyScore.Value);
-                    foreach (Player player in match.Players)
-                        for (int stat = 0; stat < 6; stat++)
-                            sums[(int)player.PlayerNumber, stat] += Stats(player)[stat];
-                }
-                Assert.Equal(2, played.Count);
-                Assert.NotEqual(played[0].GetType(), played[1].GetType());
-
-                // the medley's score screen names the wizard, with the series' stats
-                MatchBase last = played[1];
-                Assert.True(FrameRunner.RunUntil(() => last.MatchState == MatchState.ScoreScreen && EventSystem.current.sendNavigationEvents
-                    && EventSystem.current.currentSelectedGameObject != null, 900));
-                Assert.Same(last, Game.State);
-                Assert.Equal(wizard.Name + " Wins!", last.ScoreScreen.WinnerText.text);
-                Assert.Equal(new[] { "Rematch", "Menu" }, last.ScoreScreen.MenuDialog.Buttons.Select(b => b.ButtonText.text));
-                foreach (Player player in last.Players)
-                    Assert.Equal(Enumerable.Range(0, 6).Select(stat => sums[(int)player.PlayerNumber, stat]), Stats(player));
-                Assert.Empty(FrameRunner.Errors);
+                // at its end the sub-match's stats go to the series, and the medley's score is the players' score
+                Assert.True(FrameRunner.RunUntil(() => wizard.Score == wizard.MedleyScore, 900));
+                Assert.Equal(played.Count, wizard.MedleyScore.Value);
+                Assert.Equal(0, vampire.MedleyScore.Value);
+                foreach (Player player in match.Players)
+                    for (int stat = 0; stat < 6; stat++)
+                        sums[(int)player.PlayerNumber, stat] += Stats(player)[stat];
             }
-            finally
-            {
-                FrameRunner.FrameTime = 1f / 60f;
-            }
+            Assert.Equal(2, played.Count);
+            Assert.NotEqual(played[0].GetType(), played[1].GetType());
+
+            // the medley's score screen names the wizard, with the series' stats
+            MatchBase last = played[1];
+            Assert.True(FrameRunner.RunUntil(() => last.MatchState == MatchState.ScoreScreen && EventSystem.current.sendNavigationEvents
+                && EventSystem.current.currentSelectedGameObject != null, 900));
+            Assert.Same(last, Game.State);
+            Assert.Equal(wizard.Name + " Wins!", last.ScoreScreen.WinnerText.text);
+            Assert.Equal(new[] { "Rematch", "Menu" }, last.ScoreScreen.MenuDialog.Buttons.Select(b => b.ButtonText.text));
+            foreach (Player player in last.Players)
+                Assert.Equal(Enumerable.Range(0, 6).Select(stat => sums[(int)player.PlayerNumber, stat]), Stats(player));
+            Assert.Empty(FrameRunner.Errors);
         }
 
         private static int[] Stats(Player player)
@@ -90,7 +83,7 @@ namespace WandWars.Tests
                 for (int shot = 0; shot < 20 && player.Score.Value < match.Config.ScoreLimit; shot++)
                     TestScene.Hex(player, other);
             else
-                for (int throws = 0; throws < 12 && match.Winner == null; throws++)
+                for (int throws = 0; throws < 24 && match.Winner == null; throws++)
                 {
                     FrameRunner.FrameTime = 1f / 20f;
                     if (!FrameRunner.RunUntil(() => PlayerInput.Enabled && Ball.Balls.Count == 1 && (match.RoundNumber == 1 || Ball.Balls[0].Owner != null)

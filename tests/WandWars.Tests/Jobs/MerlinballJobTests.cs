@@ -17,66 +17,59 @@ namespace WandWars.Tests
             InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
             TestScene.ToLobby();
             FrameRunner.FrameTime = 1f / 20f;
-            try
+            var match = TestScene.StartMatch<MerlinBall>(MatchType.Merlinball, 2, new[]
             {
-                var match = TestScene.StartMatch<MerlinBall>(MatchType.Merlinball, 2, new[]
-                {
-                    new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, one, teams[0]),
-                    new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, two, teams[1])
-                });
-                Assert.Equal("MerlinBall", match.LevelName);
-                Player wizard = match.Players[0];
-                Assert.True(FrameRunner.RunUntil(() => match.RoundNumber == 1 && PlayerInput.Enabled && Ball.Balls.Count == 1, 600));
-                MerlinBallTarget red = Level.MerlinBallTargets.Single(t => t.TeamIndex == 0), blue = Level.MerlinBallTargets.Single(t => t.TeamIndex == 1);
+                new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, one, teams[0]),
+                new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, two, teams[1])
+            });
+            Assert.Equal("MerlinBall", match.LevelName);
+            Player wizard = match.Players[0];
+            Assert.True(FrameRunner.RunUntil(() => match.RoundNumber == 1 && PlayerInput.Enabled && Ball.Balls.Count == 1, 600));
+            MerlinBallTarget red = Level.MerlinBallTargets.Single(t => t.TeamIndex == 0), blue = Level.MerlinBallTargets.Single(t => t.TeamIndex == 1);
 
-                // the wizard runs round the level's ball, catches it and throws it into the red team's own target: no goal
+            // the wizard runs round the level's ball, catches it and throws it into the red team's own target: no goal
+            FrameRunner.FrameTime = 1f / 60f;
+            Ball ball = Ball.Balls[0];
+            Throw(match, wizard, red);
+            Assert.True(FrameRunner.RunUntil(() => ball.transform.position.x < red.transform.position.x - 1f, 90));
+            Assert.True(FrameRunner.RunUntil(() => ball.transform.position.x > red.transform.position.x + 2f, 60));
+            Assert.Equal(0, teams[0].Score.Value);
+            Assert.Equal(0, wizard.Goals);
+            Assert.Equal(MatchState.InProgress, match.MatchState);
+            Assert.Equal(1, match.RoundNumber);
+
+            // the ball put back on its spot, thrown into the blue target: the red team scores and the round is
+            // decided; a second ball into the red target then counts for nobody
+            ball.transform.position = Level.BallSpawners[0].transform.position;
+            ball.Rigidbody2D.velocity = Vector2.zero;
+            Throw(match, wizard, blue);
+            Assert.True(FrameRunner.RunUntil(() => teams[0].Score.Value == 1, 120));
+            Assert.Equal(1, wizard.Goals);
+            Level.BallSpawners[0].Spawn();
+            Ball late = Ball.Balls.Last();
+            late.transform.position = red.transform.position;
+            Assert.True(FrameRunner.RunUntil(() => late == null, 60));
+            Assert.Equal(0, teams[1].Score.Value);
+
+            // from the second round a ball comes to one of them: each round its owner scores in the other's target
+            FrameRunner.FrameTime = 1f / 20f;
+            for (int round = 2; round < 6 && match.MatchState == MatchState.InProgress; round++)
+            {
+                if (!FrameRunner.RunUntil(() => match.RoundNumber == round && PlayerInput.Enabled && Ball.Balls.Count == 1 && Ball.Balls[0].Owner != null, 600))
+                    break;
                 FrameRunner.FrameTime = 1f / 60f;
-                Ball ball = Ball.Balls[0];
-                Throw(match, wizard, red);
-                Assert.True(FrameRunner.RunUntil(() => ball.transform.position.x < red.transform.position.x - 1f, 90));
-                Assert.True(FrameRunner.RunUntil(() => ball.transform.position.x > red.transform.position.x + 2f, 60));
-                Assert.Equal(0, teams[0].Score.Value);
-                Assert.Equal(0, wizard.Goals);
-                Assert.Equal(MatchState.InProgress, match.MatchState);
-                Assert.Equal(1, match.RoundNumber);
-
-                // the ball put back on its spot, thrown into the blue target: the red team scores and the round is
-                // decided; a second ball into the red target then counts for nobody
-                ball.transform.position = Level.BallSpawners[0].transform.position;
-                ball.Rigidbody2D.velocity = Vector2.zero;
-                Throw(match, wizard, blue);
-                Assert.True(FrameRunner.RunUntil(() => teams[0].Score.Value == 1, 120));
-                Assert.Equal(1, wizard.Goals);
-                Level.BallSpawners[0].Spawn();
-                Ball late = Ball.Balls.Last();
-                late.transform.position = red.transform.position;
-                Assert.True(FrameRunner.RunUntil(() => late == null, 60));
-                Assert.Equal(0, teams[1].Score.Value);
-
-                // from the second round a ball comes to one of them: each round its owner scores in the other's target
+                Player owner = Ball.Balls[0].Owner.Player;
+                int before = owner.Team.Score.Value;
+                Throw(match, owner, owner.Team == teams[0] ? blue : red);
+                Assert.True(FrameRunner.RunUntil(() => owner.Team.Score.Value == before + 1, 120));
                 FrameRunner.FrameTime = 1f / 20f;
-                for (int round = 2; round < 6 && match.MatchState == MatchState.InProgress; round++)
-                {
-                    if (!FrameRunner.RunUntil(() => match.RoundNumber == round && PlayerInput.Enabled && Ball.Balls.Count == 1 && Ball.Balls[0].Owner != null, 600))
-                        break;
-                    FrameRunner.FrameTime = 1f / 60f;
-                    Player owner = Ball.Balls[0].Owner.Player;
-                    int before = owner.Team.Score.Value;
-                    Throw(match, owner, owner.Team == teams[0] ? blue : red);
-                    Assert.True(FrameRunner.RunUntil(() => owner.Team.Score.Value == before + 1, 120));
-                    FrameRunner.FrameTime = 1f / 20f;
-                    FrameRunner.RunUntil(() => match.RoundNumber > round || match.MatchState != MatchState.InProgress, 600);
-                }
-                Team winner = teams.Single(t => t.Score.Value == 2);
-                Assert.Same(winner, match.Winner);
-                Assert.True(teams.Single(t => t != winner).Score.Value < 2);
-                Assert.Equal(MatchState.ScoreScreen, match.MatchState);
-                Assert.Empty(FrameRunner.Errors);
+                FrameRunner.RunUntil(() => match.RoundNumber > round || match.MatchState != MatchState.InProgress, 600);
             }
-            finally
-            {
-                FrameRunner.FrameTime = 1f / 60f;
-            }
+            Team winner = teams.Single(t => t.Score.Value == 2);
+            Assert.Same(winner, match.Winner);
+            Assert.True(teams.Single(t => t != winner).Score.Value < 2);
+            Assert.Equal(MatchState.ScoreScreen, match.MatchState);
+            Assert.Empty(FrameRunner.Errors);
         }
 
         /// <summary>The player runs round the ball (the only one) to its far side from the target, runs at it and catches

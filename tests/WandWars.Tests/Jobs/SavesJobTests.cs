@@ -97,14 +97,9 @@ namespace WandWars.Tests
         private static bool RunInLongerFrames(Func<bool> condition, int maxFrames)
         {
             FrameRunner.FrameTime = 0.1f;
-            try
-            {
-                return FrameRunner.RunUntil(condition, maxFrames);
-            }
-            finally
-            {
-                FrameRunner.FrameTime = 1f / 60f;
-            }
+            bool held = FrameRunner.RunUntil(condition, maxFrames);
+            FrameRunner.FrameTime = 1f / 60f;
+            return held;
         }
     }
 }

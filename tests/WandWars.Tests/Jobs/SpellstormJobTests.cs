@@ -17,79 +17,72 @@ namespace WandWars.Tests
             TestScene.Boot();
             InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
             TestScene.ToLobby();
-            try
+            TestScene.StartMatch<Spellstorm>(MatchType.Spellstorm, 4, TestScene.Duel(one, two));
+            Spellstorm match = NextSpellstorm(null);
+            BossFight fight = match.BossFight;
+            Assert.Contains(match.LevelName, Game.SpellstormResources.Levels);
+            Assert.Equal(new[] { 0, 2 }, new[] { fight.BossIndex, fight.NumberOfBosses });
+            Assert.All(match.Players, p => Assert.Equal(2, p.Lives));
+
+            // the rant waits for player one's Accept: player two's is ignored
+            var knight = (Knight)fight.CurrentBoss.Entity;
+            AwaitRant(knight);
+            TestScene.Press(two, InputControlType.Action1);
+            FrameRunner.Run(10);
+            Assert.True(knight.SpeechBubble.Speech.Button.gameObject.activeSelf);
+            Assert.False(PlayerInput.Enabled);
+            TestScene.Press(one, InputControlType.Action1);
+            Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled && Ball.Balls.Count > 0, 300));
+
+            // hit by the players' balls until its health is gone, the boss drops hearts, items and a mega spell each
+            int gems = 0, megaSpells = 0, items = 0;
+            knight.Died += (entity, killSource) =>
             {
-                TestScene.StartMatch<Spellstorm>(MatchType.Spellstorm, 4, TestScene.Duel(one, two));
-                Spellstorm match = NextSpellstorm(null);
-                BossFight fight = match.BossFight;
-                Assert.Contains(match.LevelName, Game.SpellstormResources.Levels);
-                Assert.Equal(new[] { 0, 2 }, new[] { fight.BossIndex, fight.NumberOfBosses });
-                Assert.All(match.Players, p => Assert.Equal(2, p.Lives));
+                gems = PowerupItem.Items.Count(i => i.PowerupName == ArcadeDirector.ArcadeResources.RespawnGem.Name);
+                megaSpells = PowerupItem.Items.Count(i => i.PowerupName == "mega_spell");
+                items = PowerupItem.Items.Count;
+            };
+            for (int throws = 0; fight.IsCurrentBossAlive && throws < 40; throws++)
+                ThrowAtBoss(match, knight);
+            Assert.False(fight.IsCurrentBossAlive);
+            BossFight.Boss beaten = fight.CurrentBoss;
+            Assert.Equal(new[] { 2 * 2, 2 }, new[] { beaten.DropHearts, beaten.NumberOfPlayers });
+            Assert.Equal(new[] { beaten.DropHearts, beaten.NumberOfPlayers }, new[] { gems, megaSpells });
+            Assert.True(items >= beaten.DropItems + gems + megaSpells);
 
-                // the rant waits for player one's Accept: player two's is ignored
-                var knight = (Knight)fight.CurrentBoss.Entity;
-                AwaitRant(knight);
-                TestScene.Press(two, InputControlType.Action1);
-                FrameRunner.Run(10);
-                Assert.True(knight.SpeechBubble.Speech.Button.gameObject.activeSelf);
-                Assert.False(PlayerInput.Enabled);
-                TestScene.Press(one, InputControlType.Action1);
-                Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled && Ball.Balls.Count > 0, 300));
-
-                // hit by the players' balls until its health is gone, the boss drops hearts, items and a mega spell each
-                int gems = 0, megaSpells = 0, items = 0;
-                knight.Died += (entity, killSource) =>
-                {
-                    gems = PowerupItem.Items.Count(i => i.PowerupName == ArcadeDirector.ArcadeResources.RespawnGem.Name);
-                    megaSpells = PowerupItem.Items.Count(i => i.PowerupName == "mega_spell");
-                    items = PowerupItem.Items.Count;
-                };
-                for (int throws = 0; fight.IsCurrentBossAlive && throws < 40; throws++)
-                    ThrowAtBoss(match, knight);
-                Assert.False(fight.IsCurrentBossAlive);
-                BossFight.Boss beaten = fight.CurrentBoss;
-                Assert.Equal(new[] { 2 * 2, 2 }, new[] { beaten.DropHearts, beaten.NumberOfPlayers });
-                Assert.Equal(new[] { beaten.DropHearts, beaten.NumberOfPlayers }, new[] { gems, megaSpells });
-                Assert.True(items >= beaten.DropItems + gems + megaSpells);
-
-                // both step into the portal; a new Spellstorm goes on with the same fight's final boss, their lives kept
-                FrameRunner.FrameTime = 1f / 30f;
-                TrialPortal portal = null;
-                Assert.True(FrameRunner.RunUntil(() => (portal = Object.FindObjectOfType<TrialPortal>()) != null && portal.State == TrialPortal.PortalState.Open, 300));
-                for (int i = 0; i < 600 && portal.State != TrialPortal.PortalState.Closed; i++)
-                {
-                    foreach (Player player in match.Players)
-                        TestScene.Stick(player.InputDevice, player.PrimaryEntity == null ? Vector2.zero : (Vector2)(portal.transform.position - player.PrimaryEntity.transform.position));
-                    FrameRunner.Step();
-                }
-                int[] lives = match.Players.Select(p => p.Lives).ToArray();
-                Assert.All(match.Players, p => Assert.True(p.EnteredPortal));
-                Spellstorm next = NextSpellstorm(match);
-                Assert.Same(fight, next.BossFight);
-                Assert.True(fight.IsOnLastBoss);
-                Assert.Equal(lives, next.Players.Select(p => p.Lives));
-
-                // the final boss's balls take every life; the loss dialog's Retry starts the storm again from its first boss
-                knight = (Knight)fight.CurrentBoss.Entity;
-                AwaitRant(knight);
-                TestScene.Press(one, InputControlType.Action1);
-                FrameRunner.FrameTime = 1f / 30f;
-                LetTheBossWin(next, knight);
-                Assert.Equal(MatchState.Failure, next.MatchState);
-                Dialog dialog = null;
-                Assert.True(FrameRunner.RunUntil(() => (dialog = Object.FindObjectOfType<Dialog>()) != null && EventSystem.current.currentSelectedGameObject != null, 600));
-                Assert.Equal(new[] { "Retry", "Menu" }, dialog.Buttons.Select(b => b.ButtonText.text));
-                TestScene.Press(one, InputControlType.Action1);
-                Spellstorm retry = NextSpellstorm(next);
-                Assert.NotSame(fight, retry.BossFight);
-                Assert.Equal(0, retry.BossFight.BossIndex);
-                Assert.All(retry.Players, p => Assert.Equal(2, p.Lives));
-                Assert.Empty(FrameRunner.Errors);
-            }
-            finally
+            // both step into the portal; a new Spellstorm goes on with the same fight's final boss, their lives kept
+            FrameRunner.FrameTime = 1f / 30f;
+            TrialPortal portal = null;
+            Assert.True(FrameRunner.RunUntil(() => (portal = Object.FindObjectOfType<TrialPortal>()) != null && portal.State == TrialPortal.PortalState.Open, 300));
+            for (int i = 0; i < 600 && portal.State != TrialPortal.PortalState.Closed; i++)
             {
-                FrameRunner.FrameTime = 1f / 60f;
+                foreach (Player player in match.Players)
+                    TestScene.Stick(player.InputDevice, player.PrimaryEntity == null ? Vector2.zero : (Vector2)(portal.transform.position - player.PrimaryEntity.transform.position));
+                FrameRunner.Step();
             }
+            int[] lives = match.Players.Select(p => p.Lives).ToArray();
+            Assert.All(match.Players, p => Assert.True(p.EnteredPortal));
+            Spellstorm next = NextSpellstorm(match);
+            Assert.Same(fight, next.BossFight);
+            Assert.True(fight.IsOnLastBoss);
+            Assert.Equal(lives, next.Players.Select(p => p.Lives));
+
+            // the final boss's balls take every life; the loss dialog's Retry starts the storm again from its first boss
+            knight = (Knight)fight.CurrentBoss.Entity;
+            AwaitRant(knight);
+            TestScene.Press(one, InputControlType.Action1);
+            FrameRunner.FrameTime = 1f / 30f;
+            LetTheBossWin(next, knight);
+            Assert.Equal(MatchState.Failure, next.MatchState);
+            Dialog dialog = null;
+            Assert.True(FrameRunner.RunUntil(() => (dialog = Object.FindObjectOfType<Dialog>()) != null && EventSystem.current.currentSelectedGameObject != null, 600));
+            Assert.Equal(new[] { "Retry", "Menu" }, dialog.Buttons.Select(b => b.ButtonText.text));
+            TestScene.Press(one, InputControlType.Action1);
+            Spellstorm retry = NextSpellstorm(next);
+            Assert.NotSame(fight, retry.BossFight);
+            Assert.Equal(0, retry.BossFight.BossIndex);
+            Assert.All(retry.Players, p => Assert.Equal(2, p.Lives));
+            Assert.Empty(FrameRunner.Errors);
         }
 
         [Fact]
@@ -101,52 +94,45 @@ namespace WandWars.Tests
             TestScene.ToLobby();
             TestScene.RegisterThroneRoom();
             FrameRunner.FrameTime = 1f / 20f;
-            try
+            // the campaign's cutscene: its words, and its scripted events (the sorcerer steps in, casts a dark bolt and
+            // calls up a squire; the wizard teleports out), lead on to the second level
+            GameLobby.Instance.SetNextState(CampaignDirector.LoadCampaign("sorcerer", CampaignDifficulty.Normal, pad));
+            Assert.True(FrameRunner.RunUntil(() => Game.State is Cutscene, 300));
+            bool bolt = false, squire = false;
+            CampaignJobTests.Talk(pad, () =>
             {
-                // the campaign's cutscene: its words, and its scripted events (the sorcerer steps in, casts a dark bolt and
-                // calls up a squire; the wizard teleports out), lead on to the second level
-                GameLobby.Instance.SetNextState(CampaignDirector.LoadCampaign("sorcerer", CampaignDifficulty.Normal, pad));
-                Assert.True(FrameRunner.RunUntil(() => Game.State is Cutscene, 300));
-                bool bolt = false, squire = false;
-                CampaignJobTests.Talk(pad, () =>
-                {
-                    bolt |= Object.FindObjectOfType<DamagingProjectile>() != null;
-                    squire |= Object.FindObjectsOfType<Knight>().Any(k => k.name.StartsWith("squire"));
-                    return Game.State is ReverseSpellstorm && CampaignDirector.Player?.PrimaryEntity != null;
-                });
-                Assert.True(bolt);
-                Assert.True(squire);
-                var match = (ReverseSpellstorm)Game.State;
-                Assert.Equal("Cutscene_Throne", match.LevelName);
-                Assert.Same(CampaignDirector.Campaign.Levels[1], CampaignDirector.CampaignLevel);
+                bolt |= Object.FindObjectOfType<DamagingProjectile>() != null;
+                squire |= Object.FindObjectsOfType<Knight>().Any(k => k.name.StartsWith("squire"));
+                return Game.State is ReverseSpellstorm && CampaignDirector.Player?.PrimaryEntity != null;
+            });
+            Assert.True(bolt);
+            Assert.True(squire);
+            var match = (ReverseSpellstorm)Game.State;
+            Assert.Equal("Cutscene_Throne", match.LevelName);
+            Assert.Same(CampaignDirector.Campaign.Levels[1], CampaignDirector.CampaignLevel);
 
-                // the player (the sorcerer, on the pad) is the black knight; the wizard and the black mage are bots with 2 lives
-                Player sorcerer = CampaignDirector.Player;
-                Assert.Equal(new[] { "sorcerer", "wizard", "black mage" }, match.Players.Select(p => p.Character.ShortName));
-                Assert.Equal(new[] { false, true, true }, match.Players.Select(p => p.IsBot));
-                Assert.Same(pad, sorcerer.InputDevice);
-                var knight = Assert.IsType<Knight>(sorcerer.PrimaryEntity);
-                Assert.Equal("knight(Clone)", knight.name);
-                Assert.All(match.Players.Skip(1), p => Assert.Equal(2, p.Lives));
-                Assert.True(match.Players[2].DisableHud);
+            // the player (the sorcerer, on the pad) is the black knight; the wizard and the black mage are bots with 2 lives
+            Player sorcerer = CampaignDirector.Player;
+            Assert.Equal(new[] { "sorcerer", "wizard", "black mage" }, match.Players.Select(p => p.Character.ShortName));
+            Assert.Equal(new[] { false, true, true }, match.Players.Select(p => p.IsBot));
+            Assert.Same(pad, sorcerer.InputDevice);
+            var knight = Assert.IsType<Knight>(sorcerer.PrimaryEntity);
+            Assert.Equal("knight(Clone)", knight.name);
+            Assert.All(match.Players.Skip(1), p => Assert.Equal(2, p.Lives));
+            Assert.True(match.Players[2].DisableHud);
 
-                // the start dialogue waits for the player's Accept; then each gets an item giver and the fight starts
-                Assert.True(FrameRunner.RunUntil(() => knight.SpeechBubble.Speech.Button.gameObject.activeSelf, 300));
-                FrameRunner.Run(10);
-                Assert.False(PlayerInput.Enabled);
-                TestScene.Press(pad, InputControlType.Action1);
-                Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled, 300));
-                Assert.Equal(new[] { "firestorm", "mega_spell" }, match.Players.Skip(1).Select(p => p.PrimaryEntity.GetComponent<ItemGiver>().ItemPrefab.PowerupName));
-                Assert.True(Object.FindObjectOfType<KnightHUD>().Enabled);
-                Assert.True(FrameRunner.RunUntil(() => Ball.Balls.Count == 1, 60));
+            // the start dialogue waits for the player's Accept; then each gets an item giver and the fight starts
+            Assert.True(FrameRunner.RunUntil(() => knight.SpeechBubble.Speech.Button.gameObject.activeSelf, 300));
+            FrameRunner.Run(10);
+            Assert.False(PlayerInput.Enabled);
+            TestScene.Press(pad, InputControlType.Action1);
+            Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled, 300));
+            Assert.Equal(new[] { "firestorm", "mega_spell" }, match.Players.Skip(1).Select(p => p.PrimaryEntity.GetComponent<ItemGiver>().ItemPrefab.PowerupName));
+            Assert.True(Object.FindObjectOfType<KnightHUD>().Enabled);
+            Assert.True(FrameRunner.RunUntil(() => Ball.Balls.Count == 1, 60));
 
-                Assert.Equal(MatchState.InProgress, match.MatchState);
-                Assert.Empty(FrameRunner.Errors);
-            }
-            finally
-            {
-                FrameRunner.FrameTime = 1f / 60f;
-            }
+            Assert.Equal(MatchState.InProgress, match.MatchState);
+            Assert.Empty(FrameRunner.Errors);
         }
 
         [Fact]
@@ -156,40 +142,33 @@ namespace WandWars.Tests
             InputDevice pad = TestScene.AttachPad("Pad 1");
             TestScene.ToLobby();
             FrameRunner.FrameTime = 1f / 20f;
-            try
-            {
-                // a saved session of the vampire's campaign goes on at its second level, as the campaign's Continue starts it
-                Game.Progress.GetCampaignSession("vampire", CampaignDifficulty.Normal).LevelIndex = 1;
-                GameLobby.Instance.SetNextState(CampaignDirector.LoadCampaign("vampire", CampaignDifficulty.Normal, pad));
-                Spellstorm match = NextSpellstorm(null);
-                Assert.Equal("Trialground_A", match.LevelName);
+            // a saved session of the vampire's campaign goes on at its second level, as the campaign's Continue starts it
+            Game.Progress.GetCampaignSession("vampire", CampaignDifficulty.Normal).LevelIndex = 1;
+            GameLobby.Instance.SetNextState(CampaignDirector.LoadCampaign("vampire", CampaignDifficulty.Normal, pad));
+            Spellstorm match = NextSpellstorm(null);
+            Assert.Equal("Trialground_A", match.LevelName);
 
-                // one boss, the black knight of Campaign/black_knight, with the level's lives for the vampire
-                BossFight fight = match.BossFight;
-                Assert.Equal(1, fight.NumberOfBosses);
-                Assert.Equal("knight_black", fight.CurrentBoss.Settings.Name);
-                Player vampire = Assert.Single(match.Players);
-                Assert.Equal("vampire", vampire.Character.ShortName);
-                Assert.Equal(3, vampire.Lives);
+            // one boss, the black knight of Campaign/black_knight, with the level's lives for the vampire
+            BossFight fight = match.BossFight;
+            Assert.Equal(1, fight.NumberOfBosses);
+            Assert.Equal("knight_black", fight.CurrentBoss.Settings.Name);
+            Player vampire = Assert.Single(match.Players);
+            Assert.Equal("vampire", vampire.Character.ShortName);
+            Assert.Equal(3, vampire.Lives);
 
-                // the start dialogue waits for the player's Accept; then the fight is on
-                Assert.True(FrameRunner.RunUntil(() => Object.FindObjectsOfType<SpeechBubble>().Any(b => b.Button.gameObject.activeSelf), 300));
-                Assert.False(PlayerInput.Enabled);
-                for (int i = 0; i < 20 && !PlayerInput.Enabled; i++)
-                {
-                    if (Object.FindObjectsOfType<SpeechBubble>().Any(b => b.Button.gameObject.activeSelf))
-                        TestScene.Press(pad, InputControlType.Action1);
-                    FrameRunner.Run(10);
-                }
-                Assert.True(PlayerInput.Enabled);
-                Assert.Equal(MatchState.InProgress, match.MatchState);
-                Assert.True(fight.IsCurrentBossAlive);
-                Assert.Empty(FrameRunner.Errors);
-            }
-            finally
+            // the start dialogue waits for the player's Accept; then the fight is on
+            Assert.True(FrameRunner.RunUntil(() => Object.FindObjectsOfType<SpeechBubble>().Any(b => b.Button.gameObject.activeSelf), 300));
+            Assert.False(PlayerInput.Enabled);
+            for (int i = 0; i < 20 && !PlayerInput.Enabled; i++)
             {
-                FrameRunner.FrameTime = 1f / 60f;
+                if (Object.FindObjectsOfType<SpeechBubble>().Any(b => b.Button.gameObject.activeSelf))
+                    TestScene.Press(pad, InputControlType.Action1);
+                FrameRunner.Run(10);
             }
+            Assert.True(PlayerInput.Enabled);
+            Assert.Equal(MatchState.InProgress, match.MatchState);
+            Assert.True(fight.IsCurrentBossAlive);
+            Assert.Empty(FrameRunner.Errors);
         }
 
         /// <summary>Runs until a Spellstorm after the given one has spawned its boss.</summary>

@@ -17,45 +17,38 @@ namespace WandWars.Tests
             List<Team> teams = Game.GlobalResources.Teams;
             string[] characters = { "wizard", "vampire", "sorcerer", "black mage" };
             FrameRunner.FrameTime = 1f / 20f;
-            try
-            {
-                // players one and three in the red team, two and four in the blue, as the team panel sets them
-                var match = TestScene.StartMatch<TeamDeathmatch>(MatchType.TeamDeathmatch, 1, Enumerable.Range(0, 4)
-                    .Select(i => new Player(Game.GlobalResources.FindCharacter(characters[i]), (PlayerNumber)i, pads[i], teams[i % 2])).ToArray());
-                Assert.Equal(new[] { 2, 2 }, teams.Select(t => t.Players.Count));
+            // players one and three in the red team, two and four in the blue, as the team panel sets them
+            var match = TestScene.StartMatch<TeamDeathmatch>(MatchType.TeamDeathmatch, 1, Enumerable.Range(0, 4)
+                .Select(i => new Player(Game.GlobalResources.FindCharacter(characters[i]), (PlayerNumber)i, pads[i], teams[i % 2])).ToArray());
+            Assert.Equal(new[] { 2, 2 }, teams.Select(t => t.Players.Count));
 
-                // the player with the ball throws it at one of the other team, who falls
-                Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled && Ball.Balls.Count == 1 && Ball.Balls[0].Owner != null, 600));
-                FrameRunner.FrameTime = 1f / 60f;
-                Ball ball = Ball.Balls[0];
-                Player thrower = ball.Owner.Player;
-                Team winner = thrower.Team, other = teams.Single(t => t != winner);
-                Vector2 target = ball.transform.position + Vector3.right * -Mathf.Sign(ball.transform.position.x) * 3f;
-                Player first = other.Players.OrderBy(p => Vector2.Distance(p.PrimaryEntity.transform.position, target)).First();
-                Player second = other.Players.Single(p => p != first);
-                Assert.True(TestScene.Steer(300, (first, target)));
-                Assert.True(TestScene.Throw(thrower, first));
-                Assert.True(FrameRunner.RunUntil(() => !first.HasEntities, 120));
+            // the player with the ball throws it at one of the other team, who falls
+            Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled && Ball.Balls.Count == 1 && Ball.Balls[0].Owner != null, 600));
+            FrameRunner.FrameTime = 1f / 60f;
+            Ball ball = Ball.Balls[0];
+            Player thrower = ball.Owner.Player;
+            Team winner = thrower.Team, other = teams.Single(t => t != winner);
+            Vector2 target = ball.transform.position + Vector3.right * -Mathf.Sign(ball.transform.position.x) * 3f;
+            Player first = other.Players.OrderBy(p => Vector2.Distance(p.PrimaryEntity.transform.position, target)).First();
+            Player second = other.Players.Single(p => p != first);
+            Assert.True(TestScene.Steer(300, (first, target)));
+            Assert.True(TestScene.Throw(thrower, first));
+            Assert.True(FrameRunner.RunUntil(() => !first.HasEntities, 120));
 
-                // the round goes on while his team mate stands, until he steps into the ball's way
-                Assert.Equal(1, other.AlivePlayers);
-                Assert.Equal(MatchState.InProgress, match.MatchState);
-                Assert.True(FrameRunner.RunUntil(() => !second.HasEntities || StepIntoPath(second, ball), 600));
-                TestScene.Hold(second.InputDevice, Vector2.zero);
-                Assert.Equal(new[] { first, second }, thrower.Kills.Select(k => k.Victim));
+            // the round goes on while his team mate stands, until he steps into the ball's way
+            Assert.Equal(1, other.AlivePlayers);
+            Assert.Equal(MatchState.InProgress, match.MatchState);
+            Assert.True(FrameRunner.RunUntil(() => !second.HasEntities || StepIntoPath(second, ball), 600));
+            TestScene.Hold(second.InputDevice, Vector2.zero);
+            Assert.Equal(new[] { first, second }, thrower.Kills.Select(k => k.Victim));
 
-                // the round is the thrower's team's, whose score reaches the limit of one: it wins, named on the score screen
-                FrameRunner.FrameTime = 1f / 20f;
-                Assert.True(FrameRunner.RunUntil(() => match.MatchState == MatchState.ScoreScreen && match.ScoreScreen.WinnerText.text != "", 600));
-                Assert.Equal(new[] { 1, 0 }, new[] { winner.Score.Value, other.Score.Value });
-                Assert.Same(winner, match.Winner);
-                Assert.Equal(winner.Name + " Wins!", match.ScoreScreen.WinnerText.text);
-                Assert.Empty(FrameRunner.Errors);
-            }
-            finally
-            {
-                FrameRunner.FrameTime = 1f / 60f;
-            }
+            // the round is the thrower's team's, whose score reaches the limit of one: it wins, named on the score screen
+            FrameRunner.FrameTime = 1f / 20f;
+            Assert.True(FrameRunner.RunUntil(() => match.MatchState == MatchState.ScoreScreen && match.ScoreScreen.WinnerText.text != "", 600));
+            Assert.Equal(new[] { 1, 0 }, new[] { winner.Score.Value, other.Score.Value });
+            Assert.Same(winner, match.Winner);
+            Assert.Equal(winner.Name + " Wins!", match.ScoreScreen.WinnerText.text);
+            Assert.Empty(FrameRunner.Errors);
         }
 
         /// <summary>The player steps into the way of the ball coming his way (and waits while it goes away); false.</summary>

@@ -30,75 +30,68 @@ namespace WandWars.Tests
             TestScene.PressKey(Game.KeyboardSettings.A); // ready
             Assert.True(FrameRunner.RunUntil(() => Game.State is Arcade, 300));
             FrameRunner.FrameTime = 1f / 20f;
-            try
+            Player one = ArcadeDirector.Players[0], two = ArcadeDirector.Players[1];
+            Assert.IsType<KeyboardDevice>(one.InputDevice);
+            Assert.Same(pad, two.InputDevice);
+            Assert.IsType<TrialTutorial>(ArcadeDirector.CurrentTrial);
+
+            // the referee's words wait for player one's Y: player two's is not his to give
+            SpeechBubble speech = null;
+            Assert.True(FrameRunner.RunUntil(() => (speech = Object.FindObjectsOfType<SpeechBubble>().FirstOrDefault(bubble => bubble.Button.gameObject.activeSelf)) != null, 300));
+            Text words = speech.GetComponentInChildren<Text>();
+            Assert.Equal("Welcome to the Endless Trials!", words.text);
+            TestScene.Press(pad, InputControlType.Action4);
+            FrameRunner.Run(10);
+            Assert.Equal("Welcome to the Endless Trials!", words.text);
+            TestScene.PressKey(Game.KeyboardSettings.Y);
+            Assert.True(FrameRunner.RunUntil(() => words.text == "If you're familiar with the basics, go ahead and enter the portal...", 200));
+
+            // both go through the portal to the first trial, whose wave comes out of the trial spawner's points
+            Assert.True(FrameRunner.RunUntil(() => Object.FindObjectOfType<TrialPortal>()?.State == TrialPortal.PortalState.Open, 300));
+            Assert.True(TestScene.Walk(one, Vector2.zero));
+            Assert.True(TestScene.Walk(two, Vector2.zero));
+            Assert.True(FrameRunner.RunUntil(() => ArcadeDirector.CurrentTrial.TrialIndex == 0 && ArcadeDirector.ComputerPlayer.Entities.Count > 0
+                && ArcadeDirector.ComputerPlayer.Entities.All(foe => foe.gameObject.activeSelf) && PlayerInput.Enabled && Ball.Balls.Count == 1, 600));
+            Assert.Equal("Trialground_A", Game.Match.LevelName);
+            List<GameEntity> wave = ArcadeDirector.ComputerPlayer.Entities.ToList();
+            Assert.All(wave, foe => Assert.Contains(TrialSpawner.TrialSpawnPoints, point => Vector2.Distance(point.transform.position, foe.transform.position) < 0.5f));
+
+            // player two beats the wave, foe by foe, for their points; the last one ends the trial and opens the portal
+            int points = 0;
+            foreach (GameEntity foe in wave)
             {
-                Player one = ArcadeDirector.Players[0], two = ArcadeDirector.Players[1];
-                Assert.IsType<KeyboardDevice>(one.InputDevice);
-                Assert.Same(pad, two.InputDevice);
-                Assert.IsType<TrialTutorial>(ArcadeDirector.CurrentTrial);
-
-                // the referee's words wait for player one's Y: player two's is not his to give
-                SpeechBubble speech = null;
-                Assert.True(FrameRunner.RunUntil(() => (speech = Object.FindObjectsOfType<SpeechBubble>().FirstOrDefault(bubble => bubble.Button.gameObject.activeSelf)) != null, 300));
-                Text words = speech.GetComponentInChildren<Text>();
-                Assert.Equal("Welcome to the Endless Trials!", words.text);
-                TestScene.Press(pad, InputControlType.Action4);
-                FrameRunner.Run(10);
-                Assert.Equal("Welcome to the Endless Trials!", words.text);
-                TestScene.PressKey(Game.KeyboardSettings.Y);
-                Assert.True(FrameRunner.RunUntil(() => words.text == "If you're familiar with the basics, go ahead and enter the portal...", 200));
-
-                // both go through the portal to the first trial, whose wave comes out of the trial spawner's points
-                Assert.True(FrameRunner.RunUntil(() => Object.FindObjectOfType<TrialPortal>()?.State == TrialPortal.PortalState.Open, 300));
-                Assert.True(TestScene.Walk(one, Vector2.zero));
-                Assert.True(TestScene.Walk(two, Vector2.zero));
-                Assert.True(FrameRunner.RunUntil(() => ArcadeDirector.CurrentTrial.TrialIndex == 0 && ArcadeDirector.ComputerPlayer.Entities.Count > 0
-                    && ArcadeDirector.ComputerPlayer.Entities.All(foe => foe.gameObject.activeSelf) && PlayerInput.Enabled && Ball.Balls.Count == 1, 600));
-                Assert.Equal("Trialground_A", Game.Match.LevelName);
-                List<GameEntity> wave = ArcadeDirector.ComputerPlayer.Entities.ToList();
-                Assert.All(wave, foe => Assert.Contains(TrialSpawner.TrialSpawnPoints, point => Vector2.Distance(point.transform.position, foe.transform.position) < 0.5f));
-
-                // player two beats the wave, foe by foe, for their points; the last one ends the trial and opens the portal
-                int points = 0;
-                foreach (GameEntity foe in wave)
-                {
-                    points += ArcadeDirector.ArcadeResources.EntityPool.Single(entity => foe.name.StartsWith(entity.Name)).Points;
-                    Assert.True(TestScene.Defeat(two, foe));
-                    Assert.Equal(points, ArcadeDirector.Session.Points);
-                }
-                Assert.Equal(points, two.TrialsPoints);
-                Assert.Equal(0, one.TrialsPoints);
-                Assert.True(TestScene.RunTrialUntil(() => Object.FindObjectOfType<TrialPortal>()?.State == TrialPortal.PortalState.Open, 300));
-                Assert.True(Level.TrialSpawner.Enabled);
-                Assert.True(TestScene.Walk(one, Vector2.zero));
-                Assert.True(TestScene.Walk(two, Vector2.zero));
-
-                // each player's perk screen: three cards of his pool; player one takes the second, player two the first
-                PerkMetaData[] cards = ShownPerks(one);
-                Assert.Equal(3, cards.Length);
-                Assert.All(cards, card => Assert.Contains(card, one.PerkPool));
-                TestScene.PressKey(Game.KeyboardSettings.Right);
-                TestScene.PressKey(Game.KeyboardSettings.A);
-                PerkMetaData[] others = ShownPerks(two);
-                GameState next = null;
-                Game.GameStateMachine.NextStateTransitionStarted += state => next = state;
-                TestScene.Press(pad, InputControlType.Action1);
-                Assert.Same(cards[1], one.SelectedPerks.Single().MetaData);
-                Assert.DoesNotContain(cards[1], one.PerkPool);
-                Assert.Same(others[0], two.SelectedPerks.Single().MetaData);
-
-                // then the second trial, on the next ground, with the same players and their perks
-                Assert.True(FrameRunner.RunUntil(() => next != null, 300));
-                var trial = Assert.IsType<Arcade>(next);
-                Assert.Equal(1, ArcadeDirector.CurrentTrial.TrialIndex);
-                Assert.Equal("Trialground_B", trial.LevelName);
-                Assert.Equal(new[] { one, two }, trial.Players);
-                Assert.Empty(FrameRunner.Errors);
+                points += ArcadeDirector.ArcadeResources.EntityPool.Single(entity => foe.name.StartsWith(entity.Name)).Points;
+                Assert.True(TestScene.Defeat(two, foe));
+                Assert.Equal(points, ArcadeDirector.Session.Points);
             }
-            finally
-            {
-                FrameRunner.FrameTime = 1f / 60f;
-            }
+            Assert.Equal(points, two.TrialsPoints);
+            Assert.Equal(0, one.TrialsPoints);
+            Assert.True(TestScene.RunTrialUntil(() => Object.FindObjectOfType<TrialPortal>()?.State == TrialPortal.PortalState.Open, 300));
+            Assert.True(Level.TrialSpawner.Enabled);
+            Assert.True(TestScene.Walk(one, Vector2.zero));
+            Assert.True(TestScene.Walk(two, Vector2.zero));
+
+            // each player's perk screen: three cards of his pool; player one takes the second, player two the first
+            PerkMetaData[] cards = ShownPerks(one);
+            Assert.Equal(3, cards.Length);
+            Assert.All(cards, card => Assert.Contains(card, one.PerkPool));
+            TestScene.PressKey(Game.KeyboardSettings.Right);
+            TestScene.PressKey(Game.KeyboardSettings.A);
+            PerkMetaData[] others = ShownPerks(two);
+            GameState next = null;
+            Game.GameStateMachine.NextStateTransitionStarted += state => next = state;
+            TestScene.Press(pad, InputControlType.Action1);
+            Assert.Same(cards[1], one.SelectedPerks.Single().MetaData);
+            Assert.DoesNotContain(cards[1], one.PerkPool);
+            Assert.Same(others[0], two.SelectedPerks.Single().MetaData);
+
+            // then the second trial, on the next ground, with the same players and their perks
+            Assert.True(FrameRunner.RunUntil(() => next != null, 300));
+            var trial = Assert.IsType<Arcade>(next);
+            Assert.Equal(1, ArcadeDirector.CurrentTrial.TrialIndex);
+            Assert.Equal("Trialground_B", trial.LevelName);
+            Assert.Equal(new[] { one, two }, trial.Players);
+            Assert.Empty(FrameRunner.Errors);
         }
 
         /// <summary>Runs until the player's perk screen has shown its cards and takes his choice; the cards' perks.</summary>

@@ -114,23 +114,18 @@ namespace WandWars.Tests
         public static Player WinARound(MatchBase match)
         {
             FrameRunner.FrameTime = 1f / 20f;
-            try
-            {
-                if (!FrameRunner.RunUntil(() => PlayerInput.Enabled && Ball.Balls.Count == 1 && Ball.Balls[0].Owner != null
-                    || match.MatchState != MatchState.InProgress, 600) || match.MatchState != MatchState.InProgress)
-                    return null;
-                FrameRunner.FrameTime = 1f / 60f;
-                Player thrower = Ball.Balls[0].Owner.Player, target = match.Players.Single(p => p != thrower);
-                Assert.True(Throw(thrower, target));
-                Assert.True(FrameRunner.RunUntil(() => !target.HasEntities, 90));
-                FrameRunner.FrameTime = 1f / 20f;
-                FrameRunner.RunUntil(() => !PlayerInput.Enabled || match.MatchState != MatchState.InProgress, 300);
-                return thrower;
-            }
-            finally
-            {
-                FrameRunner.FrameTime = 1f / 60f;
-            }
+            bool on = FrameRunner.RunUntil(() => PlayerInput.Enabled && Ball.Balls.Count == 1 && Ball.Balls[0].Owner != null
+                || match.MatchState != MatchState.InProgress, 600) && match.MatchState == MatchState.InProgress;
+            FrameRunner.FrameTime = 1f / 60f;
+            if (!on)
+                return null;
+            Player thrower = Ball.Balls[0].Owner.Player, target = match.Players.Single(p => p != thrower);
+            Assert.True(Throw(thrower, target));
+            Assert.True(FrameRunner.RunUntil(() => !target.HasEntities, 90));
+            FrameRunner.FrameTime = 1f / 20f;
+            FrameRunner.RunUntil(() => !PlayerInput.Enabled || match.MatchState != MatchState.InProgress, 300);
+            FrameRunner.FrameTime = 1f / 60f;
+            return thrower;
         }
 
         /// <summary>When both can play, the shooter holds the hex button with the stick on the target until the charged

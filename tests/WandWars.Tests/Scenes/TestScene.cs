@@ -27,7 +27,7 @@ namespace WandWars.Tests
         }
     }
 
-    // The test scene helper (notes/SCENE_HELPER.md): builds in code what Unity's scenes and prefabs hold, so that a job
+    // The test scene helper: builds in code what Unity's scenes and prefabs hold, so that a job
     // test boots the game, starts the job as the program does and gives input as a player gives it. This part: the boot
     // with the splash scene's kept objects, the input helpers and the way to the lobby.
     public static partial class TestScene
