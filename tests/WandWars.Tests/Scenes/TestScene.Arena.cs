@@ -16,7 +16,7 @@ namespace WandWars.Tests
     public static partial class TestScene
     {
         /// <summary>The level names an arena is registered under.</summary>
-        public static readonly string[] ArenaNames =
+        private static readonly string[] ArenaNames =
         {
             "MerlinBall", "Merlinball", "EggArena_A", "EggArena_B", "EggArena_C", "Tutorial", "Pretrialgrounds",
             "Trialground_A", "Trialground_B", "Trialground_C", "Trialground_D", "Trialground_E", "Trialground_F",
