@@ -56,6 +56,10 @@ namespace WandWars.Tests
             List<GameEntity> wave = ArcadeDirector.ComputerPlayer.Entities.ToList();
             Assert.All(wave, foe => Assert.Contains(TrialSpawner.TrialSpawnPoints, point => Vector2.Distance(point.transform.position, foe.transform.position) < 0.5f));
 
+            // player two's charged arcane shot turns the first foe into a chicken, until the hex ends
+            Assert.True(TestScene.Hex(two, wave[0]));
+            Assert.True(FrameRunner.RunUntil(() => wave[0].Avatar == wave[0].OriginalAvatar, 100));
+
             // player two beats the wave, foe by foe, for their points; the last one ends the trial and opens the portal
             int points = 0;
             foreach (GameEntity foe in wave)

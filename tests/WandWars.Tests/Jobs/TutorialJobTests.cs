@@ -69,6 +69,7 @@ namespace WandWars.Tests
             for (int k = 0; k < 5 && dummy.Avatar == dummy.OriginalAvatar; k++)
                 Arrow(player, dummy.transform, dummy.Rigidbody2D, () => dummy.Avatar != dummy.OriginalAvatar);
             Assert.True(FrameRunner.RunUntil(() => done(2), 300));
+            Assert.True(FrameRunner.RunUntil(() => dummy.Avatar == dummy.OriginalAvatar, 300)); // until the hex ends
 
             // 4: the gem's fireball, aimed at the last dummy as it walks
             Talk(tutor, two, () => shown(3) && PowerupItem.Items.Any(item => item.gameObject.activeInHierarchy));

@@ -68,16 +68,25 @@ namespace WandWars.Tests
             return card;
         }
 
-        /// <summary>The player (on a pad) walks to a few steps from the foe and stops, hexes it with an arcane shot (X, charged
-        /// to the full while the stick aims it), catches the ball (A) put next to him, aims it at the chicken with the stick
-        /// and lets go; a miss, and he tries again. True when the foe is dead.</summary>
+        /// <summary>The player (on a pad) walks to a few steps from the foe and stops, and hexes it with an arcane shot (X,
+        /// charged to the full while the stick aims it). True when the foe is hexed.</summary>
+        public static bool Hex(Player player, GameEntity foe)
+        {
+            var controller = (PlayerController)player.PrimaryEntity;
+            return AtFullFrameRate(() =>
+            {
+                Approach(controller, foe);
+                return Hex(controller, foe);
+            });
+        }
+
+        /// <summary>The player hexes the foe as above, catches the ball (A) put next to him, aims it at the chicken with the
+        /// stick and lets go; a miss, and he tries again. True when the foe is dead.</summary>
         public static bool Defeat(Player player, GameEntity foe)
         {
-            float frameTime = FrameRunner.FrameTime;
-            FrameRunner.FrameTime = 1f / 60f;
-            try
+            var controller = (PlayerController)player.PrimaryEntity;
+            return AtFullFrameRate(() =>
             {
-                var controller = (PlayerController)player.PrimaryEntity;
                 for (int attempt = 0; attempt < 3; attempt++)
                 {
                     Approach(controller, foe);
@@ -85,6 +94,16 @@ namespace WandWars.Tests
                         return true;
                 }
                 return false;
+            });
+        }
+
+        private static bool AtFullFrameRate(Func<bool> play)
+        {
+            float frameTime = FrameRunner.FrameTime;
+            FrameRunner.FrameTime = 1f / 60f;
+            try
+            {
+                return play();
             }
             finally
             {

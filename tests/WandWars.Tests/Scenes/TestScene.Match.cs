@@ -188,7 +188,7 @@ namespace WandWars.Tests
         }
 
         /// <summary>Sets what an inspector would on the script's (or asset's) serialized fields that are still empty: art
-        /// placeholders, straight curves, and for engine parts (and simple animations) a child of that name, or a prefab
+        /// placeholders (a script's only), straight curves, and for engine parts (and simple animations) a child of that name, or a prefab
         /// when the field's name says it is one (…Prefab, …Effect) or the owner is an asset; an empty array of parts gets one.</summary>
         private static T Wire<T>(T script) where T : Object
         {
@@ -221,7 +221,8 @@ namespace WandWars.Tests
         {
             string path = owner.name + "/" + name;
             if (type == typeof(Sprite) || type == typeof(AudioClip) || type == typeof(Material))
-                return type == typeof(Sprite) ? Art<Sprite>(path) : type == typeof(AudioClip) ? Art<AudioClip>(path) : (Object)Art<Material>(path);
+                return owner is ScriptableObject ? null // a loaded asset's art is what its data file names
+                    : type == typeof(Sprite) ? Art<Sprite>(path) : type == typeof(AudioClip) ? Art<AudioClip>(path) : (Object)Art<Material>(path);
             bool prefab = name.Contains("Prefab") || name.EndsWith("Effect") || !(owner is Component);
             object parent = prefab ? Prefabs : owner;
             if (type == typeof(GameObject))

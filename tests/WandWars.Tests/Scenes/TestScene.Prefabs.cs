@@ -31,7 +31,7 @@ namespace WandWars.Tests
             r.VersusScreenPrefab = VersusScreenPrefab();
             r.HexoutHudPrefab = HexoutHudPrefab("HexoutHud");
             r.HenHuntHudPrefab = HexoutHudPrefab("HenHuntHud");
-            Wire(r); // the art, the effects and the plain prefabs
+            Wire(r); // the effects and the plain prefabs
             Wire(r.DefaultDeathPrefab.AddComponent<DeathEffect>());
             r.BallSpawnEffect.AddComponent<BallSpawnEffect>().BallShowDelay = 0.3f;
 
