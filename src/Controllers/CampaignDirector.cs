@@ -402,7 +402,7 @@ namespace WandWars {
           CampaignDifficulty[] difficulties = Game.Progress.CampaignCompletion[Campaign.Character];
           if (!difficulties.ToList().Contains(Session.CampaignDifficulty)) {
             if (difficulties.Length == 0) {
-              AchievementID achievement = (AchievementID)Enum.Parse(typeof(AchievementID), "THE_" + Campaign.Character.ToUpper(), true);
+              AchievementID achievement = (AchievementID)Enum.Parse(typeof(AchievementID), "THE_" + Campaign.Character.ToUpper().Replace(' ', '_'), true);
               SingletonBehaviour<AchievementManager>.Instance.CompleteAchievement(achievement);
             }
 

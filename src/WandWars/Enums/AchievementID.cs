@@ -25,6 +25,7 @@ namespace WandWars
         PROTECTOR_OF_THE_REALM,
         FULLY_OPERATIONAL,
         FROM_BEYOND_THE_GRAVE,
-        ILL_BE_BOK
+        ILL_BE_BOK,
+        THE_BLACK_MAGE
     }
 }

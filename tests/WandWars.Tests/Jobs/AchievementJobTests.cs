@@ -57,12 +57,12 @@ namespace WandWars.Tests
         public void AFinishedCampaignInTheSaveRestoresItsAchievementAtStart()
         {
             TestScene.Boot();
-            Game.Progress.CampaignCompletion["wizard"] = new[] { CampaignDifficulty.Normal };
+            Game.Progress.CampaignCompletion["black mage"] = new[] { CampaignDifficulty.Normal };
             Game.Progress.Save();
-            Assert.False(Game.Progress.IsAchievementComplete(AchievementID.THE_WIZARD));
+            Assert.False(Game.Progress.IsAchievementComplete(AchievementID.THE_BLACK_MAGE));
 
             TestScene.Boot(Application.dataPath);
-            Assert.True(Game.Progress.IsAchievementComplete(AchievementID.THE_WIZARD));
+            Assert.True(Game.Progress.IsAchievementComplete(AchievementID.THE_BLACK_MAGE));
             Assert.False(Game.Progress.IsAchievementComplete(AchievementID.THE_VAMPIRE)); // not finished
             Assert.Empty(FrameRunner.Errors);
         }

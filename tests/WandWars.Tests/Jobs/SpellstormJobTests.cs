@@ -86,13 +86,12 @@ namespace WandWars.Tests
         }
 
         [Fact]
-        public void TheSorcerersCampaignGoesFromItsCutsceneToAReverseSpellstormWithThePlayerAsTheBlackKnight()
+        public void TheSorcerersCampaignGoesFromItsCutscenesScriptedEventsToItsDeathmatchAgainstTheWizard()
         {
             TestScene.Boot();
             TestScene.RegisterCampaignScenes();
             InputDevice pad = TestScene.AttachPad("Pad 1");
             TestScene.ToLobby();
-            TestScene.RegisterThroneRoom();
             FrameRunner.FrameTime = 1f / 20f;
             // the campaign's cutscene: its words, and its scripted events (the sorcerer steps in, casts a dark bolt and
             // calls up a squire; the wizard teleports out), lead on to the second level
@@ -103,23 +102,45 @@ namespace WandWars.Tests
             {
                 bolt |= Object.FindObjectOfType<DamagingProjectile>() != null;
                 squire |= Object.FindObjectsOfType<Knight>().Any(k => k.name.StartsWith("squire"));
-                return Game.State is ReverseSpellstorm && CampaignDirector.Player?.PrimaryEntity != null;
+                return Game.State is Deathmatch && PlayerInput.Enabled;
             });
             Assert.True(bolt);
             Assert.True(squire);
+            var match = (Deathmatch)Game.State;
+            Assert.Equal("EggArena_B", match.LevelName);
+            Assert.Same(CampaignDirector.Campaign.Levels[1], CampaignDirector.CampaignLevel);
+            Assert.Equal(new[] { "sorcerer", "wizard" }, match.Players.Select(p => p.Character.ShortName));
+            Assert.Same(pad, CampaignDirector.Player.InputDevice);
+            Assert.IsType<PlayerController>(CampaignDirector.Player.PrimaryEntity);
+            Assert.Empty(FrameRunner.Errors);
+        }
+
+        [Fact]
+        public void TheBlackMagesCampaignIsAReverseSpellstormWhereThePlayerAsTheBlackKnightTakesTheHeroesLivesToItsEnd()
+        {
+            TestScene.Boot();
+            TestScene.RegisterCampaignScenes();
+            InputDevice pad = TestScene.AttachPad("Pad 1");
+            TestScene.ToLobby();
+            TestScene.RegisterThroneRoom();
+            FrameRunner.FrameTime = 1f / 20f;
+            GameLobby.Instance.SetNextState(CampaignDirector.LoadCampaign("black mage", CampaignDifficulty.Normal, pad));
+            Assert.True(FrameRunner.RunUntil(() => Game.State is ReverseSpellstorm && CampaignDirector.Player?.PrimaryEntity != null, 600));
             var match = (ReverseSpellstorm)Game.State;
             Assert.Equal("Cutscene_Throne", match.LevelName);
-            Assert.Same(CampaignDirector.Campaign.Levels[1], CampaignDirector.CampaignLevel);
 
-            // the player (the sorcerer, on the pad) is the black knight; the wizard and the black mage are bots with 2 lives
-            Player sorcerer = CampaignDirector.Player;
-            Assert.Equal(new[] { "sorcerer", "wizard", "black mage" }, match.Players.Select(p => p.Character.ShortName));
-            Assert.Equal(new[] { false, true, true }, match.Players.Select(p => p.IsBot));
-            Assert.Same(pad, sorcerer.InputDevice);
-            var knight = Assert.IsType<Knight>(sorcerer.PrimaryEntity);
+            // the player (the black mage, on the pad) is the black knight on the boss's side; the heroes are bots with 2 lives
+            Player mage = CampaignDirector.Player;
+            Player[] heroes = match.Players.Skip(1).ToArray();
+            Assert.Equal(new[] { "black mage", "sorcerer", "vampire", "wizard" }, match.Players.Select(p => p.Character.ShortName));
+            Assert.All(heroes, p => Assert.True(p.IsBot));
+            Assert.Same(pad, mage.InputDevice);
+            var knight = Assert.IsType<Knight>(mage.PrimaryEntity);
             Assert.Equal("knight(Clone)", knight.name);
-            Assert.All(match.Players.Skip(1), p => Assert.Equal(2, p.Lives));
-            Assert.True(match.Players[2].DisableHud);
+            Assert.Same(Game.GlobalResources.Teams[1], mage.Team);
+            Assert.All(heroes, p => Assert.Same(Game.GlobalResources.Teams[0], p.Team));
+            Assert.All(heroes, p => Assert.Equal(2, p.Lives));
+            Assert.True(mage.DisableHud);
 
             // the start dialogue waits for the player's Accept; then each gets an item giver and the fight starts
             Assert.True(FrameRunner.RunUntil(() => knight.SpeechBubble.Speech.Button.gameObject.activeSelf, 300));
@@ -127,11 +148,37 @@ namespace WandWars.Tests
             Assert.False(PlayerInput.Enabled);
             TestScene.Press(pad, InputControlType.Action1);
             Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled, 300));
-            Assert.Equal(new[] { "firestorm", "mega_spell" }, match.Players.Skip(1).Select(p => p.PrimaryEntity.GetComponent<ItemGiver>().ItemPrefab.PowerupName));
+            Assert.Equal(new[] { "mega_spell", "death_ray", "fireball", "firestorm" }, match.Players.Select(p => p.PrimaryEntity.GetComponent<ItemGiver>().ItemPrefab.PowerupName));
             Assert.True(Object.FindObjectOfType<KnightHUD>().Enabled);
-            Assert.True(FrameRunner.RunUntil(() => Ball.Balls.Count == 1, 60));
 
-            Assert.Equal(MatchState.InProgress, match.MatchState);
+            // the knight's throws take the heroes' lives, until the level ends as the fight goes
+            int kills = 0;
+            foreach (Player hero in heroes)
+                hero.Died += (dead, source, killer) => kills += killer == mage ? 1 : 0;
+            for (float end = Time.time + 120f; Time.time < end && match.MatchState == MatchState.InProgress && match.Winner == null;)
+                ThrowAtHero(mage, heroes);
+            Assert.True(kills > 0);
+            Assert.True(FrameRunner.RunUntil(() => match.Winner == mage || match.MatchState == MatchState.Failure, 3000));
+            if (match.Winner == mage)
+            {
+                // won: every hero out of lives; the end dialogue, then the campaign's completion saved and the victory scene
+                Assert.All(heroes, p => Assert.Equal(0, p.Lives));
+                CampaignJobTests.Talk(pad, () => Game.State is VictoryScene);
+                Assert.Equal(new[] { CampaignDifficulty.Normal }, Game.Progress.CampaignCompletion["black mage"]);
+                Assert.True(Game.Progress.IsAchievementComplete(AchievementID.THE_BLACK_MAGE));
+            }
+            else
+            {
+                // lost with the knight: the loss dialog's Retry starts the level again, the heroes standing from its start
+                Dialog dialog = null;
+                Assert.True(FrameRunner.RunUntil(() => (dialog = Object.FindObjectOfType<Dialog>()) != null && EventSystem.current.currentSelectedGameObject != null, 600));
+                Assert.Equal(new[] { "Retry", "Menu" }, dialog.Buttons.Select(b => b.ButtonText.text));
+                TestScene.Press(pad, InputControlType.Action1);
+                Assert.True(FrameRunner.RunUntil(() => Game.State is ReverseSpellstorm retry && retry != match && retry.Players.All(p => p.HasEntities), 600));
+                Assert.Equal(1, CampaignDirector.CampaignLevel.NumberOfRetries);
+                Assert.IsType<Knight>(CampaignDirector.Player.PrimaryEntity);
+                Assert.All(((ReverseSpellstorm)Game.State).Players.Skip(1), p => Assert.Equal(2, p.Lives));
+            }
             Assert.Empty(FrameRunner.Errors);
         }
 
@@ -257,6 +304,38 @@ namespace WandWars.Tests
                 }
                 FrameRunner.Step();
             }
+        }
+
+        /// <summary>The knight takes the ball (moved to his side when he doesn't hold it), aims it at the nearest hero who can
+        /// be hit and lets go; runs until it hits, or a catch or the time of its flight is over.</summary>
+        private static void ThrowAtHero(Player mage, Player[] heroes)
+        {
+            FrameRunner.FrameTime = 1f / 60f;
+            var knight = mage.PrimaryEntity as Knight;
+            Ball ball = Ball.Balls.FirstOrDefault();
+            GameEntity hero = heroes.Select(p => p.PrimaryEntity).Where(e => e != null && e.gameObject.activeInHierarchy && !e.ImmuneToDamage)
+                .OrderBy(e => knight == null ? 0f : (e.transform.position - knight.transform.position).magnitude).FirstOrDefault();
+            if (knight == null || ball == null || hero == null)
+            {
+                FrameRunner.Run(10);
+                return;
+            }
+            if (ball.CurrentCatchSpell != knight.CatchSpell)
+            {
+                ball.transform.position = knight.ColliderCenter + (hero.ColliderCenter - knight.ColliderCenter).normalized * 0.8f;
+                ball.Rigidbody2D.velocity = Vector2.zero;
+                mage.InputDevice.SetControlValue(InputControlType.Action1, 1f);
+                FrameRunner.RunUntil(() => knight == null || knight.CatchSpell.Holding, 10);
+            }
+            if (knight == null || !knight.CatchSpell.Holding)
+            {
+                mage.InputDevice.SetControlValue(InputControlType.Action1, 0f);
+                FrameRunner.Run(1);
+                return;
+            }
+            TestScene.ThrowAt(mage, hero);
+            FrameRunner.Run(1);
+            FrameRunner.RunUntil(() => hero == null || !hero.gameObject.activeInHierarchy || ball.CurrentCatchSpell != null, 40);
         }
     }
 }

@@ -4,8 +4,8 @@ using Object = UnityEngine.Object;
 
 namespace WandWars.Tests
 {
-    // The throne room that the sorcerer's Reverse Spellstorm is fought in: the arena with a CutsceneLevel whose spawns
-    // for two, three and four are one cutscene spawn, the throne above and the challengers below.
+    // The throne room that the black mage's Reverse Spellstorm is fought in: the arena with a CutsceneLevel whose spawns
+    // for two, three and four are one cutscene spawn, the throne above and the three challengers below.
     public static partial class TestScene
     {
         /// <summary>The throne room registered under its level name, "Cutscene_Throne" (after Boot).</summary>
@@ -21,7 +21,7 @@ namespace WandWars.Tests
             PlayerSpawn arenaSpawn = Object.FindObjectOfType<PlayerSpawn>();
             GameObject go = Node("ThroneSpawns", level);
             go.SetActive(false);
-            foreach (Vector3 at in new[] { new Vector3(0f, 3f), new Vector3(-3f, -2f), new Vector3(3f, -2f) })
+            foreach (Vector3 at in new[] { new Vector3(0f, 3f), new Vector3(-3f, -2f), new Vector3(0f, -3f), new Vector3(3f, -2f) })
             {
                 var point = Node<PlayerSpawnPoint>("ThroneSpawnPoint", go);
                 point.transform.localPosition = at;

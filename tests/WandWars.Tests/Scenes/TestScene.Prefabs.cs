@@ -148,6 +148,8 @@ namespace WandWars.Tests
             {
                 GameObject go = WizardPrefab<Knight>(knight.Name, new Color(0.5f, 0.5f, 0.5f, 1f), r);
                 var controller = go.GetComponent<Knight>();
+                // a knight's own health (a trial or boss fight sets its own): the base health of the arcade's knights or squires
+                controller.Health = arcade.Knights.Contains(knight) ? arcade.KnightBaseHealth : arcade.SquireBaseHealth;
                 controller.SpellPrefabs = new List<Spell> { r.SpawnList[0].Prefab is UltimateItem u ? u.SpellPrefab : null };
                 controller.ShieldSpell = Spell<ShieldSpell>(knight.Name + "Shield");
                 controller.SummoningSpell = Spell<SummoningSpell>(knight.Name + "Summoning");

@@ -39,7 +39,7 @@ namespace WandWars
             {
                 if (achievement.Value.Length > 0)
                 {
-                    var achievementToUnlock = (AchievementID)System.Enum.Parse(typeof(AchievementID), "THE_" + achievement.Key.ToUpper(), true);
+                    var achievementToUnlock = (AchievementID)System.Enum.Parse(typeof(AchievementID), "THE_" + achievement.Key.ToUpper().Replace(' ', '_'), true);
                     Game.Progress.SetAchievementCompletion(achievementToUnlock, true);
                 }
             }
