@@ -9,8 +9,8 @@ using Object = UnityEngine.Object;
 namespace WandWars.Tests
 {
     // The campaign's and tutorial's scenes: the tutorial arena's ball spawner, hidden instructions and gem spawner, the
-    // cutscene stages (an arena whose CutsceneLevel has its one PlayerSpawn for two, three and four), the victory scene
-    // and the prefabs that the campaigns' custom events load from "Campaign/".
+    // tower's cutscene stage (an arena whose CutsceneLevel has its one PlayerSpawn for two, three and four), the victory
+    // scene and the prefabs that the campaigns' custom events load from "Campaign/".
     public static partial class TestScene
     {
         /// <summary>The tutorial and campaign scenes registered by their level names (after Boot).</summary>
@@ -28,13 +28,12 @@ namespace WandWars.Tests
                 var powerups = Object.FindObjectOfType<PowerupSpawner>();
                 powerups.ManualSpawning = powerups.SpawnImmediately = true;
             });
-            foreach (string cutscene in new[] { "Cutscene_Tower", "Cutscene_Throne" })
-                SceneManager.SetContent(cutscene, () =>
-                {
-                    BuildArena(cutscene);
-                    var level = Object.FindObjectOfType<CutsceneLevel>();
-                    level.PlayerSpawnsTwo = level.PlayerSpawnsThree = level.PlayerSpawnsFour = Object.FindObjectOfType<PlayerSpawn>();
-                });
+            SceneManager.SetContent("Cutscene_Tower", () =>
+            {
+                BuildArena("Cutscene_Tower");
+                var level = Object.FindObjectOfType<CutsceneLevel>();
+                level.PlayerSpawnsTwo = level.PlayerSpawnsThree = level.PlayerSpawnsFour = Object.FindObjectOfType<PlayerSpawn>();
+            });
             SceneManager.SetContent("VictoryScene", BuildVictoryScene);
             Resources.Add("Campaign/magic_circle", Effect<SimpleAnimation>("MagicCircle").gameObject);
             var bolt = Spell<DamagingProjectile>("DarkBolt");

@@ -188,8 +188,9 @@ namespace WandWars.Tests
         }
 
         /// <summary>Sets what an inspector would on the script's (or asset's) serialized fields that are still empty: art
-        /// placeholders (a script's only), straight curves, and for engine parts (and simple animations) a child of that name, or a prefab
-        /// when the field's name says it is one (…Prefab, …Effect) or the owner is an asset; an empty array of parts gets one.</summary>
+        /// placeholders (a script's only), straight curves, and for engine parts (and simple animations) a child of that
+        /// name, or a prefab when the field's name says it is one (…Prefab, …Effect) or the owner is an asset; an empty
+        /// array of parts gets one.</summary>
         private static T Wire<T>(T script) where T : Object
         {
             for (Type type = script.GetType(); type != typeof(MonoBehaviour) && type != typeof(ScriptableObject); type = type.BaseType)
