@@ -3,7 +3,13 @@ namespace UnityEngine
 {
     public static class Random
     {
-        private static readonly System.Random random = new System.Random();
+        private static System.Random random = new System.Random();
+
+        /// <summary>Starts the sequence again from the seed: the same seed gives the same draws.</summary>
+        public static void InitState(int seed)
+        {
+            random = new System.Random(seed);
+        }
 
         /// <summary>A float in [0, 1], both ends included.</summary>
         public static float value { get { return (float)(random.Next(0, (1 << 24) + 1) / (double)(1 << 24)); } }

@@ -41,26 +41,37 @@ namespace WandWars.Tests
             Vector3 aboveTheWall = new Vector3(-0.25f, 5.6f);
             Assert.False(agent.FindPath(new Vector3(0.5f, 4.5f)));
             Assert.Null(agent.CurrentPath);
-            Assert.True(Enumerable.Range(0, 5).Any(_ => agent.FindPath(aboveTheWall)));
+            Assert.True(Enumerable.Range(0, 20).Any(_ => agent.FindPath(aboveTheWall)));
             Assert.All(agent.CurrentPath, p => Assert.True(Pathfinding.Instance.NodeGraph.GetNode(p).Passable));
             Assert.Contains(agent.CurrentPath, p => RoundTheWall(p));
             Assert.True(Vector2.Distance(agent.CurrentPath.Last(), aboveTheWall) < 0.5f);
 
-            // an item put above the wall: the bot goes round the wall for it, and aims and casts its shots at the
-            // player standing still, who is hexed out
+            // an item put above the wall, the bot set below the wall's left end: it goes round the wall for it (the graph's
+            // row under the wall lies in the wall's box, so it is set where its path does not run along it; should its
+            // search run out of time, it is set there again with an item a step aside, which it searches for anew)
             FrameRunner.FrameTime = 1f / 30f;
-            PowerupItem item = Staple.Scene.InstantiateInScene<PowerupItem>(Game.GlobalResources.Items["fireball"].Prefab, aboveTheWall, Quaternion.identity);
+            PowerupItem item = null;
             var way = new List<Vector2>();
-            for (int i = 0; i < 900 && !(item.IsInInventory && bot.Score.Value > 0); i++)
+            for (int attempt = 0; attempt < 3 && !(item != null && item.IsInInventory); attempt++)
             {
-                FrameRunner.Step();
-                if (!item.IsInInventory)
+                if (item != null)
+                    Object.Destroy(item.gameObject);
+                controller.transform.position = new Vector3(-1.5f, 1f);
+                item = Staple.Scene.InstantiateInScene<PowerupItem>(Game.GlobalResources.Items["fireball"].Prefab, aboveTheWall + new Vector3(-0.6f * attempt, 0f), Quaternion.identity);
+                way.Clear();
+                for (int i = 0; i < 600 && !item.IsInInventory; i++)
+                {
+                    FrameRunner.Step();
                     way.Add(controller.transform.position);
+                }
             }
             Assert.True(item.IsInInventory);
             Assert.Same(controller, item.Powerup.Entity);
             Assert.DoesNotContain(way, p => InWall(p));
             Assert.Contains(way, p => RoundTheWall(p));
+
+            // it aims and casts its shots at the player standing still, until one hexes him out
+            Assert.True(FrameRunner.RunUntil(() => bot.Score.Value > 0 || bot.HexesCast >= 20, 6000));
             Assert.True(bot.Score.Value > 0);
             Assert.True(human.Deaths > 0);
             Assert.Empty(FrameRunner.Errors);

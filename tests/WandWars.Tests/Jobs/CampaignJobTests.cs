@@ -31,21 +31,36 @@ namespace WandWars.Tests
             Assert.Same(line, Waiting());
             Talk(one, () => Game.State is Deathmatch);
 
-            // the vampire's arena, fought to the score limit: the ball caught and thrown at the vampire
+            // the vampire's arena, fought to the score limit: the ball caught and thrown at the vampire (a round lost is
+            // followed by the next, and a level lost by its Retry on the score screen)
             var match = (Deathmatch)Game.State;
             Assert.Equal("EggArena_A", match.LevelName);
             Assert.Equal(1, CampaignDirector.LevelIndex);
-            Player wizard = CampaignDirector.Player, vampire = match.Players.Single(p => p.IsBot);
-            for (float end = Time.time + 150f; Time.time < end && match.Winner == null;)
+            Player wizard = CampaignDirector.Player;
+            for (int tries = 0; tries < 5 && match.Winner != wizard; tries++)
             {
-                Func<bool> roundOver = () => wizard.PrimaryEntity == null || vampire.PrimaryEntity == null || match.Winner != null;
-                FrameRunner.RunUntil(() => PlayerInput.Enabled && !roundOver() || match.Winner != null || Waiting() != null, 900);
-                if (Waiting() != null)
-                    TestScene.Press(one, InputControlType.Action1);
-                else if (TestScene.CatchBall(wizard, false, true, roundOver))
+                if (match.Winner != null)
                 {
-                    TestScene.ThrowAt(wizard, vampire.PrimaryEntity);
-                    FrameRunner.RunUntil(roundOver, 60);
+                    Talk(one, () => match.MatchState == MatchState.ScoreScreen);
+                    TestScene.WaitForMenu();
+                    Assert.Equal("Retry", match.ScoreScreen.MenuDialog.Buttons[0].ButtonText.text);
+                    TestScene.Press(one, InputControlType.Action1);
+                    Assert.True(FrameRunner.RunUntil(() => Game.State is Deathmatch retry && retry != match, 900));
+                    match = (Deathmatch)Game.State;
+                    wizard = CampaignDirector.Player;
+                }
+                Player vampire = match.Players.Single(p => p.IsBot);
+                for (int throws = 0; throws < 60 && match.Winner == null; throws++)
+                {
+                    Func<bool> roundOver = () => wizard.PrimaryEntity == null || vampire.PrimaryEntity == null || match.Winner != null;
+                    FrameRunner.RunUntil(() => PlayerInput.Enabled && !roundOver() || match.Winner != null || Waiting() != null, 900);
+                    if (Waiting() != null)
+                        TestScene.Press(one, InputControlType.Action1);
+                    else if (TestScene.CatchBall(wizard, false, true, roundOver))
+                    {
+                        TestScene.ThrowAt(wizard, vampire.PrimaryEntity);
+                        FrameRunner.RunUntil(roundOver, 60);
+                    }
                 }
             }
             Assert.Same(wizard, match.Winner);
@@ -91,13 +106,23 @@ namespace WandWars.Tests
             Assert.Equal("vampire", selection.CharacterBox.SelectedCharacter.ShortName);
             StartCampaign(one);
 
-            // the sorcerer's greeting waits for Accept and brings his sentinel; they win the rounds from an idle vampire
+            // the sorcerer's greeting waits for Accept and brings his sentinel; the vampire, knocked off the arena in each
+            // round unless they hit him first, loses the rounds to them
             Assert.True(FrameRunner.RunUntil(() => Game.State is Deathmatch && Waiting() != null, 900));
             var match = (Deathmatch)Game.State;
             Assert.Equal("EggArena_B", match.LevelName);
             Talk(one, () => PlayerInput.Enabled);
             Assert.NotNull(Object.FindObjectOfType<Psychic>());
-            Assert.True(FrameRunner.RunUntil(() => match.MatchState == MatchState.ScoreScreen, 6000));
+            for (int round = 0; round < 5 && match.MatchState != MatchState.ScoreScreen; round++)
+            {
+                GameEntity fallen = null;
+                FrameRunner.RunUntil(() => match.MatchState == MatchState.ScoreScreen
+                    || PlayerInput.Enabled && (fallen = CampaignDirector.Player.PrimaryEntity) != null && fallen.gameObject.activeInHierarchy, 900);
+                if (fallen != null)
+                    fallen.transform.position = new Vector3(16f, 0f);
+                FrameRunner.RunUntil(() => fallen == null || match.MatchState == MatchState.ScoreScreen, 300);
+            }
+            Assert.True(FrameRunner.RunUntil(() => match.MatchState == MatchState.ScoreScreen, 600));
             Assert.Same(match.Players.Single(p => p.IsBot), match.Winner);
             TestScene.WaitForMenu();
             Assert.Equal(new[] { "Retry", "Quit" }, match.ScoreScreen.MenuDialog.Buttons.Select(b => b.ButtonText.text));

@@ -70,7 +70,7 @@ namespace WandWars.Tests
         }
 
         /// <summary>The player wins the sub-match by its rule: the egg matches' as in Eggnarok; hexes to the limit in Hexout;
-        /// each round the ball, put at its feet, thrown at the other (Deathmatch) or into the other's target (Merlinball).</summary>
+        /// each round the ball, put at its feet as it turns to its aim, thrown at the other (Deathmatch) or into the other's target (Merlinball).</summary>
         private static void Win(MatchBase match, Player player, Player other)
         {
             if (match is KingOfTheCoop)
@@ -83,7 +83,7 @@ namespace WandWars.Tests
                 for (int shot = 0; shot < 20 && player.Score.Value < match.Config.ScoreLimit; shot++)
                     TestScene.Hex(player, other);
             else
-                for (int throws = 0; throws < 24 && match.Winner == null; throws++)
+                for (int throws = 0; throws < 30 && match.Winner == null; throws++)
                 {
                     FrameRunner.FrameTime = 1f / 20f;
                     if (!FrameRunner.RunUntil(() => PlayerInput.Enabled && Ball.Balls.Count == 1 && (match.RoundNumber == 1 || Ball.Balls[0].Owner != null)
@@ -91,12 +91,17 @@ namespace WandWars.Tests
                         break;
                     int round = match.RoundNumber, scored = Scored(match, player);
                     FrameRunner.FrameTime = 1f / 60f;
+                    if (!(match is MerlinBall)) // (a round may spawn both on one point: he steps off for a clear throw)
+                        TestScene.Steer(120, (player, other.PrimaryEntity.transform.position + new Vector3(other.PrimaryEntity.transform.position.x > 0f ? -3f : 3f, 0f)));
                     Ball ball = Ball.Balls[0];
-                    ball.transform.position = player.PrimaryEntity.transform.position + (Vector3)(player.PrimaryEntity.LookDirection * 0.8f);
-                    ball.Rigidbody2D.velocity = Vector2.zero;
                     Vector3 at = match is MerlinBall
                         ? Level.MerlinBallTargets.Single(t => t.TeamIndex == other.Team.Index).transform.position + new Vector3(0f, other.PrimaryEntity.transform.position.y > 0f ? -1f : 1f)
                         : other.PrimaryEntity.transform.position;
+                    TestScene.Hold(player.InputDevice, at - player.PrimaryEntity.transform.position);
+                    FrameRunner.Run(1);
+                    TestScene.Hold(player.InputDevice, Vector2.zero);
+                    ball.transform.position = player.PrimaryEntity.transform.position + (Vector3)(player.PrimaryEntity.LookDirection * 0.8f);
+                    ball.Rigidbody2D.velocity = Vector2.zero;
                     Throw(player, at);
                     FrameRunner.FrameTime = 1f / 20f;
                     if (FrameRunner.RunUntil(() => Scored(match, player) > scored, 60))

@@ -35,11 +35,16 @@ namespace WandWars.Tests
             Assert.True(TestScene.Throw(thrower, first));
             Assert.True(FrameRunner.RunUntil(() => !first.HasEntities, 120));
 
-            // the round goes on while his team mate stands, until he steps into the ball's way
+            // the round goes on while his team mate stands, until the thrower catches the ball again and hits him too
             Assert.Equal(1, other.AlivePlayers);
             Assert.Equal(MatchState.InProgress, match.MatchState);
-            Assert.True(FrameRunner.RunUntil(() => !second.HasEntities || StepIntoPath(second, ball), 600));
-            TestScene.Hold(second.InputDevice, Vector2.zero);
+            for (int throws = 0; throws < 5 && second.HasEntities; throws++)
+                if (TestScene.CatchBall(thrower, false, true, () => !second.HasEntities))
+                {
+                    TestScene.ThrowAt(thrower, second.PrimaryEntity);
+                    FrameRunner.RunUntil(() => !second.HasEntities, 60);
+                }
+            Assert.False(second.HasEntities);
             Assert.Equal(new[] { first, second }, thrower.Kills.Select(k => k.Victim));
 
             // the round is the thrower's team's, whose score reaches the limit of one: it wins, named on the score screen
@@ -49,15 +54,6 @@ namespace WandWars.Tests
             Assert.Same(winner, match.Winner);
             Assert.Equal(winner.Name + " Wins!", match.ScoreScreen.WinnerText.text);
             Assert.Empty(FrameRunner.Errors);
-        }
-
-        /// <summary>The player steps into the way of the ball coming his way (and waits while it goes away); false.</summary>
-        private static bool StepIntoPath(Player player, Ball ball)
-        {
-            Vector2 from = ball.transform.position, velocity = ball.Rigidbody2D.velocity, at = player.PrimaryEntity.transform.position;
-            float coming = Vector2.Dot(at - from, velocity) / velocity.sqrMagnitude;
-            TestScene.Hold(player.InputDevice, coming > 0f ? (from + velocity * coming - at).normalized : Vector2.zero);
-            return false;
         }
     }
 }

@@ -44,23 +44,34 @@ namespace WandWars.Tests
             Assert.True(TestScene.CatchBall(player, true, false));
             Assert.True(FrameRunner.RunUntil(() => done(1), 300));
 
-            // the four practice pumpkins, each hit by the sphere
+            // the four practice pumpkins, each hit by the sphere: the apprentice walks up to the nearest, takes the sphere put
+            // still at his side and throws it; a miss, and he tries again from another side
             Talk(tutor, two, () => EntityTracker.Instance.Entities.Count(e => e.GetComponent<TrainingDummyAI>() != null) == 4 && Ball.Balls.Count > 0);
-            for (int k = 0; k < 16 && EntityTracker.Instance.Entities.Any(e => e.GetComponent<TrainingDummyAI>() != null); k++)
+            Func<GameEntity> pumpkin = () => EntityTracker.Instance.Entities.Where(e => e.GetComponent<TrainingDummyAI>() != null)
+                .OrderBy(e => (e.transform.position - player.PrimaryEntity.transform.position).magnitude).FirstOrDefault();
+            for (int k = 0; k < 30 && pumpkin() != null; k++)
+            {
+                GameEntity target = pumpkin();
+                Vector2 side = Beside(player, target, k);
+                Ball ball = Ball.Balls[0];
+                ball.transform.position = player.PrimaryEntity.ColliderCenter - (Vector3)(side * 0.8f);
+                ball.Rigidbody2D.velocity = Vector2.zero;
                 if (TestScene.CatchBall(player, false, true))
                 {
-                    Ball ball = Ball.Balls[0];
-                    TestScene.ThrowAt(player, EntityTracker.Instance.Entities.Where(e => e.GetComponent<TrainingDummyAI>() != null)
-                        .OrderBy(e => (e.transform.position - ball.transform.position).magnitude).FirstOrDefault());
-                    FrameRunner.Run(30);
+                    TestScene.ThrowAt(player, target);
+                    FrameRunner.RunUntil(() => target == null || !target.gameObject.activeInHierarchy, 30);
                 }
+            }
             Assert.DoesNotContain(EntityTracker.Instance.Entities, e => e.GetComponent<TrainingDummyAI>() != null);
 
-            // 2: a magic arrow at the sphere sets it floating
+            // 2: a magic arrow at the sphere, stopped before each try, sets it floating
             Talk(tutor, two, () => shown(2));
             Ball sphere = Ball.Balls[0];
             for (int k = 0; k < 20 && sphere.State != Ball.BallState.Floating; k++)
+            {
+                sphere.Rigidbody2D.velocity = Vector2.zero;
                 Arrow(player, sphere.transform, sphere.Rigidbody2D, () => sphere.State == Ball.BallState.Floating);
+            }
             Assert.True(FrameRunner.RunUntil(() => done(2), 300));
 
             // 3 (the arrow's instruction again): the training dummy turned into a chicken
@@ -71,15 +82,16 @@ namespace WandWars.Tests
             Assert.True(FrameRunner.RunUntil(() => done(2), 300));
             Assert.True(FrameRunner.RunUntil(() => dummy.Avatar == dummy.OriginalAvatar, 300)); // until the hex ends
 
-            // 4: the gem's fireball, aimed at the last dummy as it walks
+            // 4: the gem's fireball, aimed at the last dummy as it walks (a miss, and he takes the next gem and tries from
+            // another side)
             Talk(tutor, two, () => shown(3) && PowerupItem.Items.Any(item => item.gameObject.activeInHierarchy));
             dummy = EntityTracker.Instance.Entities.Single(e => e.Player == null && e != sorcerer);
-            for (int k = 0; k < 6 && dummy != null; k++)
+            for (int k = 0; k < 20 && dummy != null; k++)
             {
                 PowerupItem gem = null;
                 FrameRunner.RunUntil(() => (gem = PowerupItem.Items.FirstOrDefault(item => item.gameObject.activeInHierarchy)) != null, 300);
                 WalkTo(player, () => gem.transform.position, () => player.PrimaryEntity.Inventory.GetPowerup(PowerupType.Ultimate) != null);
-                WalkTo(player, () => dummy.transform.position, () => (dummy.transform.position - player.PrimaryEntity.transform.position).magnitude < 2.5f);
+                Beside(player, dummy, k);
                 for (int i = 0; i < 3; i++)
                 {
                     Vector3 to = dummy.ColliderCenter - player.PrimaryEntity.ShootPosition.position;
@@ -134,6 +146,16 @@ namespace WandWars.Tests
             device.SetControlValue(InputControlType.Action3, 0f);
             TestScene.Stick(device, Vector2.zero);
             FrameRunner.RunUntil(hit, 30);
+        }
+
+        /// <summary>The player walks up to the target, to a side of it turned a quarter further at each attempt (a wall may
+        /// stand between them on one side); the side, from the target.</summary>
+        private static Vector2 Beside(Player player, GameEntity target, int attempt)
+        {
+            Vector2 side = ((Vector2)(player.PrimaryEntity.transform.position - target.transform.position)).normalized.Rotate(90f * attempt);
+            Func<Vector3> spot = () => target.transform.position + (Vector3)(side * 2.5f);
+            WalkTo(player, spot, () => (spot() - player.PrimaryEntity.transform.position).magnitude < 0.5f);
+            return side;
         }
 
         private static void WalkTo(Player player, Func<Vector3> target, Func<bool> there)

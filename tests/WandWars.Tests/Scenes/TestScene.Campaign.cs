@@ -98,16 +98,23 @@ namespace WandWars.Tests
             return false;
         }
 
-        /// <summary>Aims the ball that the player holds at the target, ahead of it as it moves, and lets go.</summary>
+        /// <summary>Aims the ball that the player holds at the target, ahead of it as it moves (aimed again each frame), and
+        /// lets go once it is aimed there.</summary>
         public static void ThrowAt(Player player, GameEntity target)
         {
             var controller = (PlayerController)player.PrimaryEntity;
             if (target != null && controller != null && Ball.Balls.Count > 0)
             {
-                Vector3 from = Ball.Balls[0].transform.position, lead = target.Rigidbody2D.velocity * (target.ColliderCenter - from).magnitude / 18f;
-                Vector2 aim = (target.ColliderCenter + lead - from).normalized;
-                Stick(player.InputDevice, aim);
-                FrameRunner.RunUntil(() => controller == null || Vector2.Angle(controller.CatchSpell.Direction, aim) < 1.5f, 25);
+                Transform ball = Ball.Balls[0].transform;
+                FrameRunner.RunUntil(() =>
+                {
+                    if (controller == null || target == null)
+                        return true;
+                    Vector3 lead = target.Rigidbody2D.velocity * (target.ColliderCenter - ball.position).magnitude / 18f;
+                    Vector2 aim = (target.ColliderCenter + lead - ball.position).normalized;
+                    Stick(player.InputDevice, aim);
+                    return Vector2.Angle(controller.CatchSpell.Direction, aim) < 1.5f;
+                }, 25);
             }
             player.InputDevice.SetControlValue(InputControlType.Action1, 0f);
             Stick(player.InputDevice, Vector2.zero);

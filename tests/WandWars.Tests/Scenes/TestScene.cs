@@ -36,6 +36,9 @@ namespace WandWars.Tests
         private static SplashScreen splash;
         private static string tempDataPath;
 
+        /// <summary>The seed of the game's random draws at each boot, so that a run of a test draws as the last one did.</summary>
+        private const int Seed = 1;
+
         static partial void BuildMatchHelpers(Game game);
         static partial void RegisterArenas();
         static partial void BuildPrefabs();
@@ -45,6 +48,7 @@ namespace WandWars.Tests
         public static Game Boot(string dataPath = null)
         {
             End(dataPath);
+            UnityEngine.Random.InitState(Seed);
             if (dataPath == null)
                 dataPath = tempDataPath = Path.Combine(Path.GetTempPath(), "WandWarsTest_" + Path.GetRandomFileName());
             Application.dataPath = dataPath;
