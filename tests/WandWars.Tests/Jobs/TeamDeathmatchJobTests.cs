@@ -38,12 +38,22 @@ namespace WandWars.Tests
             // the round goes on while his team mate stands, until the thrower catches the ball again and hits him too
             Assert.Equal(1, other.AlivePlayers);
             Assert.Equal(MatchState.InProgress, match.MatchState);
+            // (after a miss, the ball may lie beyond the wall: the two are set apart on open ground, the ball at the thrower's side)
             for (int throws = 0; throws < 5 && second.HasEntities; throws++)
+            {
+                if (throws > 0)
+                {
+                    thrower.PrimaryEntity.transform.position = new Vector3(-3f, -3.5f);
+                    second.PrimaryEntity.transform.position = new Vector3(3f, -3.5f);
+                    ball.Rigidbody2D.velocity = Vector2.zero;
+                    ball.transform.position = new Vector3(-2.2f, -3.5f);
+                }
                 if (TestScene.CatchBall(thrower, false, true, () => !second.HasEntities))
                 {
                     TestScene.ThrowAt(thrower, second.PrimaryEntity);
                     FrameRunner.RunUntil(() => !second.HasEntities, 60);
                 }
+            }
             Assert.False(second.HasEntities);
             Assert.Equal(new[] { first, second }, thrower.Kills.Select(k => k.Victim));
 
