@@ -46,18 +46,26 @@ namespace WandWars.Tests
             Assert.Contains(agent.CurrentPath, p => RoundTheWall(p));
             Assert.True(Vector2.Distance(agent.CurrentPath.Last(), aboveTheWall) < 0.5f);
 
-            // an item put above the wall, the bot set below the wall's left end: it goes round the wall for it (the graph's
-            // row under the wall lies in the wall's box, so it is set where its path does not run along it; should its
-            // search run out of time, it is set there again with an item a step aside, which it searches for anew)
+            // an item put above the wall, the bot held below the wall's left end until it goes for it on a path from there:
+            // it goes round the wall for it (the graph's row under the wall lies in the wall's box, so it is held where its
+            // path does not run along it, nor a wander's; should it not get there, it is held there again with an item a
+            // step aside, which it searches for anew)
             FrameRunner.FrameTime = 1f / 30f;
+            var ai = controller.GetComponent<CharacterAI>();
+            Vector3 start = new Vector3(-1.5f, 1f);
             PowerupItem item = null;
             var way = new List<Vector2>();
             for (int attempt = 0; attempt < 3 && !(item != null && item.IsInInventory); attempt++)
             {
                 if (item != null)
                     Object.Destroy(item.gameObject);
-                controller.transform.position = new Vector3(-1.5f, 1f);
                 item = Staple.Scene.InstantiateInScene<PowerupItem>(Game.GlobalResources.Items["fireball"].Prefab, aboveTheWall + new Vector3(-0.6f * attempt, 0f), Quaternion.identity);
+                FrameRunner.RunUntil(() =>
+                {
+                    controller.transform.position = start;
+                    return ai.MovingState == CharacterAI.AIMovingState.GettingPowerup && agent.CurrentPath != null && Vector2.Distance(agent.CurrentPath[0], start) < 1f
+                        && Vector2.Distance(agent.CurrentPath.Last(), item.transform.position) < 1f;
+                }, 300);
                 way.Clear();
                 for (int i = 0; i < 600 && !item.IsInInventory; i++)
                 {

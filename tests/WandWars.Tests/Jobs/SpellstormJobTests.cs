@@ -54,10 +54,14 @@ namespace WandWars.Tests
             FrameRunner.FrameTime = 1f / 30f;
             TrialPortal portal = null;
             Assert.True(FrameRunner.RunUntil(() => (portal = Object.FindObjectOfType<TrialPortal>()) != null && portal.State == TrialPortal.PortalState.Open, 300));
+            // (one above the wall, an L at x -1..2, y 4..6, goes round its nearer end first)
             for (int i = 0; i < 600 && portal.State != TrialPortal.PortalState.Closed; i++)
             {
                 foreach (Player player in match.Players)
-                    TestScene.Stick(player.InputDevice, player.PrimaryEntity == null ? Vector2.zero : (Vector2)(portal.transform.position - player.PrimaryEntity.transform.position));
+                {
+                    Vector2 at = player.PrimaryEntity == null ? (Vector2)portal.transform.position : (Vector2)player.PrimaryEntity.transform.position;
+                    TestScene.Stick(player.InputDevice, at.y > 4f && at.x > -2.2f && at.x < 3.2f ? new Vector2(at.x < 2f ? -1f : 1f, 0f) : (Vector2)portal.transform.position - at);
+                }
                 FrameRunner.Step();
             }
             int[] lives = match.Players.Select(p => p.Lives).ToArray();
