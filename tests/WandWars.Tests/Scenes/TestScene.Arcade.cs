@@ -81,19 +81,19 @@ namespace WandWars.Tests
         }
 
         /// <summary>The player hexes the foe as above, catches the ball (A) put next to him, aims it at the chicken with the
-        /// stick and lets go; a miss, and he tries again. True when the foe is dead.</summary>
+        /// stick and lets go; a miss, and he tries again. True when the foe is dead (a ball may have taken it on its way).</summary>
         public static bool Defeat(Player player, GameEntity foe)
         {
             var controller = (PlayerController)player.PrimaryEntity;
             return AtFullFrameRate(() =>
             {
-                for (int attempt = 0; attempt < 3; attempt++)
+                for (int attempt = 0; attempt < 3 && foe != null && foe.Health > 0; attempt++)
                 {
                     Approach(controller, foe);
                     if ((foe.Avatar != foe.OriginalAvatar || Hex(controller, foe)) && Throw(controller, foe))
                         return true;
                 }
-                return false;
+                return foe == null || foe.Health <= 0;
             });
         }
 
