@@ -86,7 +86,7 @@ namespace WandWars
 
 				if (specificSpawnPoint == null)
 				{
-					spawnPoint = filterLastUsedSpawn 
+					spawnPoint = filterLastUsedSpawn && SpawnPoints.Length > 1
 						? Staple.RandomUtility.PickRandom(SpawnPoints.Where(x => x != LastUsedSpawnPoint).ToArray())
 						: Staple.RandomUtility.PickRandom(SpawnPoints);
 				}

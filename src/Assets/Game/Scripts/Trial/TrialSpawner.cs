@@ -138,7 +138,7 @@ namespace WandWars
 				PlayerSpawnPoint spawnPoint = specificSpawnPoint;
 				if (specificSpawnPoint == null)
 				{
-					if (filterLastUsedSpawn)
+					if (filterLastUsedSpawn && TrialSpawnPoints.Count > 1)
 					{
 						spawnPoint = TrialSpawnPoints.Where(x => x != LastUsedSpawnPoint).ToArray().PickRandom();
 					}
