@@ -98,6 +98,57 @@ namespace WandWars.Tests
             Assert.Empty(FrameRunner.Errors);
         }
 
+        [Fact]
+        public void TheFourthTrialsWaveHoldsNoMoreFoesThanItsCapAndAGroundOfOneTrialSpawnPointSpawnsEachFoeThere()
+        {
+            TestScene.Boot();
+            InputDevice pad = TestScene.AttachPad();
+            TestScene.ToLobby();
+            // a run that goes on at the fourth trial, as the third one's end starts it
+            var players = new List<Player> { new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, pad) };
+            GameLobby lobby = GameLobby.Instance;
+            ArcadeDirector.LoadChallenge(players);
+            ArcadeDirector.Session.TrialIndex = 3;
+            lobby.SetNextState(ArcadeDirector.CreateChallengeMatch());
+            Assert.True(FrameRunner.RunUntil(() => Game.State is Arcade && ArcadeDirector.ComputerPlayer.Entities.Count > 0, 600));
+            Assert.Equal("Trialground_C", Game.Match.LevelName);
+            // its one wave: foes while the points last, up to its cap of four
+            Assert.Equal(4, ArcadeDirector.ComputerPlayer.Entities.Count);
+            GameEntity first = ArcadeDirector.ComputerPlayer.Entities[0];
+
+            // with one trial spawn point left, the spawner's next foes come out of it, one after another
+            foreach (TrialSpawnPoint point in TrialSpawner.TrialSpawnPoints.Skip(1).ToList())
+                point.gameObject.SetActive(false);
+            PlayerSpawnPoint only = Assert.Single(TrialSpawner.TrialSpawnPoints);
+            GameObject prefab = ArcadeDirector.ArcadeResources.EntityPool.Single(entity => first.name.StartsWith(entity.Name)).Prefabs[0];
+            for (int i = 0; i < 2; i++)
+            {
+                GameEntity foe = Level.TrialSpawner.SpawnUsingCrystal(prefab, ArcadeDirector.ComputerPlayer);
+                Assert.Equal(only.transform.position, foe.transform.position);
+            }
+            Assert.Equal(6, ArcadeDirector.ComputerPlayer.Entities.Count);
+            Assert.Empty(FrameRunner.Errors);
+        }
+
+        [Fact]
+        public void ABossTrialWonLastsTheBossVictoryDelayBeforeItEnds()
+        {
+            TestScene.Boot();
+            var trial = new Trial { TrialIndex = 2 }; // every third trial is a boss's
+            trial.Tick(); // no wave and no foe left: won
+            float won = Time.time;
+            Assert.True(trial.IsTrialInProgress());
+            Assert.True(FrameRunner.RunUntil(() => !trial.IsTrialInProgress(), 600));
+            Assert.InRange(Time.time - won, ArcadeDirector.ArcadeResources.BossVictoryDelay, ArcadeDirector.ArcadeResources.BossVictoryDelay + 0.1f);
+        }
+
+        [Fact]
+        public void TheFoesSkillGrowsWithEachTrial()
+        {
+            Assert.Equal(0.125f, new Trial { TrialIndex = 6 }.EnemySkillProgression);
+            Assert.True(new Trial { TrialIndex = 7 }.EnemySkillProgression > new Trial { TrialIndex = 6 }.EnemySkillProgression);
+        }
+
         /// <summary>Runs until the player's perk screen has shown its cards and takes his choice; the cards' perks.</summary>
         private static PerkMetaData[] ShownPerks(Player player)
         {

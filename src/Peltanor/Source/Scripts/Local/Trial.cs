@@ -15,7 +15,7 @@ namespace WandWars
 
 		public float EnemySkillProgression
 		{
-			get { return TrialIndex / levelProgression.Length / 4f; }
+			get { return (float)TrialIndex / levelProgression.Length / 4f; }
 		}
 
 		public bool IsBossRound { get { return (TrialIndex + 1) % 3 == 0; } }
@@ -63,7 +63,7 @@ namespace WandWars
 		{
 			if (IsBossRound)
 			{
-				return !victory && Time.time - victoryTime > resources.BossVictoryDelay;
+				return !victory || Time.time - victoryTime < resources.BossVictoryDelay;
 			}
 
 			return !victory;
@@ -318,7 +318,7 @@ namespace WandWars
 					wave.TimeRemaining = premadeWave.TimeBetweenWaves;
 				}
 
-				while (wave.Value < pointPool || wave.Entities.Count >= maxNumberOfEntities)
+				while (wave.Value < pointPool && wave.Entities.Count < maxNumberOfEntities)
 				{
 					ArcadeEntity pick = null;
 
