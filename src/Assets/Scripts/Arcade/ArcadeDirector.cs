@@ -194,7 +194,7 @@ namespace WandWars
       trial.Name = trialType.Name;
       if (CurrentTrial != null)
       {
-        trial.Stage = trial.GetStages().Where(x => x.ToLower() != CurrentTrial.Stage).ToArray().PickRandom();
+        trial.Stage = trial.GetStages().Where(x => x.ToLower() != CurrentTrial.Stage.ToLower()).ToArray().PickRandom();
       }
       else
       {
