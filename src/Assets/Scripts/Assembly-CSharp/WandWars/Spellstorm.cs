@@ -332,7 +332,7 @@ namespace WandWars
 				while( player.PrimaryEntity == null || !player.PrimaryEntity.gameObject.activeInHierarchy )
 				{
 					if( !player.IsAlive )
-						break;
+						yield break;
 
 					yield return null;
 				}
