@@ -71,7 +71,10 @@ namespace WandWars {
     public void QueueCinematicEvent(CinematicEvent spellCinematicEvent) {
       cinematicEvents.Enqueue(spellCinematicEvent);
       if (processEventCoroutine == null) {
-        processEventCoroutine = StartCoroutine(ProcessEvents());
+        Coroutine coroutine = StartCoroutine(ProcessEvents());
+        if (cinematicEvent != null) {
+          processEventCoroutine = coroutine;
+        }
       }
     }
 

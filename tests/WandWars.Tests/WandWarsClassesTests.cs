@@ -234,5 +234,22 @@ namespace WandWars.Tests
             Assert.Single(knight.GetComponents<CharacterAI>());
             Assert.Equal(0.4f, knightAI.Difficulty);
         }
+
+        [Fact]
+        public void SpellDirectorGoesOnToTheNextCinematicEventAfterOneThatTakesNoTime()
+        {
+            TestScene.Boot();
+            TestScene.ToLobby();
+            SpellDirector director = SpellDirector.Instance;
+            director.QueueCinematicEvent(new CinematicEvent { EventType = CinematicEventType.Death, ClockIDsToPause = new int[0] });
+            Assert.False(director.IsCinematicEventActive);
+
+            bool started = false;
+            director.QueueCinematicEvent(new CinematicEvent { EventType = CinematicEventType.Death, Duration = 0.2f, ClockIDsToPause = new[] { 0, 1 }, Callback = () => started = true });
+            Assert.True(started);
+            Assert.True(director.IsCinematicEventActive);
+            Assert.True(FrameRunner.RunUntil(() => !director.IsCinematicEventActive, 60));
+            Assert.Empty(FrameRunner.Errors);
+        }
     }
 }
