@@ -215,10 +215,10 @@ namespace WandWars {
         }
         yield return match.StartCoroutine(PlayDialogue(match, CampaignLevel.StartDialogue, true));
       } else {
-        foreach (var entity in CampaignLevel.Entities) {
-          var p = playerByCharName[entity.Name];
+        foreach (var kvp in playerByCharName) {
+          var p = kvp.Value;
           
-          yield return match.StartCoroutine(SpawnMinions(entity.Name, p));
+          yield return match.StartCoroutine(SpawnMinions(kvp.Key, p));
         }
       }
 

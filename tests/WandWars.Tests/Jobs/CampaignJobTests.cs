@@ -139,6 +139,27 @@ namespace WandWars.Tests
             Assert.Empty(FrameRunner.Errors);
         }
 
+        [Fact]
+        public void OnARetryEachOfTwoFoesOfOneCharacterBringsItsOwnMinions()
+        {
+            TestScene.Boot();
+            InputDevice one = TestScene.AttachPad("Pad 1");
+            TestScene.ToLobby();
+            // the vampire's first level with a second sorcerer, without minions, before the one with the sentinel; its Retry
+            GameLobby lobby = GameLobby.Instance;
+            CampaignDirector.LoadCampaign("vampire", CampaignDifficulty.Normal, one);
+            CampaignLevel level = CampaignDirector.CampaignLevel;
+            level.Entities = new[] { level.Entities[0], new CampaignEntity { Name = "sorcerer", Difficulty = 40, TeamIndex = 1 }, level.Entities[1] };
+            lobby.SetNextState(CampaignDirector.CreateCampaignMatch(0));
+            Assert.True(FrameRunner.RunUntil(() => Game.State is Deathmatch && PlayerInput.Enabled, 900));
+            var match = (Deathmatch)Game.State;
+            Assert.Equal(1, level.NumberOfRetries);
+            Assert.Equal(new[] { "vampire", "sorcerer", "sorcerer" }, match.Players.Select(p => p.Character.ShortName));
+            Psychic sentinel = Assert.Single(Object.FindObjectsOfType<Psychic>());
+            Assert.Same(match.Players[2], sentinel.SpellOwner.Player);
+            Assert.Empty(FrameRunner.Errors);
+        }
+
         /// <summary>From the main menu, on the pad: the campaign, chapter one, its character selection.</summary>
         private static CampaignCharacterSelection ToCampaignSelection(InputDevice pad)
         {
