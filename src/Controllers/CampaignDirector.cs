@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
@@ -513,12 +514,12 @@ namespace WandWars {
     }
 
     private static IEnumerator Wait(MatchBase match, params string[] args) {
-      yield return new WaitForSeconds(float.Parse(args[0]));
+      yield return new WaitForSeconds(float.Parse(args[0], CultureInfo.InvariantCulture));
     }
 
     private static IEnumerator SetDrama(MatchBase match, params string[] args) {
       SingletonBehaviour<DramaDirector>.Instance.ManualDrama = true;
-      float target = float.Parse(args[0]);
+      float target = float.Parse(args[0], CultureInfo.InvariantCulture);
       float speed = 0.7f;
       match.StartCameraFollow();
       while (SingletonBehaviour<DramaDirector>.Instance.DramaAmount < target) {
@@ -563,7 +564,7 @@ namespace WandWars {
     }
 
     private static IEnumerator Zoom(MatchBase match, params string[] args) {
-      yield return CameraController.Camera.Zoom(int.Parse(args[0]), float.Parse(args[1]));
+      yield return CameraController.Camera.Zoom(int.Parse(args[0]), float.Parse(args[1], CultureInfo.InvariantCulture));
     }
 
     private static IEnumerator LockCamera(MatchBase match, params string[] args) {

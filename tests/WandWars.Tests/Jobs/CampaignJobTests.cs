@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using InControl;
 using Staple;
@@ -158,6 +159,32 @@ namespace WandWars.Tests
             Psychic sentinel = Assert.Single(Object.FindObjectsOfType<Psychic>());
             Assert.Same(match.Players[2], sentinel.SpellOwner.Player);
             Assert.Empty(FrameRunner.Errors);
+        }
+
+        [Fact]
+        public void TheCutscenesWaitLastsItsHalfSecondUnderALocaleWithADecimalComma()
+        {
+            TestScene.Boot();
+            TestScene.RegisterCampaignScenes();
+            InputDevice one = TestScene.AttachPad("Pad 1");
+            TestScene.ToLobby();
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                // the tower's cutscene: the magic circle under the wizard, half a second, and the apprentice puffs out
+                GameLobby.Instance.SetNextState(CampaignDirector.LoadCampaign("wizard", CampaignDifficulty.Normal, one));
+                Talk(one, () => Object.FindObjectsOfType<SimpleAnimation>().Any(effect => effect.name.StartsWith("MagicCircle")));
+                float circle = Time.time;
+                Player apprentice = ((Cutscene)Game.State).Players.Single(p => p.Character.ShortName == "apprentice");
+                Assert.True(FrameRunner.RunUntil(() => apprentice.PrimaryEntity == null, 600));
+                Assert.InRange(Time.time - circle, 0.4f, 0.7f);
+                Assert.Empty(FrameRunner.Errors);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         /// <summary>From the main menu, on the pad: the campaign, chapter one, its character selection.</summary>
