@@ -61,6 +61,37 @@ namespace WandWars.Tests
             Assert.Empty(FrameRunner.Errors);
         }
 
+        [Fact]
+        public void ALevelTimerThatRanOutCountsDownFromItsTimeAgainInTheNextRound()
+        {
+            TestScene.Boot();
+            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
+            TestScene.ToLobby();
+            FrameRunner.FrameTime = 1f / 20f;
+            var match = TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 2, TestScene.Duel(one, two));
+
+            // the arena holds a timer of two seconds, as a level's scene would
+            Assert.True(FrameRunner.RunUntil(() => Level.Instance != null, 600));
+            var go = new GameObject("LevelTimer");
+            go.SetActive(false);
+            go.transform.SetParent(Level.Instance.transform, false);
+            go.AddComponent<MeshRenderer>();
+            TextMesh text = new GameObject("Text").AddComponent<TextMesh>();
+            text.transform.SetParent(go.transform, false);
+            var timer = go.AddComponent<LevelTimer>();
+            timer.RemainingTime = 2f;
+            go.SetActive(true);
+
+            // it runs out in the first round; the next round starts it again from two seconds
+            Assert.True(FrameRunner.RunUntil(() => match.RoundNumber == 1 && timer.Enabled && timer.RemainingTime <= 0f, 900));
+            Assert.NotNull(TestScene.WinARound(match));
+            Assert.True(FrameRunner.RunUntil(() => match.RoundNumber == 2 && timer.Enabled, 600));
+            Assert.InRange(timer.RemainingTime, 1f, 2f);
+            Assert.Equal("2", text.text);
+            Assert.True(FrameRunner.RunUntil(() => timer.RemainingTime <= 0f, 150));
+            Assert.Empty(FrameRunner.Errors);
+        }
+
         /// <summary>The character holds the hex button for the frames and lets go; runs until the hex has done its work.</summary>
         private static void Hex(PlayerController caster, int frames, System.Func<bool> done)
         {

@@ -12,6 +12,7 @@ namespace WandWars
 		public float PulseTime = 0.25f;
 		public EaseType PuleEaseType = EaseType.CubeOut;
 		int currentCount;
+		float startTime;
 		TextMesh textMesh;
 
 		public void StartTimer(float time)
@@ -26,6 +27,7 @@ namespace WandWars
 		{
 			textMesh = GetComponentInChildren<TextMesh>();
 			textMesh.text = string.Empty;			
+			startTime = RemainingTime;
 			GetComponent<MeshRenderer>().material.mainTexture.filterMode = FilterMode.Point;
 			Level.AddStartHandler(this);
 			Level.AddResetable(this);
@@ -62,6 +64,7 @@ namespace WandWars
 		public void OnLevelReset()
 		{
 			Enabled = false;
+			RemainingTime = startTime;
 			textMesh.text = string.Empty;
 		}
 	}
