@@ -64,6 +64,28 @@ namespace WandWars.Tests
             Assert.Empty(FrameRunner.Errors);
         }
 
+        [Fact]
+        public void AMatchOnARandomStageThatComesAgainInTheMedleyDrawsItsStageAnew()
+        {
+            TestScene.Boot();
+            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
+            List<Player> players = TestScene.Duel(one, two).ToList();
+            var config = new MatchConfig { MatchType = MatchType.Medley, ScoreLimit = 3 };
+            new Medley(string.Empty, players, config);
+
+            // twice round the medley's four matches for two players: Deathmatch and Hexout draw a stage each time they come
+            for (int i = 0; i < 8; i++)
+            {
+                string last = Stages.LastSelectedStage;
+                MatchBase match = Medley.GetNextState(players, config);
+                if (match is Deathmatch || match is HexOut)
+                {
+                    Assert.Equal(Stages.LastSelectedStage, match.LevelName);
+                    Assert.NotEqual(last, match.LevelName);
+                }
+            }
+        }
+
         private static int[] Stats(Player player)
         {
             return new[] { player.Kills.Count, player.Deaths, player.Goals, player.HexesCast, player.HexesHit, player.TotalChickensEaten };

@@ -218,10 +218,11 @@ namespace WandWars
 
 			// If we're in an Egg match, grab the next one of the 3.
 			// Otherwise, grab a random stage
-			if (String.IsNullOrEmpty(currentMatchInfo.LevelName))
+			string levelName = currentMatchInfo.LevelName;
+			if (String.IsNullOrEmpty(levelName))
 			{
-				currentMatchInfo.LevelName = Stages.GetRandomStage();
-				Stages.LastSelectedStage = currentMatchInfo.LevelName;
+				levelName = Stages.GetRandomStage();
+				Stages.LastSelectedStage = levelName;
 			}
 
 			config.MatchType = currentMatchInfo.MatchTypeEnum;
@@ -255,7 +256,7 @@ namespace WandWars
 				}
 			}
 
-			var nextMatch = Activator.CreateInstance(currentMatchInfo.TypeToInstantiate, currentMatchInfo.LevelName, players, config) as MatchBase;
+			var nextMatch = Activator.CreateInstance(currentMatchInfo.TypeToInstantiate, levelName, players, config) as MatchBase;
 
 			currentMatchInfo.OnMatchUsed();
 
