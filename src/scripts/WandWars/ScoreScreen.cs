@@ -79,7 +79,7 @@ namespace WandWars
 			Player[] players = null;
 			if (match.Config.MatchType.IsTeam())
 			{
-				players = match.Players.GroupBy(x => x.Team.Score.Value).SelectMany(p => p.OrderByDescending(pl => pl.Points)).ToArray();
+				players = match.Players.GroupBy(x => x.Team).OrderByDescending(g => g.Key.Score.Value).SelectMany(p => p.OrderByDescending(pl => pl.Points)).ToArray();
 			}
 			else
 			{

@@ -65,5 +65,43 @@ namespace WandWars.Tests
             Assert.Equal(winner.Name + " Wins!", match.ScoreScreen.WinnerText.text);
             Assert.Empty(FrameRunner.Errors);
         }
+
+        [Fact]
+        public void TheScoreScreenShowsTheWinningTeamFirstThoughTheFirstPlayerLost()
+        {
+            TestScene.Boot();
+            InputDevice[] pads = Enumerable.Range(1, 4).Select(i => TestScene.AttachPad("Pad " + i)).ToArray();
+            TestScene.ToLobby();
+            List<Team> teams = Game.GlobalResources.Teams;
+            string[] characters = { "wizard", "vampire", "sorcerer", "black mage" };
+            FrameRunner.FrameTime = 1f / 20f;
+            // player one in the red team, which loses: the blue team's player two hits both of it, on open ground
+            var match = TestScene.StartMatch<TeamDeathmatch>(MatchType.TeamDeathmatch, 1, Enumerable.Range(0, 4)
+                .Select(i => new Player(Game.GlobalResources.FindCharacter(characters[i]), (PlayerNumber)i, pads[i], teams[i % 2])).ToArray());
+            Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled && Ball.Balls.Count == 1 && Ball.Balls[0].Owner != null, 600));
+            FrameRunner.FrameTime = 1f / 60f;
+            Ball ball = Ball.Balls[0];
+            Player thrower = match.Players[1];
+            foreach (Player red in teams[0].Players.ToArray())
+                for (int throws = 0; throws < 5 && red.HasEntities; throws++)
+                {
+                    thrower.PrimaryEntity.transform.position = new Vector3(-3f, -3.5f);
+                    red.PrimaryEntity.transform.position = new Vector3(3f, -3.5f);
+                    ball.Rigidbody2D.velocity = Vector2.zero;
+                    ball.transform.position = new Vector3(-2.2f, -3.5f);
+                    if (TestScene.CatchBall(thrower, false, true, () => !red.HasEntities))
+                    {
+                        TestScene.ThrowAt(thrower, red.PrimaryEntity);
+                        FrameRunner.RunUntil(() => !red.HasEntities, 60);
+                    }
+                }
+            Assert.All(teams[0].Players, p => Assert.False(p.HasEntities));
+
+            // the blue team wins; its two panels come first, then the red team's
+            TestScene.WaitForMenu();
+            Assert.Same(teams[1], match.Winner);
+            Assert.Equal(new[] { "1st", "1st", "2nd", "2nd" }, match.ScoreScreen.ScorePanels.Select(p => p.Place.text));
+            Assert.Empty(FrameRunner.Errors);
+        }
     }
 }
