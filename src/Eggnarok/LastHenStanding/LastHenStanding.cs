@@ -141,6 +141,8 @@ namespace WandWars
 				yield return new WaitForSeconds(RoundNumber > 1 ? spawnInterval : firstSpawnInterval);
 			}
 
+			yield return StartCoroutine(SpawnBall(playerWithBall));
+
 			if (referee != null)
 			{
 				yield return referee.SpeechBubble.Speech.Say(Game.GlobalResources.RefereeTextLastHenStanding.PickRandom());

@@ -166,6 +166,8 @@ namespace WandWars
 				yield return new WaitForSeconds(RoundNumber > 1 ? spawnInterval : firstSpawnInterval);
 			}
 			
+			yield return StartCoroutine(SpawnBall(playerWithBall));
+			
 			if(referee != null)
 			{
 				yield return referee.SpeechBubble.Speech.Say(RandomUtility.PickRandom(Game.GlobalResources.RefereeTextHenHunt));
