@@ -23,6 +23,7 @@ namespace WandWars
         List<GameObject>    crystals = new List<GameObject>();
         List<PlatformReactiveEdge> edges = new List<PlatformReactiveEdge>();
         List<ParticleSystem>       fenceParticles = new List<ParticleSystem>();
+        Coroutine                  fenceHostileRoutine;
         public List<Collider2D> Colliders { get; private set; }
 
         public Vector3 ClampToPlayArea(Vector3 point)
@@ -73,8 +74,9 @@ namespace WandWars
             if (!BuildFence)
                 return;
 
-            StopAllCoroutines();
-            StartCoroutine(MakeFenceHostileAsync(duration));
+            if (fenceHostileRoutine != null)
+                StopCoroutine(fenceHostileRoutine);
+            fenceHostileRoutine = StartCoroutine(MakeFenceHostileAsync(duration));
         }
 
         IEnumerator MakeFenceHostileAsync(float duration)
@@ -164,7 +166,7 @@ namespace WandWars
                 Vector2 dist  = (p2 - p1);
                 if (bounds.size.y > bounds.size.x)
                 {
-                    if (bounds.size.y > dist.y)
+                    if (bounds.size.y > Mathf.Abs(dist.y))
                         fence.transform.localScale = new Vector3(Mathf.Abs(dist.y) / bounds.size.y, 1, 1);
                 }
 
