@@ -217,6 +217,7 @@ namespace WandWars
 			}
 
 			dangerValue = 0f;
+			updateNodeGraph = true;
 			if (currentDirection == StartingDirection)
 			{
 				ReachedEnd.Invoke();
@@ -304,7 +305,7 @@ namespace WandWars
 
 		void Update()
 		{
-			if (State != MovingTileState.Moving)
+			if (State != MovingTileState.Moving && !updateNodeGraph)
 			{
 				return;
 			}
