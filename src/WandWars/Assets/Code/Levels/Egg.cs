@@ -50,7 +50,7 @@ namespace WandWars
 			for (int i = 0; i < EggHoldZone.All.Count; i++) {
 				var zone = EggHoldZone.All[i];
 
-				zone.IsEggInside = false;
+				zone.IsEggInside = zone.PlayerNumber != PlayerNumber.None && All.Exists(egg => egg != this && egg.CurrentlyHeldByPlayerNumber == zone.PlayerNumber);
 
 				if (zone.Enabled && zone.IsInside(CenterLocation.position)) {
 					if (zone.PlayerNumber == PlayerNumber.None) {
