@@ -45,7 +45,7 @@ namespace WandWars
         // Private Fields
         bool m_prevEnabled;
 
-        void OnAwake()
+        void Awake()
         {
             StopLights();
             m_prevEnabled = this.Enabled;
