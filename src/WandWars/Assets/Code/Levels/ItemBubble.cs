@@ -88,7 +88,7 @@ namespace WandWars {
 			float t = 0;
 			Vector3 direction = MathExtensions.GetDirection(transform.position, point);
 			Vector3 start = transform.position;
-			Vector3 range = direction * (speed / duration);
+			Vector3 range = direction * (speed * duration);
 
 			while (t < duration) {
 				t += Time.deltaTime;
