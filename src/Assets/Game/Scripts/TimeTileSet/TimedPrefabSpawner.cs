@@ -49,7 +49,7 @@ namespace WandWars
 				if (timeUntilNextSpawn <= 0f)
 				{
 					Spawn();
-					timeUntilNextSpawn = SpawnInterval.PickRandomInt();
+					timeUntilNextSpawn = SpawnInterval.PickRandom();
 				}
 			}
 		}
