@@ -70,7 +70,7 @@ namespace WandWars {
             var initialHealth = health;
             health -= amount;
 
-            var emission = UnityEngine.Random.Range(1, 2);
+            var emission = UnityEngine.Random.Range(1, 3);
             SingletonBehaviour<EffectsPool>.Instance.DestructibleTileHitParticles.EmitAt(Center + new Vector3(0f, 1f) * 0.5f, amount * emission);
             
             if (initialHealth > 0 && health <= 0) {
