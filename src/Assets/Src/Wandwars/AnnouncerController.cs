@@ -57,7 +57,7 @@ namespace WandWars
 
             FightAnnounceAnimation.Play();
             audioSource.PlayOneShot(WandsSound);
-            this.ExecuteAfter(RoundAnnounceAnim.clip.length, () =>
+            this.ExecuteAfter(FightAnnounceAnimation.clip.length, () =>
             {
                 FightAnnounceAnimation.gameObject.SetActive(false);
             });
