@@ -202,7 +202,7 @@ namespace WandWars
             {
                 circleColliders[i].enabled = false;
             }
-            if (Holding && !Owner.Entity.Inventory.PowerupStatus.Contains(PowerupStatus.Shield))
+            if (Holding && Owner.Entity.Inventory != null && !Owner.Entity.Inventory.PowerupStatus.Contains(PowerupStatus.Shield))
             {
                 for (int i = 0; i < heldBalls.Count; i++)
                 {
@@ -316,7 +316,7 @@ namespace WandWars
                 ballInfo.Ball.Unstoppaball2 = Unstoppaball2;
                 CameraController.Camera.Shake(GetShakeAmount(ballInfo) * 1.9f, 0.1f, Direction, false, 15f);
                 CreateDeflectionEffect(ballInfo, Direction);
-                if (wasFullyCharged && !Owner.Entity.Inventory.PowerupStatus.Contains(PowerupStatus.Shield))
+                if (wasFullyCharged && Owner.Entity.Inventory != null && !Owner.Entity.Inventory.PowerupStatus.Contains(PowerupStatus.Shield))
                 {
                     PowerupItem shield = Instantiate(Game.GlobalResources.Items["shield"].Prefab);
                     shield.transform.position = transform.position;
