@@ -641,7 +641,7 @@ namespace WandWars
                 {
                     if (!DisableKillPause)
                     {
-                        if (!Level.Instance.IsInTrialMode || Player != ArcadeDirector.ComputerPlayer)
+                        if (Level.Instance == null || !Level.Instance.IsInTrialMode || Player != ArcadeDirector.ComputerPlayer)
                             SpellDirector.Instance.QueueCinematicEvent(
                                 new CinematicEvent()
                                 {
