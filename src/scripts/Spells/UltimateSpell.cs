@@ -47,7 +47,7 @@ namespace WandWars
                     {
                         var entity = damagable.gameObject.GetComponent<GameEntity>();
 
-                        if (entity != null && entity.SpellOwner.SpellTag == Owner.SpellTag)
+                        if (entity != null && Owner != null && entity.SpellOwner.SpellTag == Owner.SpellTag)
                             return;
 
                         var direction = transform.GetDirection2D(col.transform) * damageKnockbackMagnitude;

@@ -345,7 +345,7 @@ namespace WandWars
             }
 
             if (incomingSpell != null)
-                decrementHealth = incomingSpell.Owner.SpellTag != SpellOwner.SpellTag;
+                decrementHealth = incomingSpell.Owner == null || incomingSpell.Owner.SpellTag != SpellOwner.SpellTag;
             else
                 decrementHealth = true;
 
