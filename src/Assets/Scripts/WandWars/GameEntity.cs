@@ -577,7 +577,7 @@ namespace WandWars
                             yield return waitFor;
                         }
 
-                        if (t >= gracePeriod) //we have been off the map for the whole grace period
+                        if (t >= gracePeriod && !CheckPlayArea()) //we have been off the map for the whole grace period
                         {
                             outOfPlayArea = true;
 
