@@ -76,6 +76,30 @@ namespace WandWars.Tests
             Assert.Empty(FrameRunner.Errors);
         }
 
+        [Fact]
+        public void AKeyUsedUpAtAChestLeavesTheRespawnGemPickedUpAfterItHeld()
+        {
+            TestScene.Boot();
+            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
+            TestScene.ToLobby();
+            FrameRunner.FrameTime = 1f / 20f;
+            var match = TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 1, TestScene.Duel(one, two));
+            Assert.True(FrameRunner.RunUntil(() => match.Players.All(p => p.HasEntities), 600));
+            FrameRunner.FrameTime = 1f / 60f;
+
+            // a key, then a respawn gem (both of the Other kind) picked up; the key opens a chest beside him
+            var character = (PlayerController)match.Players[0].PrimaryEntity;
+            Vector2 at = character.transform.position;
+            character.Inventory.AddPowerupToInventory(Place(TestScene.TreasureKey(), at));
+            character.Inventory.AddPowerupToInventory(Place(ArcadeDirector.ArcadeResources.RespawnGem.Prefab, at));
+            var chest = Scene.InstantiateInScene<ItemBubble>(Game.GlobalResources.TreasureChestPrefab, at + Vector2.up * 0.5f, Quaternion.identity);
+            Assert.True(FrameRunner.RunUntil(() => chest == null, 60));
+
+            // the gem is still his
+            Assert.IsType<RespawnGem>(character.Inventory.GetPowerup(PowerupType.Other));
+            Assert.Empty(FrameRunner.Errors);
+        }
+
         /// <summary>An item of the prefab lying with its pick-up circle at the point.</summary>
         private static PowerupItem Place(PowerupItem prefab, Vector2 point)
         {

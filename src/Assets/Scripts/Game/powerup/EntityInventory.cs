@@ -165,7 +165,7 @@ namespace WandWars
 				this.ItemCount--;
 			}
 			this.PowerupStatus = (PowerupStatus)((int)this.PowerupStatus & ~(int)powerup.PowerupType);
-			this.powerups[powerup.PowerupType].Pop();
+			this.powerups[powerup.PowerupType] = new Stack<PowerupLogic>(this.powerups[powerup.PowerupType].Where(x => x != powerup).Reverse());
 			this.pickedUpPowerups.Remove(powerup);
 			
 			if (ItemRemoved != null)
