@@ -164,8 +164,9 @@ namespace WandWars
 			{
 				this.ItemCount--;
 			}
-			this.PowerupStatus = (PowerupStatus)((int)this.PowerupStatus & ~(int)powerup.PowerupType);
 			this.powerups[powerup.PowerupType] = new Stack<PowerupLogic>(this.powerups[powerup.PowerupType].Where(x => x != powerup).Reverse());
+			if (this.powerups[powerup.PowerupType].Count == 0)
+				this.PowerupStatus = (PowerupStatus)((int)this.PowerupStatus & ~(int)powerup.PowerupType);
 			this.pickedUpPowerups.Remove(powerup);
 			
 			if (ItemRemoved != null)
