@@ -106,6 +106,14 @@ namespace WandWars
                 newEntity.Player.TrackAlreadySetupEntity(oldEntity);
                 oldEntity.Player.RemoveEntity(newEntity);
                 oldEntity.gameObject.SetActive(true);
+
+                foreach (var child in newEntity.SpellsContainer.GetAllChildren())
+                {
+                    var spell = child.GetComponent<Spell>();
+                    spell.Owner = oldEntity.SpellOwner;
+                    spell.transform.SetParent(oldEntity.SpellsContainer);
+                }
+
                 Game.GlobalResources.SmokeEffect.Spawn(oldEntity.EffectsContainer, Vector3.zero);
             }
 

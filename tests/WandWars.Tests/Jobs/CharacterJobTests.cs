@@ -102,5 +102,42 @@ namespace WandWars.Tests
             Assert.Equal(new[] { 1, 0 }, new[] { thrower.Score.Value, target.Score.Value });
             Assert.Empty(FrameRunner.Errors);
         }
+
+        [Fact]
+        public void ASpellInTheSpellsContainerGoesWithTheBeastAndComesBackWhenTheTransformationEnds()
+        {
+            var match = StartDuel();
+            // the wizard holds a spell in his container; the hen hunt's beast spell turns him into a beast for a second
+            var wizard = (PlayerController)match.Players[0].PrimaryEntity;
+            Spell held = wizard.InstantiateSpell(((UltimateItem)Game.GlobalResources.Items["freeze"].Prefab).SpellPrefab);
+            held.transform.SetParent(wizard.SpellsContainer);
+
+            var spell = (TransformationSpell)wizard.InstantiateSpell(Game.GlobalResources.HenHuntBeastSpellPrefab);
+            spell.Duration = 1f;
+            spell.Cast();
+            FrameRunner.Run(2);
+            GameEntity beast = held.GetComponentInParent<GameEntity>();
+            Assert.IsType<Pacman>(beast);
+
+            // back as the wizard, he holds the spell again
+            Assert.True(FrameRunner.RunUntil(() => beast == null && wizard.gameObject.activeInHierarchy, 180));
+            Assert.True(held != null);
+            Assert.Same(wizard.SpellsContainer, held.transform.parent);
+            Assert.Same(wizard.SpellOwner, held.Owner);
+            Assert.Empty(FrameRunner.Errors);
+        }
+
+        /// <summary>A duel of two pads' wizards in the arena, run until the fight is on.</summary>
+        private static MatchBase StartDuel()
+        {
+            TestScene.Boot();
+            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
+            TestScene.ToLobby();
+            FrameRunner.FrameTime = 1f / 20f;
+            var match = TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 1, TestScene.Duel(one, two));
+            Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled, 600));
+            FrameRunner.FrameTime = 1f / 60f;
+            return match;
+        }
     }
 }
