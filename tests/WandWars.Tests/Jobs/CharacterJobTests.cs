@@ -127,6 +127,26 @@ namespace WandWars.Tests
             Assert.Empty(FrameRunner.Errors);
         }
 
+        [Fact]
+        public void AHexWardShortensTheBoksHexOnce()
+        {
+            var match = StartDuel();
+            GameEntity wizard = match.Players[0].PrimaryEntity, vampire = match.Players[1].PrimaryEntity;
+            // the vampire's hex ward (the trials' perk, 0.5) halves the chicken time that follows the bok's egg
+            vampire.HexResistance = 0.5f;
+            var bok = (HexSpell)wizard.InstantiateSpell(((UltimateItem)Game.GlobalResources.Items["bok"].Prefab).SpellPrefab);
+            bok.DontCastOnSelf = true;
+            bok.Cast();
+            FrameRunner.Run(1);
+            Assert.NotSame(vampire.OriginalAvatar, vampire.Avatar);
+
+            // an egg for 0.7 s, then a chicken for half of the rest: free again at 2.85 s
+            FrameRunner.Run(150);
+            Assert.NotSame(vampire.OriginalAvatar, vampire.Avatar);
+            Assert.True(FrameRunner.RunUntil(() => vampire.Avatar == vampire.OriginalAvatar, 30));
+            Assert.Empty(FrameRunner.Errors);
+        }
+
         /// <summary>A duel of two pads' wizards in the arena, run until the fight is on.</summary>
         private static MatchBase StartDuel()
         {

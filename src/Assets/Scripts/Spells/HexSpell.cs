@@ -41,8 +41,7 @@ namespace WandWars
 
         IEnumerator TransformEntityAsync(GameEntity entity, float duration)
         {
-            duration -= duration * entity.HexResistance;
-            if (duration <= 0)
+            if (duration - duration * entity.HexResistance <= 0)
             {
                 yield break;
             }
