@@ -337,7 +337,7 @@ namespace WandWars
 				if (Deflectable)
 				{
 					Owner = catchSpell.Owner;
-					Graphic.GetComponent<SpriteRenderer>().color = Owner.Entity.DefaultColor;
+					Graphic.GetComponent<SpriteRenderer>().color = Owner.Entity != null ? Owner.Entity.DefaultColor : Owner.Color;
 					releaseSpeed = CurrentSpeed;
 					rigidbody2D.velocity = catchSpell.CastDirection * releaseSpeed;
 					AudioSourcePool.Instance.PlayAtPoint(CollisionSound, this.transform.position);
