@@ -369,10 +369,10 @@ namespace WandWars
 			var interval = new WaitForSeconds(0.05f);
 			while (!dead)
 			{
-				Physics2D.OverlapCircleNonAlloc(transform.position, AttractionRadius, hits, mask);
+				int hitCount = Physics2D.OverlapCircleNonAlloc(transform.position, AttractionRadius, hits, mask);
 
 				currentTarget = null;
-				for (int i = 0; i < hits.Length; i++)
+				for (int i = 0; i < hitCount; i++)
 				{
 					Collider2D hit = hits[i];
 					if (hit == null)
