@@ -49,7 +49,7 @@ namespace WandWars
             StartCoroutine(Auto.ScaleTo(transform, Vector3.one, GrowthDuration, EaseType.QuadOut));
             if (Owner.Entity != null)
             {
-                Owner.Entity.Rigidbody2D.AddForce(-direction * 80, ForceMode2D.Impulse);
+                Owner.Entity.Rigidbody2D.AddForce(-direction * KnockbackForce, ForceMode2D.Impulse);
             }
             yield return new WaitForSeconds(LifeTime);
             Destroy(gameObject);
