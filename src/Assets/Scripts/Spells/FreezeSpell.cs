@@ -110,7 +110,7 @@ namespace WandWars
         }
 
 
-        void OnGizmosDrawSelected()
+        void OnDrawGizmosSelected()
         {
             Gizmos.DrawWireSphere(transform.position, FinalScale);
         }
