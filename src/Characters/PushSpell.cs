@@ -24,7 +24,7 @@ namespace WandWars
 
 			foreach(var b in allBalls)
 			{
-				if(b.Owner.SpellTag != Owner.SpellTag)
+				if(b.Owner == null || b.Owner.SpellTag != Owner.SpellTag)
 				{
 					b.Explode(Owner);
 				}
