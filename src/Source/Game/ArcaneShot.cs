@@ -337,7 +337,7 @@ namespace WandWars
 				if (Deflectable)
 				{
 					Owner = catchSpell.Owner;
-					Graphic.GetComponent<SpriteRenderer>().color = Owner.Entity.DefaultColor;
+					Graphic.GetComponent<SpriteRenderer>().color = Owner.Entity != null ? Owner.Entity.DefaultColor : Owner.Color;
 					releaseSpeed = CurrentSpeed;
 					rigidbody2D.velocity = catchSpell.CastDirection * releaseSpeed;
 					AudioSourcePool.Instance.PlayAtPoint(CollisionSound, this.transform.position);
@@ -369,10 +369,10 @@ namespace WandWars
 			var interval = new WaitForSeconds(0.05f);
 			while (!dead)
 			{
-				Physics2D.OverlapCircleNonAlloc(transform.position, AttractionRadius, hits, mask);
+				int hitCount = Physics2D.OverlapCircleNonAlloc(transform.position, AttractionRadius, hits, mask);
 
 				currentTarget = null;
-				for (int i = 0; i < hits.Length; i++)
+				for (int i = 0; i < hitCount; i++)
 				{
 					Collider2D hit = hits[i];
 					if (hit == null)

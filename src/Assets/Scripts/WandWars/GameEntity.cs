@@ -345,7 +345,7 @@ namespace WandWars
             }
 
             if (incomingSpell != null)
-                decrementHealth = incomingSpell.Owner.SpellTag != SpellOwner.SpellTag;
+                decrementHealth = incomingSpell.Owner == null || incomingSpell.Owner.SpellTag != SpellOwner.SpellTag;
             else
                 decrementHealth = true;
 
@@ -577,7 +577,7 @@ namespace WandWars
                             yield return waitFor;
                         }
 
-                        if (t >= gracePeriod) //we have been off the map for the whole grace period
+                        if (t >= gracePeriod && !CheckPlayArea()) //we have been off the map for the whole grace period
                         {
                             outOfPlayArea = true;
 
@@ -641,7 +641,7 @@ namespace WandWars
                 {
                     if (!DisableKillPause)
                     {
-                        if (!Level.Instance.IsInTrialMode || Player != ArcadeDirector.ComputerPlayer)
+                        if (Level.Instance == null || !Level.Instance.IsInTrialMode || Player != ArcadeDirector.ComputerPlayer)
                             SpellDirector.Instance.QueueCinematicEvent(
                                 new CinematicEvent()
                                 {
