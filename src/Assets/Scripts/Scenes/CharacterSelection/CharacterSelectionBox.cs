@@ -144,7 +144,8 @@ namespace WandWars
 
 			if (State != SelectionState.AIConfiguration && State != SelectionState.Confirmed)
 			{
-				while (character.Confirmed)
+				int tries = characters.Length;
+				while (character.Confirmed && tries-- > 0)
 				{
 					characterIndex = (int)Mathf.Repeat(characterIndex + dir, characters.Length);
 					character = characters[characterIndex];
