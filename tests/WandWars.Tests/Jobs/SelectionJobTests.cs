@@ -88,5 +88,21 @@ namespace WandWars.Tests
             Assert.Equal(new[] { "haste", "shield", "fireball" }, match.Config.Loadout.Items);
             Assert.Empty(FrameRunner.Errors);
         }
+
+        [Fact]
+        public void AWizardSavedBeyondTheUnlockedOnesIsShownAsTheLastOne()
+        {
+            TestScene.Boot();
+            InputDevice pad = TestScene.AttachPad();
+            TestScene.ToLobby();
+            Game.UISettings.CharacterSelectionConfig[1].CharacterIndex = 6; // the scarecrow, saved while seven were unlocked
+            TestScene.Press(pad, InputControlType.DPadRight);
+            TestScene.Press(pad, InputControlType.Action1);
+
+            var boxes = TestScene.WaitForPanel<CharacterSelection>().GetComponentsInChildren<CharacterSelectionBox>();
+            Assert.Equal(5, boxes[1].Characters.Length);
+            Assert.Equal("black mage", boxes[1].SelectedCharacter.ShortName);
+            Assert.Empty(FrameRunner.Errors);
+        }
     }
 }

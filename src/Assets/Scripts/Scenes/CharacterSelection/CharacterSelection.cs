@@ -56,7 +56,7 @@ namespace WandWars
 				{
 					box.SetInputDevice(InputManager.Devices[i]);
 				}
-                box.SetCharacterIndex(Mathf.Clamp(box.SelectionConfig.CharacterIndex, 0, box.Characters.Length));
+                box.SetCharacterIndex(Mathf.Clamp(box.SelectionConfig.CharacterIndex, 0, box.Characters.Length - 1));
                 if (box.SelectionConfig.IsBot)
 				{
 					box.SetState(CharacterSelectionBox.SelectionState.Confirmed);
