@@ -44,7 +44,7 @@ namespace WandWars
 			gameObject.SetActive(true);
 			StopAllCoroutines();
 			yield return StartCoroutine(transform.MoveTo(transform.position + Vector3.right * StartOffset * direction, MoveDuration, Ease.Linear, GetTime));
-			yield return new WaitForSeconds(ps.startLifetime);
+			yield return StartCoroutine(WaitRoutines.WaitForSecondsRealtime(ps.startLifetime));
 			gameObject.SetActive(false);
 		}
 

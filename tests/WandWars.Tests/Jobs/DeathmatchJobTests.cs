@@ -57,6 +57,26 @@ namespace WandWars.Tests
             Assert.Empty(FrameRunner.Errors);
         }
 
+        [Fact]
+        public void TheSwipeBetweenRoundsGoesAwayWhileTheGameIsPaused()
+        {
+            TestScene.Boot();
+            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
+            TestScene.ToLobby();
+            var match = TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 3, TestScene.Duel(one, two));
+            GameObject swipe = Transitions.GetTransitionOfType(TransitionType.Swipe).gameObject;
+
+            // the second round begins as the swipe goes back out, and Start pauses the game at once
+            Assert.NotNull(TestScene.WinARound(match));
+            Assert.True(FrameRunner.RunUntil(() => match.RoundNumber == 2, 600));
+            Assert.True(swipe.activeSelf);
+            TestScene.Press(one, InputControlType.Start);
+            Assert.True(GameTime.Instance.Paused);
+            Assert.True(FrameRunner.RunUntil(() => !swipe.activeSelf, 600));
+            Assert.True(GameTime.Instance.Paused);
+            Assert.Empty(FrameRunner.Errors);
+        }
+
         /// <summary>Each round the wizard whose ball it is catches it, aims at the other with the stick and lets go;
         /// the throwers of the rounds, to the end of the match.</summary>
         private static List<Player> FightToTheEnd(MatchBase match)
