@@ -130,7 +130,7 @@ namespace WandWars
     public void AddMenuOption(string optionText, UnityAction action = null, bool exitScoreScreen = true)
     {
       MenuButton button = MenuDialog.AddOption(optionText, action);
-      button.OnSelect.AddListener(() => proceed = true);
+      if (exitScoreScreen) button.OnSelect.AddListener(() => proceed = true);
     }
 
     public enum LoserScreenState
