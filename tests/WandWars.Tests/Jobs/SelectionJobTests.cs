@@ -90,6 +90,38 @@ namespace WandWars.Tests
         }
 
         [Fact]
+        public void TheTeamPanelRefusesOneTeamAlsoWhenItIsEnteredAgainWithThatTeam()
+        {
+            TestScene.Boot();
+            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
+            TestScene.ToLobby();
+            TestScene.Press(one, InputControlType.DPadRight);
+            TestScene.Press(one, InputControlType.Action1);
+            TestScene.WaitForPanel<CharacterSelection>();
+            TestScene.Press(one, InputControlType.Action1);
+            TestScene.Press(two, InputControlType.Action1);
+            TestScene.Press(one, InputControlType.Action1);
+
+            // Team Arena; the first player goes over to the second's team, then back to the modes and on again
+            TestScene.WaitForPanel<ModeSelectPanel>();
+            TestScene.Press(one, InputControlType.DPadRight);
+            TestScene.Press(one, InputControlType.DPadRight);
+            TestScene.Press(one, InputControlType.Action1);
+            TestScene.WaitForPanel<TeamPanel>();
+            TestScene.Press(one, InputControlType.DPadRight);
+            TestScene.Press(one, InputControlType.Action2);
+            TestScene.WaitForPanel<ModeSelectPanel>();
+            TestScene.Press(one, InputControlType.Action1);
+
+            var teams = TestScene.WaitForPanel<TeamPanel>();
+            TestScene.Press(one, InputControlType.Action1);
+            FrameRunner.Run(10);
+            Assert.Same(teams, GameLobby.CurrentPanel);
+            Assert.Equal(Vector3.zero, teams.ReadyButton.transform.localScale);
+            Assert.Empty(FrameRunner.Errors);
+        }
+
+        [Fact]
         public void AWizardSavedBeyondTheUnlockedOnesIsShownAsTheLastOne()
         {
             TestScene.Boot();

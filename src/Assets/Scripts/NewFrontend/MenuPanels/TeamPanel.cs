@@ -46,6 +46,7 @@ namespace WandWars
                 box.OnValueChanged.AddListener(OnBoxValueChanged);
                 boxes.Add(box);
             }
+            OnBoxValueChanged();
         }
 
         public override void Exit()
