@@ -42,6 +42,7 @@ namespace WandWars
 
         protected override void Awake()
         {
+                base.Awake();
                 currentOption = Options[index];
                 Text.text = Label;
         }
