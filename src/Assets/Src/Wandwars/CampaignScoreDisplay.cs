@@ -25,13 +25,14 @@ namespace WandWars
             int current = start;
             float t = 0;
 
+            TextLabel.text = name;
             TextLabel.transform.localScale = Vector3.one;
             StartCoroutine(Auto.ScaleFrom(TextLabel.transform, 1.5f * Vector3.one, 0.3f, EaseType.QuadIn));
 
             while (current <= end)
             {
                 current = Mathf.Clamp(current + increment, start, end);
-                TextLabel.text = current.ToString();
+                CounterText.text = current.ToString();
 
                 while (t <= Interval)
                 {
