@@ -40,7 +40,7 @@ namespace WandWars {
           HoverImage.gameObject.SetActive(false);
         }
         else if (State == PerkCardState.Hovered) {
-          if (previousState != State) {
+          if (previousState != State && HoverSound != null) {
             HoverSound.Play();
           }
           HoverImage.gameObject.SetActive(true);
