@@ -44,6 +44,11 @@ namespace WandWars
                     perkCards.Add(instantiate);
                 }
             }
+            while (perkCards.Count > perks.Count)
+            {
+                Destroy(perkCards[perkCards.Count - 1].gameObject);
+                perkCards.RemoveAt(perkCards.Count - 1);
+            }
             for (int i = 0; i < perkCards.Count; i++)
             {
                 perkCards[i].SetToBackSprite();
