@@ -58,6 +58,11 @@ namespace WandWars
             startingScale = transform.localScale;
         }
 
+        void OnDestroy()
+        {
+            Score = null;
+        }
+
         void _score_PropertyChanged(string valName, int val)
         {
             UpdateScore();
