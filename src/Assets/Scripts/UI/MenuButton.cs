@@ -91,7 +91,7 @@ public class MenuButton : MonoBehaviour
   void OnEnable()
   {
     transform.localScale = Vector3.one;
-    if (ButtonImage != null) transform.localScale = Vector3.one;
+    if (ButtonImage != null) ButtonImage.transform.localScale = Vector3.one;
   }
 
   private float GetTime()
