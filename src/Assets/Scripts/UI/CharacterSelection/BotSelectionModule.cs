@@ -121,7 +121,7 @@ namespace WandWars
     {
       t.StopAllRoutines();
       t.localScale = Vector3.one * scale;
-      t.StartRoutine(Auto.ScaleTo(transform, Vector3.one, 0.2f, EaseType.BackOut));
+      t.StartRoutine(Auto.ScaleTo(t, Vector3.one, 0.2f, EaseType.BackOut));
     }
   }
 }
