@@ -64,7 +64,7 @@ namespace WandWars
             StageImage.sprite = stage.Image;
             StageImage.SetNativeSize();
             Border.sprite = stage.Border;
-            StageImage.SetNativeSize();
+            Border.SetNativeSize();
             Carousel.Buttons[Carousel.CurrentItemIndex].BlinkColor = stage.Color;
             Carousel.ArrowLeft.FlashableImage.color = stage.Color;
             Carousel.ArrowRight.FlashableImage.color = stage.Color;
