@@ -88,5 +88,53 @@ namespace WandWars.Tests
             Assert.Equal(new[] { "haste", "shield", "fireball" }, match.Config.Loadout.Items);
             Assert.Empty(FrameRunner.Errors);
         }
+
+        [Fact]
+        public void TheTeamPanelRefusesOneTeamAlsoWhenItIsEnteredAgainWithThatTeam()
+        {
+            TestScene.Boot();
+            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
+            TestScene.ToLobby();
+            TestScene.Press(one, InputControlType.DPadRight);
+            TestScene.Press(one, InputControlType.Action1);
+            TestScene.WaitForPanel<CharacterSelection>();
+            TestScene.Press(one, InputControlType.Action1);
+            TestScene.Press(two, InputControlType.Action1);
+            TestScene.Press(one, InputControlType.Action1);
+
+            // Team Arena; the first player goes over to the second's team, then back to the modes and on again
+            TestScene.WaitForPanel<ModeSelectPanel>();
+            TestScene.Press(one, InputControlType.DPadRight);
+            TestScene.Press(one, InputControlType.DPadRight);
+            TestScene.Press(one, InputControlType.Action1);
+            TestScene.WaitForPanel<TeamPanel>();
+            TestScene.Press(one, InputControlType.DPadRight);
+            TestScene.Press(one, InputControlType.Action2);
+            TestScene.WaitForPanel<ModeSelectPanel>();
+            TestScene.Press(one, InputControlType.Action1);
+
+            var teams = TestScene.WaitForPanel<TeamPanel>();
+            TestScene.Press(one, InputControlType.Action1);
+            FrameRunner.Run(10);
+            Assert.Same(teams, GameLobby.CurrentPanel);
+            Assert.Equal(Vector3.zero, teams.ReadyButton.transform.localScale);
+            Assert.Empty(FrameRunner.Errors);
+        }
+
+        [Fact]
+        public void AWizardSavedBeyondTheUnlockedOnesIsShownAsTheLastOne()
+        {
+            TestScene.Boot();
+            InputDevice pad = TestScene.AttachPad();
+            TestScene.ToLobby();
+            Game.UISettings.CharacterSelectionConfig[1].CharacterIndex = 6; // the scarecrow, saved while seven were unlocked
+            TestScene.Press(pad, InputControlType.DPadRight);
+            TestScene.Press(pad, InputControlType.Action1);
+
+            var boxes = TestScene.WaitForPanel<CharacterSelection>().GetComponentsInChildren<CharacterSelectionBox>();
+            Assert.Equal(5, boxes[1].Characters.Length);
+            Assert.Equal("black mage", boxes[1].SelectedCharacter.ShortName);
+            Assert.Empty(FrameRunner.Errors);
+        }
     }
 }
