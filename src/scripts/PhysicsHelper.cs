@@ -56,6 +56,7 @@ namespace WandWars
                     data.MonoBehaviour.StartCoroutine(data.IEnumerator);
                 }
                 coroutines.Remove(data);
+                i--;
             }
         }
     }

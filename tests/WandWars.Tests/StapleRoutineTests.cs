@@ -121,6 +121,21 @@ namespace WandWars.Tests
             Assert.Same(placed, PhysicsHelper.Instance);
         }
 
+        [Fact]
+        public void CoroutinesQueuedForAfterTheCollisionsAllStartAfterThePhysicsStep()
+        {
+            FrameRunner.Reset();
+            var wall = new GameObject("wall").AddComponent<Host>();
+            var started = new bool[3];
+            for (int i = 0; i < started.Length; i++)
+            {
+                int n = i;
+                wall.ExecuteAfterCollisions(Count(() => started[n] = true));
+            }
+            Assert.True(FrameRunner.RunUntil(() => started[0], 5));
+            Assert.All(started, Assert.True);
+        }
+
         private static IEnumerator Wait(float seconds, System.Action then)
         {
             yield return new WaitForSeconds(seconds);
