@@ -28,7 +28,6 @@ namespace WandWars
 
             var source = obj.SetupAudioSource();
 
-            available.Enqueue(source);
             obj.SetActive(false);
 
             return source;
@@ -94,7 +93,7 @@ namespace WandWars
 
             for (int i = 0; i < PoolSize; i++)
             {
-                AddAudioSource();
+                available.Enqueue(AddAudioSource());
             }
         }
         public void OnGameStateChanged(GameState state) { }

@@ -58,5 +58,19 @@ namespace WandWars.Tests
             Assert.False(source.isPlaying);
             Assert.Empty(FrameRunner.Errors);
         }
+
+        [Fact]
+        public void WhenEveryPooledSourceIsPlayingEachNewSoundGetsASourceOfItsOwn()
+        {
+            TestScene.Boot();
+            AudioSourcePool pool = AudioSourcePool.Instance;
+            var clip = new AudioClip { length = 1f };
+            for (int i = 0; i < pool.PoolSize + 2; i++)
+                pool.PlayAtPoint(clip, Vector3.zero);
+            AudioSource[] sources = AudioManager.Instance.transform.FindChild("audio_source_pool").Cast<Transform>().Select(t => t.GetComponent<AudioSource>()).ToArray();
+            Assert.Equal(pool.PoolSize + 2, sources.Length);
+            Assert.All(sources, source => Assert.True(source.isPlaying));
+            Assert.Empty(FrameRunner.Errors);
+        }
     }
 }
