@@ -64,7 +64,7 @@ namespace WandWars
                 data[2] = Array.IndexOf(characters, Game.GlobalResources.Characters[wwRank.SecondCharacterID]);
             }
             
-            SteamAPICall_t handle = SteamUserStats.UploadLeaderboardScore(leaderboard, ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest + 1, (int)wwRank.Score, data, dataSize);
+            SteamAPICall_t handle = SteamUserStats.UploadLeaderboardScore(leaderboard, ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest, (int)wwRank.Score, data, dataSize);
             leaderboardScoreUploaded.Set(handle);
             return updateUserScoreRequest;
         }
@@ -150,14 +150,14 @@ namespace WandWars
 
                 if (entry.m_cDetails >= 2)
                 {
-                    if (data[0] < characters.Length)
+                    if (data[0] >= 0 && data[0] < characters.Length)
                     {
                         firstCharacter = characters[data[0]].ShortName;
                     }
 
                     trialNumber = data[1];
 
-                    if (entry.m_cDetails > 2)
+                    if (entry.m_cDetails > 2 && data[2] >= 0 && data[2] < characters.Length)
                     {
                         secondCharacter = characters[data[2]].ShortName;
                     }

@@ -1,9 +1,17 @@
 // Stand-in for Steam's user, friends and leaderboard interfaces: Steam is not running, so every call is answered
-// with the invalid handle or nothing found, and no result is ever dispatched.
+// with the invalid handle or nothing found, and no result is ever dispatched unless a test does it.
+using System;
+
 namespace Steamworks
 {
     public static class SteamUserStats
     {
+        /// <summary>The entries, each with its details, that a download hands back: none without Steam; a test gives them.</summary>
+        public static (LeaderboardEntry_t Entry, int[] Details)[] DownloadedEntries = new (LeaderboardEntry_t, int[])[0];
+
+        /// <summary>How the last upload asked the board to keep the score.</summary>
+        public static ELeaderboardUploadScoreMethod LastUploadScoreMethod;
+
         public static SteamAPICall_t FindLeaderboard(string pchLeaderboardName)
         {
             return default(SteamAPICall_t);
@@ -16,6 +24,7 @@ namespace Steamworks
 
         public static SteamAPICall_t UploadLeaderboardScore(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardUploadScoreMethod eLeaderboardUploadScoreMethod, int nScore, int[] pScoreDetails, int cScoreDetailsCount)
         {
+            LastUploadScoreMethod = eLeaderboardUploadScoreMethod;
             return default(SteamAPICall_t);
         }
 
@@ -31,8 +40,15 @@ namespace Steamworks
 
         public static bool GetDownloadedLeaderboardEntry(SteamLeaderboardEntries_t hSteamLeaderboardEntries, int index, out LeaderboardEntry_t pLeaderboardEntry, int[] pDetails, int cDetailsMax)
         {
-            pLeaderboardEntry = default(LeaderboardEntry_t);
-            return false;
+            if (index < 0 || index >= DownloadedEntries.Length)
+            {
+                pLeaderboardEntry = default(LeaderboardEntry_t);
+                return false;
+            }
+            pLeaderboardEntry = DownloadedEntries[index].Entry;
+            int[] details = DownloadedEntries[index].Details;
+            Array.Copy(details, pDetails, Math.Min(details.Length, cDetailsMax));
+            return true;
         }
     }
 

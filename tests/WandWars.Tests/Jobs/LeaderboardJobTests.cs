@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
 using InControl;
 using Staple;
+using Steamworks;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -76,6 +78,35 @@ namespace WandWars.Tests
                 new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, two));
             Assert.False(display.gameObject.activeSelf);
             Assert.Empty(FrameRunner.Errors);
+        }
+
+        [Fact]
+        public void AScoreSentToSteamAsksTheBoardToKeepTheBestOne()
+        {
+            TestScene.Boot();
+            new SteamLeaderboard("solo").UpdateScore(new WWRank { Score = 120, TrialNumber = 3, CharacterID = "wizard" });
+            Assert.Equal(ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest, SteamUserStats.LastUploadScoreMethod);
+        }
+
+        [Fact]
+        public void SteamEntriesWithAnUnknownCharacterAreReadWithTheFirstCharacterAndNoSecond()
+        {
+            TestScene.Boot();
+            var board = new SteamLeaderboard("duo");
+            SteamUserStats.DownloadedEntries = new[]
+            {
+                (new LeaderboardEntry_t { m_nGlobalRank = 1, m_nScore = 300, m_cDetails = 3 }, new[] { -1, 4, -1 }),
+                (new LeaderboardEntry_t { m_nGlobalRank = 2, m_nScore = 200, m_cDetails = 3 }, new[] { 1, 2, 99 }),
+            };
+            AsyncRequest<WWRank[]> request = board.GetGlobalEntries(1, 2);
+            CallResult<LeaderboardScoresDownloaded_t>.Dispatch(new LeaderboardScoresDownloaded_t { m_cEntryCount = 2 });
+            SteamUserStats.DownloadedEntries = new (LeaderboardEntry_t, int[])[0];
+
+            Assert.Equal(AsyncRequest.ResultType.Success, request.Result);
+            Character[] characters = Game.GlobalResources.GetCharacters(true);
+            Assert.Equal(new[] { characters[0].ShortName, characters[1].ShortName }, request.Data.Select(rank => rank.CharacterID));
+            Assert.Equal(new[] { string.Empty, string.Empty }, request.Data.Select(rank => rank.SecondCharacterID));
+            Assert.Equal(new[] { 4, 2 }, request.Data.Select(rank => rank.TrialNumber));
         }
 
         /// <summary>A run from the tutorial ground, as TrialsCharacterSelection starts it; its high score display.</summary>
