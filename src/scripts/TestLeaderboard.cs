@@ -93,7 +93,7 @@ namespace WandWars
             int realEnd = Mathf.Min(end, leaderboard.Length);
             int realStart = Mathf.Clamp(start - 1, 0, realEnd);
 
-            WWRank[] data = new WWRank[realEnd - start];
+            WWRank[] data = new WWRank[realEnd - realStart];
 
             for (int i = 0; i < data.Length; i++)
             {
