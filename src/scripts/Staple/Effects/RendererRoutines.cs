@@ -330,7 +330,7 @@ namespace Staple.Effects
                 }
                 if (total >= 0)
                 {
-                    total += Time.deltaTime;
+                    total += Time.unscaledDeltaTime;
                 }
                 current += Time.unscaledDeltaTime;
                     currentColor = Color.Lerp(start, end, current / blinkTime);
@@ -362,7 +362,7 @@ namespace Staple.Effects
                 }
                 if (total >= 0)
                 {
-                    total += Time.deltaTime;
+                    total += Time.unscaledDeltaTime;
                 }
                 current += Time.unscaledDeltaTime;
                     currentColor = Color.Lerp(start, end, current / blinkTime);
