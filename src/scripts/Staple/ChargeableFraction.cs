@@ -30,7 +30,9 @@ namespace Staple
             }
             set
             {
+                _charge.ReachedMax -= OnReachedMax;
                 _charge = value;
+                _charge.ReachedMax += OnReachedMax;
             }
         }
 
