@@ -19,7 +19,8 @@ namespace WandWars
 
             var audioSource = GetComponent<AudioSource>();
 
-            audioSource.time = audioSource.clip.length * Random.value;
+            if (RandomStartTime)
+                audioSource.time = audioSource.clip.length * Random.value;
 
 
             StartCoroutine(Auto.Float(0F, audioSource.volume, FadeInDuration, val =>
