@@ -20,8 +20,8 @@ namespace Staple
 
         public GameState NextState { get; set; }
 
-        // Covers the screen (In) while the machine ends the previous state and loads this one, and uncovers it
-        // (Out) once this state has started.
+        // Covers the screen (In) once the machine has ended the previous state, while it loads this one, and
+        // uncovers it (Out) once this state has started.
         public ITransition Transition { get; set; }
 
         public bool Quit { get; set; }
