@@ -296,6 +296,7 @@ namespace WandWars
 
 		public void ChangeInputDevice(InputDevice device)
 		{
+			InputDevice = device;
 			if (InputDevice != null)
 			{
 				actions = PlayerInput.GetActionsForDevice(InputDevice);

@@ -136,6 +136,19 @@ namespace WandWars.Tests
             Assert.Same(device, input.InputDevice);
         }
 
+        [Fact]
+        public void APlayerGivenAnotherDeviceHoldsItAndItsActions()
+        {
+            FrameRunner.Reset();
+            var pad = new InputDevice("pad");
+            var other = new InputDevice("other pad");
+            var player = new Player(null, PlayerNumber.One, pad);
+
+            player.ChangeInputDevice(other);
+            Assert.Same(other, player.InputDevice);
+            Assert.Same(PlayerInput.GetActionsForDevice(other), player.Actions);
+        }
+
         private static SpeechBubble BuildSpeechBubble(out Text text, out UIDeviceButton button)
         {
             var canvas = new GameObject("speech_bubble");
