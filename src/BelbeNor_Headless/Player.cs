@@ -249,7 +249,7 @@ namespace WandWars
 		{
 			entity.Died -= OnEntityDeath;
 			Entities.Remove(entity);
-			if (Entities.Count > 1)
+			if (Entities.Count > 0)
 			{
 				PrimaryEntity = Entities.First();
 			}
