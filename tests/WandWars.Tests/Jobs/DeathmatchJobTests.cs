@@ -4,6 +4,7 @@ using InControl;
 using Staple;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace WandWars.Tests
@@ -54,6 +55,32 @@ namespace WandWars.Tests
             TestScene.WaitForMenu();
             Choose(one, 2);
             Assert.True(FrameRunner.RunUntil(() => Game.State is GameLobby, 300));
+            Assert.Empty(FrameRunner.Errors);
+        }
+
+        [Fact]
+        public void TheWinnerTauntsAndCastsNothingUntilHisTauntIsSaid()
+        {
+            TestScene.Boot();
+            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
+            TestScene.ToLobby();
+            FrameRunner.FrameTime = 1f / 20f;
+            var match = TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 1, TestScene.Duel(one, two));
+
+            // the one kill wins the match: its winner taunts, and he casts nothing until his taunt is said
+            Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled && Ball.Balls.Count == 1 && Ball.Balls[0].Owner != null, 600));
+            FrameRunner.FrameTime = 1f / 60f;
+            Player winner = Ball.Balls[0].Owner.Player, loser = match.Players.Single(p => p != winner);
+            winner.Character.ChristmasTaunts = winner.Character.Taunts; // (his one taunt, in the Christmas weeks too)
+            Assert.True(TestScene.Throw(winner, loser));
+            Assert.True(FrameRunner.RunUntil(() => !loser.HasEntities, 90));
+            var controller = (PlayerController)winner.PrimaryEntity;
+            Assert.True(FrameRunner.RunUntil(() => controller.Taunting, 600));
+            Assert.False(controller.CanCast);
+            Text said = controller.SpeechBubble.Speech.GetComponentInChildren<Text>();
+            Assert.NotEqual(winner.Character.Taunts[0], said.text);
+            Assert.True(FrameRunner.RunUntil(() => !controller.Taunting, 300));
+            Assert.Equal(winner.Character.Taunts[0], said.text);
             Assert.Empty(FrameRunner.Errors);
         }
 

@@ -571,10 +571,12 @@ namespace WandWars
 		        if (taunts.Length > 0)
 		        {
 			        AbilitiesDisabled = true;
+			        Taunting = true;
 			        SpeechBubble.transform.localScale = Vector3.one * 0.05f;
 			        SpeechBubble.ClampToViewport = true;
-			        SpeechBubble.Speech.SayAndWait(taunts.PickRandom());
+			        yield return SpeechBubble.Speech.SayAndWait(taunts.PickRandom());
 			        AbilitiesDisabled = false;
+			        Taunting = false;
 		        }
 	        }
             
