@@ -542,7 +542,7 @@ namespace WandWars
 					}
 
 
-					if(Owner == otherBall.Owner)
+					if(Owner == otherBall.Owner && !merged && !otherBall.merged)
 					{
 						if(otherBall.OwnerLock || OwnerLock)
 						{
@@ -694,6 +694,8 @@ namespace WandWars
 			Die();
 		}
 
+		private bool merged;
+
 		public void MergeInto(Ball otherBall)
 		{
 			otherBall.IncreaseSize(Size);
@@ -711,6 +713,7 @@ namespace WandWars
 
 			otherBall.Owner = DetermineOwner(this, otherBall);
 
+			merged = true;
 			Die();
 		}
 
