@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using InControl;
+using Staple;
 using UnityEngine;
 using Xunit;
 
@@ -70,6 +71,50 @@ namespace WandWars.Tests
             Assert.True(teams.Single(t => t != winner).Score.Value < 2);
             Assert.Equal(MatchState.ScoreScreen, match.MatchState);
             Assert.Empty(FrameRunner.Errors);
+        }
+
+        [Fact]
+        public void TwoBallsOfOneOwnerDrawTogetherAgainOnceTheirOwnersMatchAgainAndMergeIntoOneBallOneStepBigger()
+        {
+            TestScene.Boot();
+            List<Team> teams = Game.GlobalResources.Teams;
+            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
+            TestScene.ToLobby();
+            FrameRunner.FrameTime = 1f / 20f;
+            var match = TestScene.StartMatch<MerlinBall>(MatchType.Merlinball, 2, new[]
+            {
+                new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, one, teams[0]),
+                new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, two, teams[1])
+            });
+            Assert.True(FrameRunner.RunUntil(() => match.RoundNumber == 1 && PlayerInput.Enabled && Ball.Balls.Count == 1, 600));
+            FrameRunner.FrameTime = 1f / 60f;
+
+            // two ownerless balls of one size going side by side below the players: each turns towards the other
+            Ball upper = SpawnBall(new Vector2(-9f, -4.5f)), lower = SpawnBall(new Vector2(-9f, -5.7f));
+            Assert.True(FrameRunner.RunUntil(() => upper.Rigidbody2D.velocity.y < 0f, 5));
+
+            // the lower one the wizard's for a while: no longer alike, they go straight on
+            lower.Owner = match.Players[0].PrimaryEntity.SpellOwner;
+            upper.SetDirection(Vector2.right);
+            lower.SetDirection(Vector2.right);
+            FrameRunner.Run(3);
+            Assert.Equal(0f, upper.Rigidbody2D.velocity.y);
+
+            // ownerless again, they draw together once more and merge into one ball a step bigger
+            lower.Owner = null;
+            Assert.True(FrameRunner.RunUntil(() => upper.Rigidbody2D.velocity.y < 0f, 5));
+            Assert.True(FrameRunner.RunUntil(() => upper == null || lower == null, 60));
+            Ball merged = upper != null ? upper : lower;
+            Assert.Equal(Ball.sizeIncrement, merged.Size);
+            Assert.Empty(FrameRunner.Errors);
+        }
+
+        /// <summary>A ball of the game's prefab at the point, going right.</summary>
+        private static Ball SpawnBall(Vector2 at)
+        {
+            var ball = Scene.InstantiateInScene<Ball>(Game.GlobalResources.BallPrefab, at, Quaternion.identity);
+            ball.Setup(Vector2.right, 1);
+            return ball;
         }
 
         /// <summary>The player runs round the ball (the only one) to its far side from the target, runs at it and catches

@@ -878,6 +878,8 @@ namespace WandWars
 
 				yield return waitFor;
 			}
+
+			ballAttractedTo = null;
 		}
 
 
