@@ -937,7 +937,7 @@ namespace WandWars
 				}
 				else
 				{
-					Destroy(TrailParticles);
+					Destroy(TrailParticles.gameObject);
 				}
 			}
 			
@@ -948,7 +948,7 @@ namespace WandWars
 		{
 			if(TrailParticles != null)
 			{
-				Destroy(TrailParticles);
+				Destroy(TrailParticles.gameObject);
 			}
 			Destroy(gameObject);
 		}
