@@ -47,6 +47,7 @@ namespace WandWars {
     }
 
     private void OnCardLeft() {
+      CameraController.GetBloom().bloomThreshold = this.bloom;
       GameTime.Instance.Unpause();
 
       if (Game.Match != null) {
