@@ -52,7 +52,7 @@ namespace WandWars
 						AddAimer();
 					}
 				}
-				for (int j = 0; j < count; j++)
+				for (int j = 0; j < aimers.Count; j++)
 				{
 					if (j < count2)
 					{
