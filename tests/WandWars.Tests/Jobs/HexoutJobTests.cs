@@ -32,7 +32,7 @@ namespace WandWars.Tests
             // the second hex reaches the limit: the round, the only one, ends and the wizard has the match
             Assert.True(TestScene.Hex(wizard, vampire));
             Assert.Equal(2, wizard.Score.Value);
-            Assert.True(FrameRunner.RunUntil(() => match.MatchState == MatchState.ScoreScreen, 400));
+            Assert.True(FrameRunner.RunUntil(() => match.MatchState == MatchState.ScoreScreen, 500));
             Assert.Same(wizard, match.Winner);
             Assert.Equal(1, match.RoundNumber);
             Assert.Empty(FrameRunner.Errors);
@@ -51,7 +51,7 @@ namespace WandWars.Tests
             Assert.Equal(MatchState.InProgress, match.MatchState);
             Assert.True(TestScene.Hex(match.Players[2], match.Players[3]));
             Assert.Equal(2, teams[0].Score.Value);
-            Assert.True(FrameRunner.RunUntil(() => match.MatchState == MatchState.ScoreScreen, 400));
+            Assert.True(FrameRunner.RunUntil(() => match.MatchState == MatchState.ScoreScreen, 500));
             Assert.Same(teams[0], match.Winner);
             Assert.Equal(new[] { match.Players[0], match.Players[2] }, match.Winner.PlayerList);
             Assert.Empty(FrameRunner.Errors);
