@@ -249,7 +249,7 @@ namespace WandWars
 		{
 			entity.Died -= OnEntityDeath;
 			Entities.Remove(entity);
-			if (Entities.Count > 1)
+			if (Entities.Count > 0)
 			{
 				PrimaryEntity = Entities.First();
 			}
@@ -296,6 +296,7 @@ namespace WandWars
 
 		public void ChangeInputDevice(InputDevice device)
 		{
+			InputDevice = device;
 			if (InputDevice != null)
 			{
 				actions = PlayerInput.GetActionsForDevice(InputDevice);
