@@ -75,6 +75,7 @@ namespace WandWars
         {
             this.objective = obj;
             this.campaignIndex = 0;
+            this.trialRunIndex = 0;
         }
         private void Awake()
         {
