@@ -138,9 +138,9 @@ namespace WandWars
                             while (mainMenuCarousel.CurrentItemIndex != 1)
                             {
                                 if (mainMenuCarousel.CurrentItemIndex < 1)
-                                    yield return PressAndWait(InputControlType.LeftStickLeft, 0.1f);
-                                else
                                     yield return PressAndWait(InputControlType.LeftStickRight, 0.1f);
+                                else
+                                    yield return PressAndWait(InputControlType.LeftStickLeft, 0.1f);
                             }
 
                             yield return PressAndWait(InputControlType.Action1, 1);

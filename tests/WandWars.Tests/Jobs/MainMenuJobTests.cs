@@ -47,5 +47,23 @@ namespace WandWars.Tests
             Assert.Equal("Merlin's Rules", match.Config.Loadout.Name);
             Assert.Empty(FrameRunner.Errors);
         }
+
+        [Fact]
+        public void GabeOnItsTrialsRunGoesFromTheFirstMenuItemToTheSecondAndTakesIt()
+        {
+            TestScene.Boot();
+            TestScene.ToLobby();
+            var menu = (MainMenuPanel)GameLobby.CurrentPanel;
+            Assert.Equal(0, menu.MainMenuCarousel.CurrentItemIndex); // the tutorial, not played yet
+            menu.name = "main_menu"; // as the game's lobby scene names it
+
+            // the bot started as the settings' "Start Gabe" (in a debug build) adds it, set to go straight to its trials run
+            var gabe = Game.Instance.GetOrAddComponent<Gabe>();
+            gabe.NumCampaigns = 0;
+            Assert.True(FrameRunner.RunUntil(() => GameLobby.CurrentPanel is CharacterSelection, 600));
+            Assert.Equal(GabeObjective.TestTrials, gabe.CurrentObjective);
+            Assert.Equal(1, menu.MainMenuCarousel.CurrentItemIndex);
+            Assert.Empty(FrameRunner.Errors);
+        }
     }
 }
