@@ -114,5 +114,39 @@ namespace WandWars.Tests
             Assert.True(knight.CatchSpell.CatchCount > 0);
             Assert.Empty(FrameRunner.Errors);
         }
+
+        [Fact]
+        public void ASentinelShootsAtItsFoeOnlyWhileThePlayersMayPlay()
+        {
+            TestScene.Boot();
+            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
+            TestScene.ToLobby();
+            FrameRunner.FrameTime = 1f / 20f;
+            Deathmatch match = TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 5, TestScene.Duel(one, two));
+            Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled, 600));
+            FrameRunner.FrameTime = 1f / 60f;
+
+            // a sentinel brought in on player one's side, with its own AI, as a campaign foe brings his
+            var sentinel = Staple.Scene.InstantiateInScene<GameEntity>(Resources.Load<GameEntity>("Entities/sentinel"));
+            sentinel.gameObject.SetActive(false);
+            sentinel.transform.position = new Vector3(0f, -3f);
+            sentinel.gameObject.AddComponent<PsychicAI>();
+            sentinel.gameObject.SetActive(true);
+            sentinel.BecomeAMinionOf(match.Players[0].PrimaryEntity);
+            var psychic = (Psychic)sentinel;
+            Assert.True(FrameRunner.RunUntil(() => psychic.Casting, 300));
+
+            // the players' input off (as a round's start or a talk turns it off): it casts no more until it is on again
+            PlayerInput.Enabled = false;
+            bool wasCasting = true, castWhileOff = false;
+            for (int i = 0; i < 360; i++)
+            {
+                FrameRunner.Step();
+                castWhileOff |= !wasCasting && psychic.Casting && !PlayerInput.Enabled;
+                wasCasting = psychic.Casting;
+            }
+            Assert.False(castWhileOff);
+            Assert.Empty(FrameRunner.Errors);
+        }
     }
 }

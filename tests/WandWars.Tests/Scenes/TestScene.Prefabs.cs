@@ -143,6 +143,7 @@ namespace WandWars.Tests
             ArcadeResources arcade = ArcadeDirector.ArcadeResources;
             var sentinel = EntityPrefab<Psychic>("sentinel");
             sentinel.ProjectilePrefab = Spell<DamagingProjectile>("SentinelProjectile");
+            Node<SpriteRenderer>("Graphic", sentinel.ProjectilePrefab);
             var foes = new Dictionary<string, GameObject> { { "beast", beast }, { "sentinel", sentinel.gameObject } };
             foreach (ArcadeEntity knight in arcade.Knights.Concat(arcade.Squires))
             {

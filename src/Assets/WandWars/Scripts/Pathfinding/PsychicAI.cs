@@ -47,7 +47,7 @@ namespace WandWars
 
             while (true)
             {
-                if (!PlayerInput.Enabled)
+                while (!PlayerInput.Enabled)
                 {
                     yield return null;
                 }
