@@ -622,13 +622,17 @@ namespace WandWars {
             var waitFor = new WaitForSeconds(BallCheckInterval);
             while (true) {
                 closestBall = null;
+                float closestBallDistance = BallSensorRadius;
                 foreach (var ball in Ball.Balls) {
                     if (ball.gameObject == null) {
                         continue;
                     }
 
-                    closestBall = ball;
-                    break;
+                    var distance = Vector2.Distance(ball.transform.position, transform.position);
+                    if (distance <= closestBallDistance) {
+                        closestBall = ball;
+                        closestBallDistance = distance;
+                    }
                 }
                 yield return waitFor;
             }

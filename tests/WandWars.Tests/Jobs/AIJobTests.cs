@@ -115,6 +115,47 @@ namespace WandWars.Tests
             Assert.Empty(FrameRunner.Errors);
         }
 
+        /// <summary>A human player and a bot of the highest difficulty in an arena match, on until the round is on, the
+        /// bot's AI held back (as at a game's start) until the test lets it go.</summary>
+        private static (Player human, PlayerController bot, CharacterAI ai) BotMatch(InputDevice pad)
+        {
+            TestScene.ToLobby();
+            FrameRunner.FrameTime = 1f / 20f;
+            var human = new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, pad);
+            var bot = new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, null, null, true) { BotDifficulty = 100 };
+            TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 5, human, bot);
+            Assert.True(FrameRunner.RunUntil(() => bot.PrimaryEntity?.GetComponent<CharacterAI>() != null, 600));
+            var ai = bot.PrimaryEntity.GetComponent<CharacterAI>();
+            ai.WaitToStart = true;
+            Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled && Ball.Balls.Count == 1, 600));
+            FrameRunner.FrameTime = 1f / 60f;
+            Level.PowerupSpawners.ToList().ForEach(spawner => spawner.gameObject.SetActive(false));
+            return (human, (PlayerController)bot.PrimaryEntity, ai);
+        }
+
+        [Fact]
+        public void ABotCatchesTheBallBesideItAndNotTheOneFarOff()
+        {
+            TestScene.Boot();
+            var (_, controller, ai) = BotMatch(TestScene.AttachPad("Pad 1"));
+
+            // the match's ball lies still across the arena; another is put down beside the bot, which is held there
+            Ball far = Ball.Balls[0];
+            far.transform.position = new Vector3(-3f, -2f);
+            far.Rigidbody2D.velocity = Vector2.zero;
+            Vector3 spot = new Vector3(5f, -2f);
+            controller.transform.position = spot;
+            Ball near = Staple.Scene.InstantiateInScene<Ball>(Game.GlobalResources.BallPrefab, spot + Vector3.right, Quaternion.identity);
+            ai.WaitToStart = false;
+            Assert.True(FrameRunner.RunUntil(() =>
+            {
+                controller.transform.position = spot;
+                return controller.CatchSpell.Holding && controller.CatchSpell.HeldBalls[0].Ball == near;
+            }, 300));
+            Assert.Null(far.CurrentCatchSpell);
+            Assert.Empty(FrameRunner.Errors);
+        }
+
         [Fact]
         public void ASentinelShootsAtItsFoeOnlyWhileThePlayersMayPlay()
         {
