@@ -715,9 +715,9 @@ namespace WandWars {
                             playerController.AbilityOne();
                             yield return null;
                             playerController.AbilityOneRelease();
+                            State = AIState.Idle;
                         }
 
-                        State = AIState.Idle;
                         break;
                     }
                 }

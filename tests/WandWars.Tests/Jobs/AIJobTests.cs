@@ -157,6 +157,38 @@ namespace WandWars.Tests
         }
 
         [Fact]
+        public void AHexPassingABotThatIsBusyLeavesItsActionAlone()
+        {
+            TestScene.Boot();
+            var (human, controller, ai) = BotMatch(TestScene.AttachPad("Pad 1"));
+
+            // the bot busy holding a ball (it stands meanwhile); the player steps up beside it and lets a short hex go at it
+            ai.State = CharacterAI.AIState.HoldingBall;
+            ai.WaitToStart = false;
+            var wizard = (PlayerController)human.PrimaryEntity;
+            Assert.True(TestScene.Steer(600, (human, (Vector2)controller.transform.position + new Vector2(-2.4f, 0f))));
+            TestScene.Hold(human.InputDevice, Vector2.right);
+            TestScene.Button(human, InputControlType.Action3, true);
+            Assert.True(FrameRunner.RunUntil(() => wizard.CurrentArcaneShot != null && wizard.CurrentArcaneShot.CurrentChargeTime > 0.3f, 60));
+            ArcaneShot shot = wizard.CurrentArcaneShot;
+            TestScene.Button(human, InputControlType.Action3, false);
+            TestScene.Hold(human.InputDevice, Vector2.zero);
+
+            // it comes within the bot's deflect reach until it fades; the bot, not free to deflect it, stays at its hold
+            bool inReach = false;
+            var states = new List<CharacterAI.AIState>();
+            FrameRunner.RunUntil(() =>
+            {
+                inReach |= shot.State == ArcaneShot.ArcaneShotState.Released && Vector2.Distance(shot.transform.position, controller.ColliderCenter) < ai.ArcaneShotDeflectRadius;
+                states.Add(ai.State);
+                return shot.State == ArcaneShot.ArcaneShotState.Dead;
+            }, 120);
+            Assert.True(inReach);
+            Assert.All(states, state => Assert.Equal(CharacterAI.AIState.HoldingBall, state));
+            Assert.Empty(FrameRunner.Errors);
+        }
+
+        [Fact]
         public void ASentinelShootsAtItsFoeOnlyWhileThePlayersMayPlay()
         {
             TestScene.Boot();
