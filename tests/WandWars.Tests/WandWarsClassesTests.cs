@@ -73,6 +73,23 @@ namespace WandWars.Tests
         }
 
         [Fact]
+        public void ADangerOnABodyAtRestStillMarksTheNodesUnderIt()
+        {
+            NodeGraph graph = BuildLevel();
+            var dangerObject = new GameObject("danger");
+            dangerObject.SetActive(false);
+            dangerObject.transform.position = new Vector3(3f, 2f, 0f);
+            var danger = dangerObject.AddComponent<RectAreaDanger>();
+            danger.Size = new Vector2(2f, 2f);
+            danger.PredictionRigidbody = dangerObject.AddComponent<Rigidbody2D>();
+            dangerObject.SetActive(true);
+            FrameRunner.Step();
+
+            Assert.Equal(1f, graph.GetNode(new Vector3(3f, 2f, 0f)).DangerValue(1));
+            Assert.Equal(new Vector2(3f, 2f), danger.PredictedPosition);
+        }
+
+        [Fact]
         public void ADangerIsNoDangerToItsOwnerButToEveryoneElse()
         {
             NodeGraph graph = BuildLevel();

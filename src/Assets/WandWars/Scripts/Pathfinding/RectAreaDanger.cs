@@ -79,6 +79,7 @@ namespace WandWars
                     var moveBy = this.Size.magnitude * 0.7f;
                     currentPos = Vector2.MoveTowards(currentPos, futurePos, moveBy);
                 }
+                yield return Tuple.New(currentPos - halfSize, currentPos + halfSize);
 
                 PredictedPosition = currentPos;
             }
