@@ -90,6 +90,19 @@ namespace WandWars.Tests
         }
 
         [Fact]
+        public void TheGraphGivesEachPointOfANodesCellThatNode()
+        {
+            NodeGraph graph = BuildLevel();
+            float off = graph.NodeDistance * 0.4f;
+            foreach (Node[] column in graph.Nodes)
+                foreach (Node node in column)
+                {
+                    Assert.Same(node, graph.GetNode(node.WorldPosition + new Vector3(off, off)));
+                    Assert.Same(node, graph.GetNode(node.WorldPosition - new Vector3(off, off)));
+                }
+        }
+
+        [Fact]
         public void ADangerIsNoDangerToItsOwnerButToEveryoneElse()
         {
             NodeGraph graph = BuildLevel();

@@ -318,8 +318,8 @@ namespace WandWars
 		
 		public Tuple<int, int> WorldToGraph(Vector3 position)
 		{
-			return Tuple.New((Mathf.RoundToInt((position.x - worldCenter.x) / NodeDistance - NodeDistance * .5f) + Width / 2),
-							 (Mathf.RoundToInt((position.y - worldCenter.y) / NodeDistance - NodeDistance * .5f) + Height / 2));
+			return Tuple.New((Mathf.RoundToInt((position.x - worldCenter.x) / NodeDistance - .5f) + Width / 2),
+							 (Mathf.RoundToInt((position.y - worldCenter.y) / NodeDistance - .5f) + Height / 2));
 		}
 
 		public Tuple<int, int> WorldTileToNodeIndeces(float x, float y)
