@@ -103,6 +103,27 @@ namespace WandWars.Tests
         }
 
         [Fact]
+        public void ARebuiltGraphWorksOutAfreshWhereAMovedTileLetsTheAIWander()
+        {
+            FrameRunner.Reset();
+            var block = new GameObject("moving_block");
+            block.SetActive(false);
+            var tile = block.AddComponent<Tile>();
+            tile.TileType = TileType.MovingCollider;
+            var graph = new NodeGraph(Vector3.zero, 40, 20, 0.5f, new[] { tile });
+            // the nodes round the tile's way marked as a moving tile group marks them
+            foreach (Node node in graph.NodesWithinExtents(new Vector2(-1f, -1f), new Vector2(2f, 2f)))
+                node.Dynamic = true;
+            graph.BuildDynamicNodesArray();
+            graph.Rebuild();
+
+            block.transform.position = new Vector3(4f, 0f);
+            graph.UpdateNodes(new List<Tile> { tile }, new List<System.Action>());
+            Assert.True(graph.GetNode(new Vector3(0.25f, 0.75f)).Wanderable);
+            Assert.False(graph.GetNode(new Vector3(4.25f, 0.75f)).Wanderable);
+        }
+
+        [Fact]
         public void ADangerIsNoDangerToItsOwnerButToEveryoneElse()
         {
             NodeGraph graph = BuildLevel();

@@ -274,6 +274,7 @@ namespace WandWars
 		public void Rebuild()
 		{
 			BuildGraph();
+			_dynamicNodes = new Node[] { };
 		}
 
 		public Node GetNode(Vector3 position)
