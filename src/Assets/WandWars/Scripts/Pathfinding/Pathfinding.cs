@@ -127,7 +127,7 @@ namespace WandWars
                 currentTry++;
                 if (targetNode != null && targetNode.Passable) break;
             } while (currentTry < maxTries);
-            return targetNode;
+            return targetNode != null && targetNode.Passable ? targetNode : null;
         }
 
         #region Unity
