@@ -75,6 +75,7 @@ namespace WandWars
         {
             this.objective = obj;
             this.campaignIndex = 0;
+            this.trialRunIndex = 0;
         }
         private void Awake()
         {
@@ -137,9 +138,9 @@ namespace WandWars
                             while (mainMenuCarousel.CurrentItemIndex != 1)
                             {
                                 if (mainMenuCarousel.CurrentItemIndex < 1)
-                                    yield return PressAndWait(InputControlType.LeftStickLeft, 0.1f);
-                                else
                                     yield return PressAndWait(InputControlType.LeftStickRight, 0.1f);
+                                else
+                                    yield return PressAndWait(InputControlType.LeftStickLeft, 0.1f);
                             }
 
                             yield return PressAndWait(InputControlType.Action1, 1);

@@ -274,6 +274,7 @@ namespace WandWars
 		public void Rebuild()
 		{
 			BuildGraph();
+			_dynamicNodes = new Node[] { };
 		}
 
 		public Node GetNode(Vector3 position)
@@ -318,8 +319,8 @@ namespace WandWars
 		
 		public Tuple<int, int> WorldToGraph(Vector3 position)
 		{
-			return Tuple.New((Mathf.RoundToInt((position.x - worldCenter.x) / NodeDistance - NodeDistance * .5f) + Width / 2),
-							 (Mathf.RoundToInt((position.y - worldCenter.y) / NodeDistance - NodeDistance * .5f) + Height / 2));
+			return Tuple.New((Mathf.RoundToInt((position.x - worldCenter.x) / NodeDistance - .5f) + Width / 2),
+							 (Mathf.RoundToInt((position.y - worldCenter.y) / NodeDistance - .5f) + Height / 2));
 		}
 
 		public Tuple<int, int> WorldTileToNodeIndeces(float x, float y)

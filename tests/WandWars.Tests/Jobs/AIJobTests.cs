@@ -114,5 +114,112 @@ namespace WandWars.Tests
             Assert.True(knight.CatchSpell.CatchCount > 0);
             Assert.Empty(FrameRunner.Errors);
         }
+
+        /// <summary>A human player and a bot of the highest difficulty in an arena match, on until the round is on, the
+        /// bot's AI held back (as at a game's start) until the test lets it go.</summary>
+        private static (Player human, PlayerController bot, CharacterAI ai) BotMatch(InputDevice pad)
+        {
+            TestScene.ToLobby();
+            FrameRunner.FrameTime = 1f / 20f;
+            var human = new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, pad);
+            var bot = new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, null, null, true) { BotDifficulty = 100 };
+            TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 5, human, bot);
+            Assert.True(FrameRunner.RunUntil(() => bot.PrimaryEntity?.GetComponent<CharacterAI>() != null, 600));
+            var ai = bot.PrimaryEntity.GetComponent<CharacterAI>();
+            ai.WaitToStart = true;
+            Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled && Ball.Balls.Count == 1, 600));
+            FrameRunner.FrameTime = 1f / 60f;
+            Level.PowerupSpawners.ToList().ForEach(spawner => spawner.gameObject.SetActive(false));
+            return (human, (PlayerController)bot.PrimaryEntity, ai);
+        }
+
+        [Fact]
+        public void ABotCatchesTheBallBesideItAndNotTheOneFarOff()
+        {
+            TestScene.Boot();
+            var (_, controller, ai) = BotMatch(TestScene.AttachPad("Pad 1"));
+
+            // the match's ball lies still across the arena; another is put down beside the bot, which is held there
+            Ball far = Ball.Balls[0];
+            far.transform.position = new Vector3(-3f, -2f);
+            far.Rigidbody2D.velocity = Vector2.zero;
+            Vector3 spot = new Vector3(5f, -2f);
+            controller.transform.position = spot;
+            Ball near = Staple.Scene.InstantiateInScene<Ball>(Game.GlobalResources.BallPrefab, spot + Vector3.right, Quaternion.identity);
+            ai.WaitToStart = false;
+            Assert.True(FrameRunner.RunUntil(() =>
+            {
+                controller.transform.position = spot;
+                return controller.CatchSpell.Holding && controller.CatchSpell.HeldBalls[0].Ball == near;
+            }, 300));
+            Assert.Null(far.CurrentCatchSpell);
+            Assert.Empty(FrameRunner.Errors);
+        }
+
+        [Fact]
+        public void AHexPassingABotThatIsBusyLeavesItsActionAlone()
+        {
+            TestScene.Boot();
+            var (human, controller, ai) = BotMatch(TestScene.AttachPad("Pad 1"));
+
+            // the bot busy holding a ball (it stands meanwhile); the player steps up beside it and lets a short hex go at it
+            ai.State = CharacterAI.AIState.HoldingBall;
+            ai.WaitToStart = false;
+            var wizard = (PlayerController)human.PrimaryEntity;
+            Assert.True(TestScene.Steer(600, (human, (Vector2)controller.transform.position + new Vector2(-2.4f, 0f))));
+            TestScene.Hold(human.InputDevice, Vector2.right);
+            TestScene.Button(human, InputControlType.Action3, true);
+            Assert.True(FrameRunner.RunUntil(() => wizard.CurrentArcaneShot != null && wizard.CurrentArcaneShot.CurrentChargeTime > 0.3f, 60));
+            ArcaneShot shot = wizard.CurrentArcaneShot;
+            TestScene.Button(human, InputControlType.Action3, false);
+            TestScene.Hold(human.InputDevice, Vector2.zero);
+
+            // it comes within the bot's deflect reach until it fades; the bot, not free to deflect it, stays at its hold
+            bool inReach = false;
+            var states = new List<CharacterAI.AIState>();
+            FrameRunner.RunUntil(() =>
+            {
+                inReach |= shot.State == ArcaneShot.ArcaneShotState.Released && Vector2.Distance(shot.transform.position, controller.ColliderCenter) < ai.ArcaneShotDeflectRadius;
+                states.Add(ai.State);
+                return shot.State == ArcaneShot.ArcaneShotState.Dead;
+            }, 120);
+            Assert.True(inReach);
+            Assert.All(states, state => Assert.Equal(CharacterAI.AIState.HoldingBall, state));
+            Assert.Empty(FrameRunner.Errors);
+        }
+
+        [Fact]
+        public void ASentinelShootsAtItsFoeOnlyWhileThePlayersMayPlay()
+        {
+            TestScene.Boot();
+            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
+            TestScene.ToLobby();
+            FrameRunner.FrameTime = 1f / 20f;
+            Deathmatch match = TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 5, TestScene.Duel(one, two));
+            Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled, 600));
+            FrameRunner.FrameTime = 1f / 60f;
+
+            // a sentinel brought in on player one's side, with its own AI, as a campaign foe brings his
+            var sentinel = Staple.Scene.InstantiateInScene<GameEntity>(Resources.Load<GameEntity>("Entities/sentinel"));
+            sentinel.gameObject.SetActive(false);
+            sentinel.transform.position = new Vector3(0f, -3f);
+            sentinel.gameObject.AddComponent<PsychicAI>();
+            sentinel.gameObject.SetActive(true);
+            sentinel.BecomeAMinionOf(match.Players[0].PrimaryEntity);
+            var psychic = (Psychic)sentinel;
+            Assert.True(FrameRunner.RunUntil(() => psychic.Casting, 300));
+
+            // the players' input off (as a round's start or a talk turns it off): it casts no more until it is on again
+            PlayerInput.Enabled = false;
+            bool wasCasting = true, castWhileOff = false;
+            for (int i = 0; i < 360; i++)
+            {
+                FrameRunner.Step();
+                castWhileOff |= !wasCasting && psychic.Casting && !PlayerInput.Enabled;
+                wasCasting = psychic.Casting;
+            }
+            Assert.False(castWhileOff);
+            Assert.Empty(FrameRunner.Errors);
+        }
     }
 }
