@@ -191,13 +191,7 @@ namespace WandWars.Tests
         [Fact]
         public void ASentinelShootsAtItsFoeOnlyWhileThePlayersMayPlay()
         {
-            TestScene.Boot();
-            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
-            TestScene.ToLobby();
-            FrameRunner.FrameTime = 1f / 20f;
-            Deathmatch match = TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 5, TestScene.Duel(one, two));
-            Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled, 600));
-            FrameRunner.FrameTime = 1f / 60f;
+            Deathmatch match = TestScene.StartDuel(5);
 
             // a sentinel brought in on player one's side, with its own AI, as a campaign foe brings his
             var sentinel = Staple.Scene.InstantiateInScene<GameEntity>(Resources.Load<GameEntity>("Entities/sentinel"));

@@ -106,7 +106,7 @@ namespace WandWars.Tests
         [Fact]
         public void ASpellInTheSpellsContainerGoesWithTheBeastAndComesBackWhenTheTransformationEnds()
         {
-            var match = StartDuel();
+            var match = TestScene.StartDuel(1);
             // the wizard holds a spell in his container; the hen hunt's beast spell turns him into a beast for a second
             var wizard = (PlayerController)match.Players[0].PrimaryEntity;
             Spell held = wizard.InstantiateSpell(((UltimateItem)Game.GlobalResources.Items["freeze"].Prefab).SpellPrefab);
@@ -130,7 +130,7 @@ namespace WandWars.Tests
         [Fact]
         public void AHexWardShortensTheBoksHexOnce()
         {
-            var match = StartDuel();
+            var match = TestScene.StartDuel(1);
             GameEntity wizard = match.Players[0].PrimaryEntity, vampire = match.Players[1].PrimaryEntity;
             // the vampire's hex ward (the trials' perk, 0.5) halves the chicken time that follows the bok's egg
             vampire.HexResistance = 0.5f;
@@ -145,19 +145,6 @@ namespace WandWars.Tests
             Assert.NotSame(vampire.OriginalAvatar, vampire.Avatar);
             Assert.True(FrameRunner.RunUntil(() => vampire.Avatar == vampire.OriginalAvatar, 30));
             Assert.Empty(FrameRunner.Errors);
-        }
-
-        /// <summary>A duel of two pads' wizards in the arena, run until the fight is on.</summary>
-        private static MatchBase StartDuel()
-        {
-            TestScene.Boot();
-            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
-            TestScene.ToLobby();
-            FrameRunner.FrameTime = 1f / 20f;
-            var match = TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 1, TestScene.Duel(one, two));
-            Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled, 600));
-            FrameRunner.FrameTime = 1f / 60f;
-            return match;
         }
     }
 }

@@ -13,16 +13,8 @@ namespace WandWars.Tests
         [Fact]
         public void BallsIntoTheTargetsScoreForTheOtherTeamButNotOwnGoalsOrLateOnesToTheLimit()
         {
-            TestScene.Boot();
+            var match = StartMatch();
             List<Team> teams = Game.GlobalResources.Teams;
-            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
-            TestScene.ToLobby();
-            FrameRunner.FrameTime = 1f / 20f;
-            var match = TestScene.StartMatch<MerlinBall>(MatchType.Merlinball, 2, new[]
-            {
-                new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, one, teams[0]),
-                new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, two, teams[1])
-            });
             Assert.Equal("MerlinBall", match.LevelName);
             Player wizard = match.Players[0];
             Assert.True(FrameRunner.RunUntil(() => match.RoundNumber == 1 && PlayerInput.Enabled && Ball.Balls.Count == 1, 600));
@@ -76,16 +68,7 @@ namespace WandWars.Tests
         [Fact]
         public void TwoBallsOfOneOwnerDrawTogetherAgainOnceTheirOwnersMatchAgainAndMergeIntoOneBallOneStepBigger()
         {
-            TestScene.Boot();
-            List<Team> teams = Game.GlobalResources.Teams;
-            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
-            TestScene.ToLobby();
-            FrameRunner.FrameTime = 1f / 20f;
-            var match = TestScene.StartMatch<MerlinBall>(MatchType.Merlinball, 2, new[]
-            {
-                new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, one, teams[0]),
-                new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, two, teams[1])
-            });
+            var match = StartMatch();
             Assert.True(FrameRunner.RunUntil(() => match.RoundNumber == 1 && PlayerInput.Enabled && Ball.Balls.Count == 1, 600));
             FrameRunner.FrameTime = 1f / 60f;
 
@@ -107,6 +90,21 @@ namespace WandWars.Tests
             Ball merged = upper != null ? upper : lower;
             Assert.Equal(Ball.sizeIncrement, merged.Size);
             Assert.Empty(FrameRunner.Errors);
+        }
+
+        /// <summary>A booted game's Merlinball match to two goals: the wizard of the red team against the vampire of the blue.</summary>
+        private static MerlinBall StartMatch()
+        {
+            TestScene.Boot();
+            List<Team> teams = Game.GlobalResources.Teams;
+            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
+            TestScene.ToLobby();
+            FrameRunner.FrameTime = 1f / 20f;
+            return TestScene.StartMatch<MerlinBall>(MatchType.Merlinball, 2, new[]
+            {
+                new Player(Game.GlobalResources.FindCharacter("wizard"), PlayerNumber.One, one, teams[0]),
+                new Player(Game.GlobalResources.FindCharacter("vampire"), PlayerNumber.Two, two, teams[1])
+            });
         }
 
         /// <summary>A ball of the game's prefab at the point, going right.</summary>

@@ -79,13 +79,7 @@ namespace WandWars.Tests
         [Fact]
         public void AKeyUsedUpAtAChestLeavesTheRespawnGemPickedUpAfterItHeld()
         {
-            TestScene.Boot();
-            InputDevice one = TestScene.AttachPad("Pad 1"), two = TestScene.AttachPad("Pad 2");
-            TestScene.ToLobby();
-            FrameRunner.FrameTime = 1f / 20f;
-            var match = TestScene.StartMatch<Deathmatch>(MatchType.Deathmatch, 1, TestScene.Duel(one, two));
-            Assert.True(FrameRunner.RunUntil(() => match.Players.All(p => p.HasEntities), 600));
-            FrameRunner.FrameTime = 1f / 60f;
+            var match = TestScene.StartDuel(1);
 
             // a key, then a respawn gem (both of the Other kind) picked up; the key opens a chest beside him
             var character = (PlayerController)match.Players[0].PrimaryEntity;

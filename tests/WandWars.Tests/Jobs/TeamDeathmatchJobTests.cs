@@ -11,15 +11,8 @@ namespace WandWars.Tests
         [Fact]
         public void ARoundGoesOnUntilBothOfATeamAreDownAndTheOtherTeamScoresToTheLimitAndWins()
         {
-            TestScene.Boot();
-            InputDevice[] pads = Enumerable.Range(1, 4).Select(i => TestScene.AttachPad("Pad " + i)).ToArray();
-            TestScene.ToLobby();
+            var match = StartMatch();
             List<Team> teams = Game.GlobalResources.Teams;
-            string[] characters = { "wizard", "vampire", "sorcerer", "black mage" };
-            FrameRunner.FrameTime = 1f / 20f;
-            // players one and three in the red team, two and four in the blue, as the team panel sets them
-            var match = TestScene.StartMatch<TeamDeathmatch>(MatchType.TeamDeathmatch, 1, Enumerable.Range(0, 4)
-                .Select(i => new Player(Game.GlobalResources.FindCharacter(characters[i]), (PlayerNumber)i, pads[i], teams[i % 2])).ToArray());
             Assert.Equal(new[] { 2, 2 }, teams.Select(t => t.Players.Count));
 
             // the player with the ball throws it at one of the other team, who falls
@@ -69,15 +62,9 @@ namespace WandWars.Tests
         [Fact]
         public void TheScoreScreenShowsTheWinningTeamFirstThoughTheFirstPlayerLost()
         {
-            TestScene.Boot();
-            InputDevice[] pads = Enumerable.Range(1, 4).Select(i => TestScene.AttachPad("Pad " + i)).ToArray();
-            TestScene.ToLobby();
+            var match = StartMatch();
             List<Team> teams = Game.GlobalResources.Teams;
-            string[] characters = { "wizard", "vampire", "sorcerer", "black mage" };
-            FrameRunner.FrameTime = 1f / 20f;
             // player one in the red team, which loses: the blue team's player two hits both of it, on open ground
-            var match = TestScene.StartMatch<TeamDeathmatch>(MatchType.TeamDeathmatch, 1, Enumerable.Range(0, 4)
-                .Select(i => new Player(Game.GlobalResources.FindCharacter(characters[i]), (PlayerNumber)i, pads[i], teams[i % 2])).ToArray());
             Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled && Ball.Balls.Count == 1 && Ball.Balls[0].Owner != null, 600));
             FrameRunner.FrameTime = 1f / 60f;
             Ball ball = Ball.Balls[0];
@@ -102,6 +89,20 @@ namespace WandWars.Tests
             Assert.Same(teams[1], match.Winner);
             Assert.Equal(new[] { "1st", "1st", "2nd", "2nd" }, match.ScoreScreen.ScorePanels.Select(p => p.Place.text));
             Assert.Empty(FrameRunner.Errors);
+        }
+
+        /// <summary>A booted game's team match to one point of four pads' players: one and three in the red team, two and
+        /// four in the blue, as the team panel sets them.</summary>
+        private static TeamDeathmatch StartMatch()
+        {
+            TestScene.Boot();
+            InputDevice[] pads = Enumerable.Range(1, 4).Select(i => TestScene.AttachPad("Pad " + i)).ToArray();
+            TestScene.ToLobby();
+            List<Team> teams = Game.GlobalResources.Teams;
+            string[] characters = { "wizard", "vampire", "sorcerer", "black mage" };
+            FrameRunner.FrameTime = 1f / 20f;
+            return TestScene.StartMatch<TeamDeathmatch>(MatchType.TeamDeathmatch, 1, Enumerable.Range(0, 4)
+                .Select(i => new Player(Game.GlobalResources.FindCharacter(characters[i]), (PlayerNumber)i, pads[i], teams[i % 2])).ToArray());
         }
     }
 }

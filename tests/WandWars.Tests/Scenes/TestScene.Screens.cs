@@ -57,5 +57,18 @@ namespace WandWars.Tests
             Assert.True(FrameRunner.RunUntil(() => Game.State is T, 300));
             return (T)Game.State;
         }
+
+        /// <summary>A booted game's arena match of the length between two pads' wizard and vampire, run until the fight is on.</summary>
+        public static Deathmatch StartDuel(int scoreLimit)
+        {
+            Boot();
+            InputDevice one = AttachPad("Pad 1"), two = AttachPad("Pad 2");
+            ToLobby();
+            FrameRunner.FrameTime = 1f / 20f;
+            var match = StartMatch<Deathmatch>(MatchType.Deathmatch, scoreLimit, Duel(one, two));
+            Assert.True(FrameRunner.RunUntil(() => PlayerInput.Enabled, 600));
+            FrameRunner.FrameTime = 1f / 60f;
+            return match;
+        }
     }
 }
