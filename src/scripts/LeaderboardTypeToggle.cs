@@ -39,7 +39,7 @@ namespace WandWars
 
         private void UpdateUI()
         {
-            if (Game.LeaderboardType == LeaderboardType.OnePlayer)
+            if (Game.LeaderboardType == LeaderboardType.Solo)
             {
                 BoardName.text = SoloBoardName;
             }

@@ -3,9 +3,6 @@ namespace WandWars
     public enum LeaderboardType
     {
         Solo,
-        Duo,
-        OnePlayer = Solo,
-        Single = Solo,
-        Multi = Duo
+        Duo
     }
 }

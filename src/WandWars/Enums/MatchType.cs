@@ -15,7 +15,6 @@ namespace WandWars
         Medley,
         ReverseSpellstorm,
         Trials,
-        Tutorial,
-        Duel = Deathmatch
+        Tutorial
     }
 }

@@ -54,7 +54,7 @@ namespace WandWars
 
 		public void InsertScore(WWRank rank, LeaderboardType leaderboardType)
 		{			
-			if(leaderboardType == LeaderboardType.Single) // Single Player LeaderBoard
+			if(leaderboardType == LeaderboardType.Solo) // Single Player LeaderBoard
 			{
 				if(ScoreBoard.Count <= 0)
 				{
@@ -76,7 +76,7 @@ namespace WandWars
 		
 		public WWRank GetHighScore(LeaderboardType leaderboardType)
 		{
-			if(leaderboardType == LeaderboardType.Single)
+			if(leaderboardType == LeaderboardType.Solo)
 			{
 				if(ScoreBoard.Count <= 0)
 					return new WWRank();

@@ -78,7 +78,7 @@ namespace WandWars
 
             disable = false;
             this.ExecuteAfter(delay, () => { EventSystem.current.sendNavigationEvents = true; StartCoroutine("Run"); });
-            PlayerInput.SetAllDevicesColor(PlayerInput.IdleLighBarColor);
+            PlayerInput.SetAllDevicesColor(PlayerInput.IdleLightBarColor);
         }
 
         public override void Exit()

@@ -135,7 +135,7 @@ namespace WandWars
                 DifficultyMedal.gameObject.SetActive(false);
             }
 
-            if (match.Config.MatchType == MatchType.Duel)
+            if (match.Config.MatchType == MatchType.Deathmatch)
             {
                 ModeMedal.sprite = Game.GlobalResources.BadgeArcaneArena;
             }

@@ -10,7 +10,7 @@ namespace WandWars
 
         private void Awake()
         {
-            var lb = ArcadeDirector.Players.Count > 1 ? LeaderboardType.Multi : LeaderboardType.Solo;
+            var lb = ArcadeDirector.Players.Count > 1 ? LeaderboardType.Duo : LeaderboardType.Solo;
             var rank = Game.ScoreSave.GetHighScore(lb);
 
             //hide if no high score
