@@ -412,8 +412,8 @@ namespace WandWars {
             Game.Progress.CampaignCompletion[Campaign.Character] = list.ToArray();
           }
 
-          int completedLegandary = Game.Progress.CampaignCompletion.Where(x => x.Value.Contains(CampaignDifficulty.Legendary) && x.Key != "wizard" && x.Key != "vampire" && x.Key != "sorcerer").Count();
-          if (completedLegandary >= 6) {
+          int completedLegendary = Game.Progress.CampaignCompletion.Where(x => x.Value.Contains(CampaignDifficulty.Legendary) && x.Key != "wizard" && x.Key != "vampire" && x.Key != "sorcerer").Count();
+          if (completedLegendary >= 6) {
             SingletonBehaviour<AchievementManager>.Instance.CompleteAchievement(AchievementID.ZERO_TO_HERO);
           }
 

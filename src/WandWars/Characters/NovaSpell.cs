@@ -32,13 +32,13 @@ namespace WandWars
 			SingletonBehaviour<AudioSourcePool>.Instance.PlayAtPoint(CastSound, transform.position, 1, CastSoundVolume);
 
 			// Calculate angular increment for the projectiles.
-			var angularIcrement = 360 / NumberOfProjectiles;
+			var angularIncrement = 360 / NumberOfProjectiles;
 
 			// Shoot the projectiles.
 			for (int i = 0; i < NumberOfProjectiles; i++)
 			{
 				// Determine the direction of the projectile.
-				var direction = MathUtils.DegToVector2(StartAngle + angularIcrement * i);
+				var direction = MathUtils.DegToVector2(StartAngle + angularIncrement * i);
 
 				// Spawn the projectile.
 				Spell projectile = null;

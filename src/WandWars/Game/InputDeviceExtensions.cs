@@ -23,7 +23,7 @@ namespace WandWars
 
         public static void SetDefaultDeviceColor(this InputDevice device)
         {
-            device.SetDeviceColor(PlayerInput.IdleLighBarColor);
+            device.SetDeviceColor(PlayerInput.IdleLightBarColor);
         }
     }
 }

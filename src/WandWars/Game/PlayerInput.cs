@@ -8,7 +8,7 @@ namespace WandWars
     {
         public static bool Enabled;
 
-        public static readonly Color IdleLighBarColor = Color.white;
+        public static readonly Color IdleLightBarColor = Color.white;
 
         // one action set per device, shared by the player and all of its entities
         private static readonly Dictionary<InputDevice, PlayerActions> actionsByDevice = new Dictionary<InputDevice, PlayerActions>();
