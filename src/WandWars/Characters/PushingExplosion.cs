@@ -37,14 +37,13 @@ namespace WandWars
 			if (dir == Vector2.zero)
 				dir = Random.insideUnitCircle.normalized;
 
-			var rand = 1f;
 			if (col.attachedRigidbody != null)
 			{
 				if (isEntity)
 				{
 					var entity = col.gameObject.GetComponent<GameEntity>();
 
-					var force = dir * pushForce * rand;
+					var force = dir * pushForce;
 
 					if (isEntity)
 						force *= 2.5f;

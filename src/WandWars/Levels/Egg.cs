@@ -63,7 +63,7 @@ namespace WandWars
 			}
 
 			if (!seen && candidateZones.Count > 0) {
-				candidateZones[0].TimeInsideZone.Value += (RottenEgg ? -1 : 1) * SingletonBehaviour<GameTime>.Instance.DeltaTime(0);
+				candidateZones[0].TimeInsideZone.Value += (RottenEgg ? -1 : 1) * SingletonBehaviour<GameTime>.Instance.DeltaTime(TimeClock.Game);
 				candidateZones[0].IsEggInside = true;
 				CurrentlyHeldByPlayerNumber = candidateZones[0].PlayerNumber;
 			}

@@ -144,7 +144,7 @@ namespace WandWars {
 			if (coll.gameObject.CompareTag("Ball")) {
 				TakeDamage(2, null);
 			}
-			else if (DamagedByArcaneShot == true && coll.gameObject.layer == 10) {
+			else if (DamagedByArcaneShot == true && coll.gameObject.layer == UnitySettings.Layers.Spells) {
 				var arcaneShot = coll.gameObject.GetComponent<ArcaneShot>();
 
 				if (arcaneShot != null) {

@@ -11,7 +11,7 @@ namespace WandWars
 		static Dictionary<ISpeedBuffable, AffectedObjectData> affectedObjects = new Dictionary<ISpeedBuffable, AffectedObjectData>();
 
 		void OnTriggerEnter2D(Collider2D col) {
-			if (col.gameObject.layer == 10 || col.gameObject.layer == 18) {
+			if (col.gameObject.layer == UnitySettings.Layers.Spells || col.gameObject.layer == UnitySettings.Layers.PlayerGround) {
 				ISpeedBuffable buffable = null;
 				if (col.attachedRigidbody != null) {
 					buffable = col.attachedRigidbody.GetComponent<ISpeedBuffable>();
@@ -41,7 +41,7 @@ namespace WandWars
 		}
 
 		void OnTriggerExit2D(Collider2D col) {
-			if (col.gameObject.layer == 10 || col.gameObject.layer == 18) {
+			if (col.gameObject.layer == UnitySettings.Layers.Spells || col.gameObject.layer == UnitySettings.Layers.PlayerGround) {
 				ISpeedBuffable buffable = null;
 				if (col.attachedRigidbody != null) {
 					buffable = col.attachedRigidbody.GetComponent<ISpeedBuffable>();

@@ -19,7 +19,7 @@ namespace WandWars
 		}
 
 		protected virtual void OnTriggerStay2D(Collider2D col) {
-			if (col.gameObject.layer == 18) {
+			if (col.gameObject.layer == UnitySettings.Layers.PlayerGround) {
 				if (State == TimedTileState.Off && !TriggerManually) {
 					SetState(TimedTileState.TransitionToOn);
 				}

@@ -194,7 +194,7 @@ namespace WandWars {
       cinematicEvent = null;
       cinematicEvents.Clear();
       GameTime.TimeScale = 1;
-      for (int i = 0; i < 4; i++) {
+      for (int i = 0; i < GameTime.NumberOfClocks; i++) {
         GameTime.Instance.SetTimeScale(i, 1);
       }
       if (CameraController.CurrentCamera != null) {

@@ -13,17 +13,17 @@ namespace WandWars {
       if (!IsSuperLuminal()) {
         foreach (var ball in Ball.Balls) {
           ball.Owner = Owner;
-          ball.NormalizedSpeed = 160;
+          ball.NormalizedSpeed = Ball.MaxNormalizedSpeed;
           ball.Size = Mathf.Max(2.5f, ball.Size);
           ball.IncreaseSize(0.2f);
         }
         yield return new WaitForSeconds(Duration);
       }
       foreach (var ball in Ball.Balls) {
-        if (ball.NormalizedSpeed < 160) {
+        if (ball.NormalizedSpeed < Ball.MaxNormalizedSpeed) {
           continue;
         }
-        ball.NormalizedSpeed = Mathf.RoundToInt(80f);
+        ball.NormalizedSpeed = 80;
       }
       Destroy(gameObject);
     }
