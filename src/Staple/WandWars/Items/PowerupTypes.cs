@@ -1,7 +1,0 @@
-using UnityEngine;
-using Staple;
-using Staple.Effects;
-
-namespace WandWars
-{
-}
