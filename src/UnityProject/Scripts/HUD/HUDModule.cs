@@ -216,7 +216,7 @@ namespace WandWars
 
         private float GetTime()
         {
-            return SingletonBehaviour<GameTime>.Instance.DeltaTime(TimeScaleKey.HUD);
+            return SingletonBehaviour<GameTime>.Instance.DeltaTime(TimeClock.HUD);
         }
     }
 }

@@ -660,7 +660,7 @@ namespace WandWars
 				Singleton<SpellDirector>.Instance.QueueCinematicEvent(new CinematicEvent {
 						EventType = CinematicEventType.Explosion,
 						Duration = 0.3f,
-						ClockIDsToPause = new [] { ClockID.llamaClock, ClockID.ButlerClock }
+						ClockIDsToPause = new [] { TimeClock.Game, TimeClock.Intense }
 				});
 			}
 

@@ -43,7 +43,7 @@ namespace WandWars
 				return;
 			}
 
-			timeUntilNextSpawn -= SingletonBehaviour<Staple.GameTime>.Instance.DeltaTime(Tags.Default);
+			timeUntilNextSpawn -= SingletonBehaviour<Staple.GameTime>.Instance.DeltaTime(TimeClock.Game);
 			if (numObjects < MaxObjectAtAtime)
 			{
 				if (timeUntilNextSpawn <= 0f)

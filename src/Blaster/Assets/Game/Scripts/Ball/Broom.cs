@@ -59,7 +59,7 @@ namespace WandWars
 
         void Update()
         {
-            transform.position += Velocity.ToVector3() * Staple.GameTime.Instance.DeltaTime(Tags.Gameplay);
+            transform.position += Velocity.ToVector3() * Staple.GameTime.Instance.DeltaTime(TimeClock.Game);
         }
         #endregion
 

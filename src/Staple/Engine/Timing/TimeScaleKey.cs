@@ -1,8 +1,0 @@
-namespace Staple
-{
-    /// <summary>GameTime's clock for the HUD, which cinematic events leave running.</summary>
-    public static class TimeScaleKey
-    {
-        public const int HUD = 3;
-    }
-}
