@@ -18,7 +18,7 @@ namespace WandWars
 		{
 			PlayCastEffect();
 
-			var layerMask = (1 << Layers.Entity) | (1 << Layers.Ball);
+			var layerMask = (1 << UnitySettings.Layers.Player) | (1 << UnitySettings.Layers.Spells);
 			var affectedObjects = Physics2D.OverlapCircleAll(transform.position, Radius, layerMask);
 			var allBalls = Ball.Balls.ToList();
 
@@ -38,7 +38,7 @@ namespace WandWars
 				if (col.CompareTag("Ball"))
 					continue;
 
-				if (col.gameObject.layer == Layers.Entity)
+				if (col.gameObject.layer == UnitySettings.Layers.Player)
 				{
 					var e = col.GetComponent<GameEntity>();
 					if (e != null)
@@ -46,7 +46,7 @@ namespace WandWars
 						e.ApplyForce(transform.GetDirection2D(e.transform) * EntityPushMagnitude);
 					}
 				}
-				else if (col.gameObject.layer == Layers.ProjectileEnemy)
+				else if (col.gameObject.layer == UnitySettings.Layers.Spells)
 				{
 					var s = col.GetComponent<Spell>();
 					if (s != null)

@@ -30,7 +30,7 @@ namespace WandWars
 			}
 
 			// is player
-			var isEntity = col.gameObject.layer == Layers.Entity;
+			var isEntity = col.gameObject.layer == UnitySettings.Layers.Player;
 
 			// Calculate direction
 			var dir = transform.GetDirection2D(col.transform.position);

@@ -20,7 +20,7 @@ namespace WandWars
 
 		void PushBalls()
 		{
-			var layerMask = (1 << Layers.Entity) | (1 << Layers.Ball);
+			var layerMask = (1 << UnitySettings.Layers.Player) | (1 << UnitySettings.Layers.Spells);
 			var affectedObjects = Physics2D.OverlapCircleAll(transform.position, Radius, layerMask);
 			foreach (var col in affectedObjects)
 			{
@@ -37,7 +37,7 @@ namespace WandWars
 						ball.SetDirection(dir);
 					}
 				}
-				else if(col.gameObject.layer == Layers.Entity)
+				else if(col.gameObject.layer == UnitySettings.Layers.Player)
 				{
 					var e = col.GetComponent<GameEntity>();
 					if (e != null)

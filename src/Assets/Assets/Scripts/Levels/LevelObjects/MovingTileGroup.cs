@@ -290,7 +290,7 @@ namespace WandWars
 							ball.Explode();
 						}
 					}
-					else if (coll.gameObject.layer != (int)Layers.Player)
+					else if (coll.gameObject.layer != UnitySettings.Layers.Player)
 					{
 						//added a quick null check
 						var damagable = coll.gameObject.GetComponent<IDamagable>();
