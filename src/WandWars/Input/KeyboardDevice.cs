@@ -10,12 +10,12 @@ namespace WandWars
 		InputControlSource up;
 		InputControlSource down;
 
-		InputControlSource v;
-		InputControlSource c;
 		InputControlSource x;
+		InputControlSource a;
+		InputControlSource b;
 
-		InputControlSource space;
-		InputControlSource retrn;
+		InputControlSource y;
+		InputControlSource returnKey;
 
 		public KeyboardDevice() : base("Keyboard")
 		{
@@ -33,11 +33,11 @@ namespace WandWars
 			up = new UnityKeyCodeSource(Game.KeyboardSettings.Up);
 			down = new UnityKeyCodeSource(Game.KeyboardSettings.Down);
 
-			v = new UnityKeyCodeSource(Game.KeyboardSettings.X);
-			c = new UnityKeyCodeSource(Game.KeyboardSettings.A);
-			x = new UnityKeyCodeSource(Game.KeyboardSettings.B);
-			space = new UnityKeyCodeSource(Game.KeyboardSettings.Y);
-			retrn = new UnityKeyCodeSource(KeyCode.Return);
+			x = new UnityKeyCodeSource(Game.KeyboardSettings.X);
+			a = new UnityKeyCodeSource(Game.KeyboardSettings.A);
+			b = new UnityKeyCodeSource(Game.KeyboardSettings.B);
+			y = new UnityKeyCodeSource(Game.KeyboardSettings.Y);
+			returnKey = new UnityKeyCodeSource(KeyCode.Return);
 		}
 
 		public override void Update(ulong updateTick, float deltaTime)
@@ -46,10 +46,10 @@ namespace WandWars
 			UpdateWithState(InputControlType.LeftStickRight, right.GetState(null), updateTick, deltaTime);
 			UpdateWithState(InputControlType.LeftStickUp, up.GetState(null), updateTick, deltaTime);
 			UpdateWithState(InputControlType.LeftStickDown, down.GetState(null), updateTick, deltaTime);
-			UpdateWithState(InputControlType.Action1, c.GetState(null) || retrn.GetState(null), updateTick, deltaTime);
-			UpdateWithState(InputControlType.Action2, x.GetState(null), updateTick, deltaTime);
-			UpdateWithState(InputControlType.Action3, v.GetState(null), updateTick, deltaTime);
-			UpdateWithState(InputControlType.Action4, space.GetState(null), updateTick, deltaTime);
+			UpdateWithState(InputControlType.Action1, a.GetState(null) || returnKey.GetState(null), updateTick, deltaTime);
+			UpdateWithState(InputControlType.Action2, b.GetState(null), updateTick, deltaTime);
+			UpdateWithState(InputControlType.Action3, x.GetState(null), updateTick, deltaTime);
+			UpdateWithState(InputControlType.Action4, y.GetState(null), updateTick, deltaTime);
 
 			Commit(updateTick, deltaTime);
 		}
