@@ -200,7 +200,7 @@ namespace WandWars
 				{
 					return 0f;
 				}
-				return (float)(target.NormalizedSpeed - BallSpeedThreshold) / (160 - BallSpeedThreshold);
+				return (float)(target.NormalizedSpeed - BallSpeedThreshold) / (Ball.MaxNormalizedSpeed - BallSpeedThreshold);
 			}
 		}
 	}

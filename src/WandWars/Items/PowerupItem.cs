@@ -91,7 +91,7 @@ namespace WandWars
 
 		protected virtual void Awake()
 		{
-			gameObject.layer = 13;
+			gameObject.layer = UnitySettings.Layers.Items;
 
 			pickupCollider = this.GetOrAddComponent<CircleCollider2D>();
 			pickupCollider.isTrigger = false;

@@ -51,7 +51,7 @@ namespace WandWars
 		public List<WeightedItem> AlternativeSpawnList = new List<WeightedItem>();
 
 		[Header("Other")]
-		public LayerMask SpawnBlockingMask = 1 << 9 | 1 << 14;
+		public LayerMask SpawnBlockingMask = 1 << UnitySettings.Layers.Barrier | 1 << UnitySettings.Layers.PlayerBarrier;
 
 		public float MinBubbleShootingSpeed = 10;
 		public float MaxBubbleShootingSpeed = 20;
