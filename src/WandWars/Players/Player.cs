@@ -170,8 +170,8 @@ namespace WandWars
 			Points = 0;
 			ChickensEaten = new Staple.FractionInt(0, 0);
 			TotalChickensEaten = 0;
-			GameEntity[] array = Entities.ToArray();
-			foreach (GameEntity entity in array)
+			GameEntity[] entities = Entities.ToArray();
+			foreach (GameEntity entity in entities)
 			{
 				RemoveEntity(entity);
 			}
@@ -195,7 +195,7 @@ namespace WandWars
 					BotDifficulty = 100;
 				}
 				EntityAI entityAI = entity.gameObject.AddComponent<EntityAI>();
-				entityAI.SetDifficulty((float)BotDifficulty / 100f);
+				entityAI.SetDifficulty(BotDifficulty / 100f);
 			}
 			entity.SpellOwner.Player = this;
 			if (Team != null)
@@ -207,10 +207,10 @@ namespace WandWars
 					{
 						entity.OutlineColor = Team.OutlineColor;
 					}
-					PlayerAimer component = entity.GetComponent<PlayerAimer>();
-					if (component != null)
+					PlayerAimer aimer = entity.GetComponent<PlayerAimer>();
+					if (aimer != null)
 					{
-						component.AimerColor = Team.Color;
+						aimer.AimerColor = Team.Color;
 					}
 				}
 				entity.SpellOwner.SetTag(Team.TeamTag);
@@ -304,10 +304,10 @@ namespace WandWars
 				{
 					if (entity != null)
 					{
-						PlayerInput component = entity.GetComponent<PlayerInput>();
-						if (component != null)
+						PlayerInput playerInput = entity.GetComponent<PlayerInput>();
+						if (playerInput != null)
 						{
-							component.Setup(device);
+							playerInput.Setup(device);
 						}
 					}
 				}
@@ -323,22 +323,22 @@ namespace WandWars
 		private void OnEntityDeath(GameEntity entity, GameObject killSource)
 		{
 			RemoveEntity(entity);
-			int num = -1;
+			int spellID = -1;
 			Player player = null;
-			bool flag = false;
+			bool suicide = false;
 			Spell spell = null;
 			if (killSource == null)
 			{
-				flag = true;
+				suicide = true;
 			}
 			else
 			{
-				Ball component = killSource.GetComponent<Ball>();
-				if (component != null)
+				Ball ball = killSource.GetComponent<Ball>();
+				if (ball != null)
 				{
-					if (component.Owner != null)
+					if (ball.Owner != null)
 					{
-						player = component.Owner.Player;
+						player = ball.Owner.Player;
 					}
 				}
 				else
@@ -347,7 +347,7 @@ namespace WandWars
 					if (spell != null && spell.Owner != null && spell.Owner.Player != null)
 					{
 						player = spell.Owner.Player;
-						num = spell.ID;
+						spellID = spell.ID;
 					}
 				}
 				if (player != null)
@@ -362,15 +362,15 @@ namespace WandWars
 							SingletonBehaviour<AchievementManager>.Instance.CompleteAchievement(AchievementID.TWO_FOR_ONE);
 						}
 					}
-					KillInfo item = new KillInfo
+					KillInfo kill = new KillInfo
 					{
 						Time = Time.time,
 						Victim = this,
 						Killer = player,
 						MultiKillCount = multiKillCount,
-						SpellID = num
+						SpellID = spellID
 					};
-					player.Kills.Add(item);
+					player.Kills.Add(kill);
 					if (!player.IsBot)
 					{
 						if (spell != null)
@@ -396,20 +396,20 @@ namespace WandWars
 							}
 							if (spell is UltimateSpell)
 							{
-								int num2 = 0;
+								int killsBySameSpell = 0;
 								if (player.Kills.Count >= 3)
 								{
-									int num3 = Mathf.Max(0, player.Kills.Count - 10);
-									for (int num4 = player.Kills.Count - 1; num4 >= num3; num4--)
+									int firstKill = Mathf.Max(0, player.Kills.Count - 10);
+									for (int k = player.Kills.Count - 1; k >= firstKill; k--)
 									{
-										KillInfo killInfo2 = player.Kills[num4];
-										if (killInfo2.SpellID > -1 && killInfo2.SpellID == spell.ID)
+										KillInfo previousKill = player.Kills[k];
+										if (previousKill.SpellID > -1 && previousKill.SpellID == spell.ID)
 										{
-											num2++;
+											killsBySameSpell++;
 										}
 									}
 								}
-								if (num2 >= 3)
+								if (killsBySameSpell >= 3)
 								{
 									SingletonBehaviour<AchievementManager>.Instance.CompleteAchievement(AchievementID.FULLY_OPERATIONAL);
 								}
@@ -434,11 +434,11 @@ namespace WandWars
 				}
 				else
 				{
-					flag = true;
+					suicide = true;
 				}
 			}
 			Deaths++;
-			if (flag)
+			if (suicide)
 			{
 				Suicides++;
 			}

@@ -31,30 +31,29 @@ namespace WandWars
 		private void Start()
 		{
 			catchSpell = playerController.CatchSpell;
-			PlayerAimerArrow[] array = aimers.ToArray();
-			foreach (PlayerAimerArrow playerAimerArrow in array)
+			foreach (PlayerAimerArrow aimer in aimers)
 			{
-				playerAimerArrow.Graphic.color = AimerColor;
+				aimer.Graphic.color = AimerColor;
 			}
 		}
 
 		private void Update()
 		{
-			int count = aimers.Count;
+			int aimerCount = aimers.Count;
 			if (catchSpell.Holding)
 			{
-				int count2 = catchSpell.HeldBalls.Count;
-				if (count < count2)
+				int heldBallCount = catchSpell.HeldBalls.Count;
+				if (aimerCount < heldBallCount)
 				{
-					int num = count2 - count;
-					for (int i = 0; i < num; i++)
+					int missingAimers = heldBallCount - aimerCount;
+					for (int i = 0; i < missingAimers; i++)
 					{
 						AddAimer();
 					}
 				}
 				for (int j = 0; j < aimers.Count; j++)
 				{
-					if (j < count2)
+					if (j < heldBallCount)
 					{
 						PlayerAimerArrow playerAimerArrow = aimers[j];
 						CatchSpell.BallInfo ballInfo = catchSpell.HeldBalls[j];
@@ -81,7 +80,7 @@ namespace WandWars
 			}
 			else
 			{
-				for (int k = 0; k < count; k++)
+				for (int k = 0; k < aimerCount; k++)
 				{
 					aimers[k].gameObject.SetActive(value: false);
 				}
@@ -90,11 +89,11 @@ namespace WandWars
 
 		private void AddAimer()
 		{
-			Transform transform = this.InstantiateAndParent<Transform>(Game.GlobalResources.PlayerAimerPrefab);
-			PlayerAimerArrow component = transform.GetComponent<PlayerAimerArrow>();
-			component.Graphic.color = AimerColor;
-			component.gameObject.SetActive(value: false);
-			aimers.Add(component);
+			Transform aimerTransform = this.InstantiateAndParent<Transform>(Game.GlobalResources.PlayerAimerPrefab);
+			PlayerAimerArrow aimer = aimerTransform.GetComponent<PlayerAimerArrow>();
+			aimer.Graphic.color = AimerColor;
+			aimer.gameObject.SetActive(value: false);
+			aimers.Add(aimer);
 		}
 	}
 }
