@@ -530,7 +530,7 @@ namespace WandWars
 				return;
 			}
 
-			if(coll.gameObject.layer == 10)
+			if(coll.gameObject.layer == UnitySettings.Layers.Spells)
 			{
 				var otherBall = coll.gameObject.GetComponent<Ball>();
 				
@@ -577,7 +577,7 @@ namespace WandWars
 
 
 
-			if(coll.gameObject.layer == 9)
+			if(coll.gameObject.layer == UnitySettings.Layers.Barrier)
 			{
 				SingletonBehaviour<AudioSourcePool>.Instance.PlayAtPoint(FenceHit, coll.contacts[0].point.ToVector3(), 1.1f + Speed / MaxSpeed * 2f);
 
@@ -600,7 +600,7 @@ namespace WandWars
 				return;
 			}
 
-			if(col.gameObject.layer == 8)
+			if(col.gameObject.layer == UnitySettings.Layers.Player)
 			{
 				TryDealDamage(col.gameObject);
 			}

@@ -652,7 +652,7 @@ namespace WandWars
         
         private void OnTriggerStay2D(Collider2D col)
         {
-            if (col.gameObject.layer == 8 && col.attachedRigidbody != null)
+            if (col.gameObject.layer == UnitySettings.Layers.Player && col.attachedRigidbody != null)
             {
                 col.attachedRigidbody.AddForce(transform.GetDirection2D(col.transform) * Rigidbody2D.velocity.magnitude * 1.2f);
             }
