@@ -86,9 +86,7 @@ namespace WandWars
             }
             currentPathFindPerSecond += pathFindingRate;
 
-            Node start = null;
-
-            start = currentNode;
+            Node start = currentNode;
 
             AStarSearch route = new AStarSearch(Pathfinding.Instance.NodeGraph, start, n => n.DangerValue(entity.SpellOwner.SpellTag) < dangerThreshold);
 
@@ -113,9 +111,7 @@ namespace WandWars
             }
             currentPathFindPerSecond += pathFindingRate;
 
-            Node start = null;
-
-            start = currentNode;
+            Node start = currentNode;
 
             AStarSearch route = new AStarSearch(Pathfinding.Instance.NodeGraph, start, n => n.Wanderable, 0);
 

@@ -70,10 +70,10 @@ namespace WandWars
                 particle.startLifetime =
                     (TrailTime - (1 - emissionWeight) * Time.deltaTime) + Random.Range(0f, Time.deltaTime);
                 particle.lifetime = particle.startLifetime;
-                particle.color = (Color32)(particleSystem.startColor);
+                particle.color = particleSystem.startColor;
 
                 particle.velocity =
-                    (Vector3)(Random.insideUnitCircle * EmissionNoise * EmissionSpeed * Random.Range(0f, 1f));
+                    Random.insideUnitCircle * EmissionNoise * EmissionSpeed * Random.Range(0f, 1f);
 
                 particleSystem.Emit(particle);
                 position = Vector3.MoveTowards(position, transform.position, ParticleDistance);
