@@ -6,7 +6,7 @@ namespace WandWars
     [RequireComponent(typeof(Ball))]
     public class BallDanger : MonoBehaviour, IDanger
     {
-        public LayerMask CollisionCheckMask = 512; // layermask number 512 is TTT_BouncingEntity our collision mask
+        public LayerMask CollisionCheckMask = 1 << UnitySettings.Layers.Barrier; // our collision mask
 
         private Ball ball;
 
@@ -49,8 +49,8 @@ namespace WandWars
             // this is a ray march
             while (distance > 0f)
             {
-                var hit = Physics2D.RaycastNonAlloc(currentPos, direction, hits, distance, CollisionCheckMask);
-                if (hit > 0)
+                var hitCount = Physics2D.RaycastNonAlloc(currentPos, direction, hits, distance, CollisionCheckMask);
+                if (hitCount > 0)
                 {
                     futurePos = hits[0].point - direction * .02f;
                     direction = Vector3.Reflect(direction, hits[0].normal);

@@ -12,7 +12,7 @@ namespace WandWars
 
         public float Size = 1;
 
-        public LayerMask CollisionCheckMask = 512; // layermask number 512
+        public LayerMask CollisionCheckMask = 1 << UnitySettings.Layers.Barrier;
 
         private ISpell spell;
 
@@ -55,8 +55,8 @@ namespace WandWars
             // this is a ray march
             while (distance > 0f)
             {
-                var hit = Physics2D.RaycastNonAlloc(currentPos, direction, hits, distance, CollisionCheckMask);
-                if (hit > 0)
+                var hitCount = Physics2D.RaycastNonAlloc(currentPos, direction, hits, distance, CollisionCheckMask);
+                if (hitCount > 0)
                 {
                     futurePos = hits[0].point - direction * .02f;
                     direction = Vector3.Reflect(direction, hits[0].normal);

@@ -148,7 +148,7 @@ namespace WandWars
                 {
                     EventType = CinematicEventType.Death,
                     Duration = finalRoundVictoryPauseDuration,
-                    ClockIDsToPause = new int[] { 0, 1 }
+                    ClockIDsToPause = new int[] { TimeClock.Game, TimeClock.Intense }
 
                 });
             }

@@ -206,7 +206,7 @@ namespace WandWars
 
 		private void OnTriggerEnter2D(Collider2D col)
 		{
-			if (col.gameObject.layer == 8)
+			if (col.gameObject.layer == UnitySettings.Layers.Player)
 			{
 				var entity = col.GetComponent<GameEntity>();
 				if (entity == null || entity.ImmuneToDamage || entity.SpellOwner.SpellTag == Owner.SpellTag)
@@ -254,7 +254,7 @@ namespace WandWars
 
 		private void OnCollisionEnter2D(Collision2D coll)
 		{
-			if (coll.gameObject.layer == 9)
+			if (coll.gameObject.layer == UnitySettings.Layers.Barrier)
 			{
 				IDamagable damagable = coll.gameObject.GetComponent<IDamagable>();
 				if (damagable != null)
@@ -263,7 +263,7 @@ namespace WandWars
 				}
 				AudioSourcePool.Instance.PlayAtPoint(CollisionSound, this.transform.position);
 			}
-			else if (coll.gameObject.layer == 10)
+			else if (coll.gameObject.layer == UnitySettings.Layers.Spells)
 			{
 				var ball = coll.gameObject.GetComponent<Ball>();
 				if (ball != null) // Hit a ball.
@@ -360,10 +360,10 @@ namespace WandWars
 		{
 			Collider2D[] hits = new Collider2D[5];
 			Transform currentTarget = null;
-			LayerMask mask = 1 << 8;
+			LayerMask mask = 1 << UnitySettings.Layers.Player;
 			if (AttractToBalls)
 			{
-				mask = mask | (1 << 10);
+				mask = mask | (1 << UnitySettings.Layers.Spells);
 			}
 			var waitFor = new WaitForFixedUpdate();
 			var interval = new WaitForSeconds(0.05f);
@@ -379,7 +379,7 @@ namespace WandWars
 					{
 						continue;
 					}
-					bool isSpellButNotBall = hit.gameObject.layer == 10 && !hit.CompareTag("Ball");
+					bool isSpellButNotBall = hit.gameObject.layer == UnitySettings.Layers.Spells && !hit.CompareTag("Ball");
 					if (isSpellButNotBall)
 					{
 						continue;
