@@ -35,11 +35,11 @@ namespace WandWars
         /// </summary>
         public void SyncAchievements()
         {
-            foreach (var achievement in Game.Progress.CampaignCompletion)
+            foreach (var campaign in Game.Progress.CampaignCompletion)
             {
-                if (achievement.Value.Length > 0)
+                if (campaign.Value.Length > 0)
                 {
-                    var achievementToUnlock = (AchievementID)System.Enum.Parse(typeof(AchievementID), "THE_" + achievement.Key.ToUpper().Replace(' ', '_'), true);
+                    var achievementToUnlock = (AchievementID)System.Enum.Parse(typeof(AchievementID), "THE_" + campaign.Key.ToUpper().Replace(' ', '_'), true);
                     Game.Progress.SetAchievementCompletion(achievementToUnlock, true);
                 }
             }

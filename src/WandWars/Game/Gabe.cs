@@ -71,9 +71,9 @@ namespace WandWars
         public int NumTrials = 6;
         public GabeObjective CurrentObjective => this.objective;
 
-        public void SetGabeObjective(GabeObjective obj)
+        public void SetGabeObjective(GabeObjective objective)
         {
-            this.objective = obj;
+            this.objective = objective;
             this.campaignIndex = 0;
             this.trialRunIndex = 0;
         }

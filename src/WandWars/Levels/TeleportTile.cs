@@ -11,25 +11,25 @@ namespace WandWars
 
 		private void Awake()
 		{
-			gameObject.layer = 19;
+			gameObject.layer = UnitySettings.Layers.GroundDetectors;
 		}
 
 		private void OnTriggerEnter2D(Collider2D col)
 		{
 			if (col.attachedRigidbody != null && !RecentlyTeleported.Contains(col.attachedRigidbody))
 			{
-				Vector3 offsetFromTile = Vector3.zero;
+				Vector3 feetOffset = Vector3.zero;
 				GameEntity entity = col.attachedRigidbody.GetComponent<GameEntity>();
 
 				if (entity != null)
 				{
-					offsetFromTile = entity.Feet.localPosition;
+					feetOffset = entity.Feet.localPosition;
 				}
 
-				Vector3 gap = col.transform.position - transform.position;
+				Vector3 offsetFromTile = col.transform.position - transform.position;
 
 				ConnectedTile.RecentlyTeleported.Add(col.attachedRigidbody);
-				col.attachedRigidbody.position = ConnectedTile.transform.position + gap - offsetFromTile;
+				col.attachedRigidbody.position = ConnectedTile.transform.position + offsetFromTile - feetOffset;
 			}
 		}
 

@@ -59,11 +59,11 @@ namespace WandWars
 
 		public virtual void Style(TileStyle tileStyle, int tileIndex)
 		{
-			bool usedSpriteSheet = tileStyle.SpriteSets[0].Sprites.Length < 16;
+			bool singleSprite = tileStyle.SpriteSets[0].Sprites.Length < 16;
 			
 			SpriteSet spriteSet = RandomUtility.PickRandom(tileStyle.SpriteSets);
 			Sprite sprite = null;
-			if(usedSpriteSheet)
+			if(singleSprite)
 			{
 				sprite = spriteSet.Sprites[0];
 			}

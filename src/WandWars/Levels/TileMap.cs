@@ -55,13 +55,13 @@ namespace WandWars
 
 				if (Tiles.TryGetValue(tileStyle.TileType, out tileSet))
 				{
-					bool usesTileSheet = tileStyle.SpriteSets[0].Sprites.Length < 16;
+					bool singleSprite = tileStyle.SpriteSets[0].Sprites.Length < 16;
 
 					foreach (Tile tile in tileSet)
 					{
                         int spriteIndex = 0;
 
-                        if(!usesTileSheet)
+                        if(!singleSprite)
                         {
                             spriteIndex = FindTileSpriteIndex(tileSet, tile.X, tile.Y);
                         }

@@ -108,7 +108,7 @@ namespace WandWars
 			}
 		}
 
-		public void GenerateAllNodesArray()
+		public void GenerateAllNeighboursArray()
 		{
 			_allNeighbours = new Node[neighbourCount];
 
@@ -164,15 +164,15 @@ namespace WandWars
 		public int SpellTagMask { get; set; }
 		public float DangerValue(int spellTag = 0)
 		{
-			float _dangerValue = 0;
+			float dangerValue = 0;
 
 			if (SpellTagMask != spellTag)
 			{
-				_dangerValue += SpellDangerValue;
+				dangerValue += SpellDangerValue;
 			}
-			_dangerValue += TileDangerValue;
+			dangerValue += TileDangerValue;
 
-			return _dangerValue;
+			return dangerValue;
 		}
 
 		public float SpellDangerValue { get; set; }

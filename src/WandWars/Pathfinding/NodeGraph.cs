@@ -94,7 +94,7 @@ namespace WandWars
 				{
 					var node = _nodes[i][j];
 
-					node.GenerateAllNodesArray();
+					node.GenerateAllNeighboursArray();
 
 					node.CalculateNeverWanderability();
 					node.CalculateWanderability();

@@ -6,34 +6,34 @@ namespace WandWars
     public class PriorityQueue
     {
         #region Members
-        private SortedDictionary<float, Queue<Node>> list = new SortedDictionary<float, Queue<Node>>();
+        private SortedDictionary<float, Queue<Node>> queuesByPriority = new SortedDictionary<float, Queue<Node>>();
         #endregion
 
         #region Methods
         public void Enqueue(float priority, Node value)
         {
-            Queue<Node> qs = null;
-            if (!list.TryGetValue(priority, out qs))
+            Queue<Node> queue = null;
+            if (!queuesByPriority.TryGetValue(priority, out queue))
             {
-                qs = new Queue<Node>();
-                list.Add(priority, qs);
+                queue = new Queue<Node>();
+                queuesByPriority.Add(priority, queue);
             }
-            qs.Enqueue(value);
+            queue.Enqueue(value);
         }
 
         public Node Dequeue()
         {
             // will throw if there isn’t any first element!
-            var pair = list.First();
+            var pair = queuesByPriority.First();
             var v = pair.Value.Dequeue();
             if (pair.Value.Count == 0) // nothing left of the top priority.
-                list.Remove(pair.Key);
+                queuesByPriority.Remove(pair.Key);
             return v;
         }
 
         public bool IsEmpty
         {
-            get { return !list.Any(); }
+            get { return !queuesByPriority.Any(); }
         }
         #endregion
     }

@@ -58,7 +58,7 @@ namespace WandWars
             var t = 0.0f;
             var startPos = transform.position;
             var direction = (Vector3)currentDirection.normalized;
-            var moveBy = direction * MoveDistance * 1.0f;
+            var moveBy = direction * MoveDistance;
 
             var currentStep = 0;
             var nextNodeGraphUpdate = (Vector2)(startPos + direction * 0.5f * currentStep);
@@ -129,10 +129,10 @@ namespace WandWars
                     return;
                 }
 
-                var normalPos = (Vector3)coll.contacts[0].point;
-                var rayEndPos = normalPos + currentDirection.ToVector3() * collider.radius * 2;
+                var contactPoint = (Vector3)coll.contacts[0].point;
+                var rayEndPos = contactPoint + currentDirection.ToVector3() * collider.radius * 2;
                 Rigidbody2D rb = null;
-                if (Physics2D.LinecastNonAlloc(normalPos, rayEndPos, wallCheckRays, WallMask) > 0)
+                if (Physics2D.LinecastNonAlloc(contactPoint, rayEndPos, wallCheckRays, WallMask) > 0)
                 {
 
                     rb = wallCheckRays[0].rigidbody;
@@ -152,7 +152,7 @@ namespace WandWars
                             ball.Explode(null);
                         }
                     }
-                    else if (coll.gameObject.layer == 10)
+                    else if (coll.gameObject.layer == UnitySettings.Layers.Spells)
                     {
                         // Hazard dont do damage
                     }

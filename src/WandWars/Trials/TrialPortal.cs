@@ -104,16 +104,16 @@ namespace WandWars
 				return;
 			}
 
-			var player = col.GetComponent<PlayerController>();
-			if (player != null && player.Player != null)
+			var playerController = col.GetComponent<PlayerController>();
+			if (playerController != null && playerController.Player != null)
 			{
-				if (!player.Player.IsBot || AcceptBots)
+				if (!playerController.Player.IsBot || AcceptBots)
 				{
-					processedPlayerObjects.Add(player.gameObject);
+					processedPlayerObjects.Add(playerController.gameObject);
 
-					player.Player.EnteredPortal = true;
+					playerController.Player.EnteredPortal = true;
 					teleportedEntities++;
-					StartCoroutine(TeleOut(player));
+					StartCoroutine(TeleOut(playerController));
 					return;
 				}
 			}

@@ -13,7 +13,7 @@ namespace WandWars
     /// </summary>
     public class Tutorial : MatchBase
     {
-        private CharacterSpeechBubble speechBox;
+        private CharacterSpeechBubble speechBubble;
 
         private Player player;
 
@@ -46,10 +46,10 @@ namespace WandWars
             tutor.SetStartingDirection(Vector2.left);
             tutor.GetComponent<Collider2D>().enabled = false;
             tutor.Avatar.Collider.enabled = false;
-            speechBox = tutor.SpeechBubble;
-            speechBox.transform.localScale = Vector3.one * 0.05f;
-            speechBox.Speech.Button.ControlType = InputControlType.Action4;
-            speechBox.Speech.Action = player.Actions.Y;
+            speechBubble = tutor.SpeechBubble;
+            speechBubble.transform.localScale = Vector3.one * 0.05f;
+            speechBubble.Speech.Button.ControlType = InputControlType.Action4;
+            speechBubble.Speech.Action = player.Actions.Y;
 
             level.SetInputDevice(player.InputDevice);
         }
@@ -73,19 +73,19 @@ namespace WandWars
 
                 yield return new WaitForSeconds(1.5f);
 
-                yield return speechBox.Speech.SayAndWaitForButton("You're late, " + player.Character.ShortName + "!");
-                yield return speechBox.Speech.SayAndWaitForButton("Are you ready to learn the basics of Wand Wars?");
+                yield return speechBubble.Speech.SayAndWaitForButton("You're late, " + player.Character.ShortName + "!");
+                yield return speechBubble.Speech.SayAndWaitForButton("Are you ready to learn the basics of Wand Wars?");
 
                 Level.BallSpawners.ForEach(s => s.Spawn());
 
                 Ball ball = Ball.Balls[0];
                 ball.IncreaseSize(0.2f);
 
-                yield return speechBox.Speech.SayAndWaitForButton("As you might know already, this is a merlin sphere...");
-                yield return speechBox.Speech.SayAndWaitForButton("The sphere's magic is powerful!");
-                yield return speechBox.Speech.SayAndWaitForButton("Nobody really knows how it works...; Except me of course!...");
-                yield return speechBox.Speech.Say("Anyway...");
-                speechBox.Speech.SayAndWait("Cast your catch spell to deflect the sphere and make it yours!");
+                yield return speechBubble.Speech.SayAndWaitForButton("As you might know already, this is a merlin sphere...");
+                yield return speechBubble.Speech.SayAndWaitForButton("The sphere's magic is powerful!");
+                yield return speechBubble.Speech.SayAndWaitForButton("Nobody really knows how it works...; Except me of course!...");
+                yield return speechBubble.Speech.Say("Anyway...");
+                speechBubble.Speech.SayAndWait("Cast your catch spell to deflect the sphere and make it yours!");
                 level.ShowInstruction(0);
                 
                 PlayerInput.Enabled = true;
@@ -95,7 +95,7 @@ namespace WandWars
                 }
                 level.HideInstruction(0);
 
-                speechBox.Speech.SayAndWait("Excellent! Now cast again and hold the sphere to charge it!");
+                speechBubble.Speech.SayAndWait("Excellent! Now cast again and hold the sphere to charge it!");
                 yield return new WaitForSeconds(1f);
                 level.ShowInstruction(1);
                 yield return new WaitForSeconds(1f);
@@ -107,13 +107,13 @@ namespace WandWars
                 }
                 level.HideInstruction(1);
 
-                yield return speechBox.Speech.SayAndWaitForButton("When holding, you can also aim the sphere.");
-                yield return speechBox.Speech.SayAndWaitForButton("Holding until fully charged will increase the sphere's energy.");
-                yield return speechBox.Speech.SayAndWaitForButton("Hitting an opponent with your sphere will eliminate them from the arena.");
+                yield return speechBubble.Speech.SayAndWaitForButton("When holding, you can also aim the sphere.");
+                yield return speechBubble.Speech.SayAndWaitForButton("Holding until fully charged will increase the sphere's energy.");
+                yield return speechBubble.Speech.SayAndWaitForButton("Hitting an opponent with your sphere will eliminate them from the arena.");
 
                 Ball.CleanUpAllBalls();
 
-                yield return speechBox.Speech.SayAndWaitForButton("I will summon some practice pumpkins. Defeat them all!");
+                yield return speechBubble.Speech.SayAndWaitForButton("I will summon some practice pumpkins. Defeat them all!");
 
                 for (int i = 0; i < 4; i++)
                 {
@@ -134,11 +134,11 @@ namespace WandWars
 
                 yield return new WaitForSeconds(0.01f);
 
-                yield return speechBox.Speech.Say("Good aim!");
+                yield return speechBubble.Speech.Say("Good aim!");
 
-                yield return speechBox.Speech.Say("Now, let's use another ability.");
+                yield return speechBubble.Speech.Say("Now, let's use another ability.");
                 level.ShowInstruction(2);
-                yield return speechBox.Speech.SayAndWait("Try charging your magic arrow and aim it at the ball.");
+                yield return speechBubble.Speech.SayAndWait("Try charging your magic arrow and aim it at the ball.");
                 ball = Ball.Balls[0];
                 while (ball.State != Ball.BallState.Floating)
                 {
@@ -146,10 +146,10 @@ namespace WandWars
                 }
                 level.HideInstruction(2);
 
-                yield return speechBox.Speech.Say("Interesting trajectory...");
-                yield return speechBox.Speech.SayAndWaitForButton("You put the ball into a floating state.");
-                yield return speechBox.Speech.SayAndWaitForButton("It's slow and completely harmless when it contains the dark magic of an arrow.");
-                yield return speechBox.Speech.Say("Let's proceed to the next challenge");
+                yield return speechBubble.Speech.Say("Interesting trajectory...");
+                yield return speechBubble.Speech.SayAndWaitForButton("You put the ball into a floating state.");
+                yield return speechBubble.Speech.SayAndWaitForButton("It's slow and completely harmless when it contains the dark magic of an arrow.");
+                yield return speechBubble.Speech.Say("Let's proceed to the next challenge");
 
                 player.DespawnEntities();
                 Ball.CleanUpAllBalls();
@@ -165,8 +165,8 @@ namespace WandWars
 
                 SpawnCharacter(player, false, true);
 
-                yield return speechBox.Speech.SayAndWaitForButton("It's time to perform more tricks!");
-                speechBox.Speech.SayAndWait("Charge a magic arrow and aim at the training dummy.");
+                yield return speechBubble.Speech.SayAndWaitForButton("It's time to perform more tricks!");
+                speechBubble.Speech.SayAndWait("Charge a magic arrow and aim at the training dummy.");
                 level.ShowInstruction(2);
                 
                 Vector3 dummySpawn = Level.BallSpawners[0].transform.position;
@@ -188,11 +188,11 @@ namespace WandWars
 
                 yield return new WaitForSeconds(1f);
 
-                yield return speechBox.Speech.Say("How amusing!");
-                yield return speechBox.Speech.SayAndWaitForButton("That's how you turn your enemies into defenseless chickens...");
-                yield return speechBox.Speech.SayAndWaitForButton("The longer you charge, the longer they stay in bird form.");
-                yield return speechBox.Speech.SayAndWaitForButton("Charging also makes the arrow faster!");
-                yield return speechBox.Speech.Say("Onto the final lesson...");
+                yield return speechBubble.Speech.Say("How amusing!");
+                yield return speechBubble.Speech.SayAndWaitForButton("That's how you turn your enemies into defenseless chickens...");
+                yield return speechBubble.Speech.SayAndWaitForButton("The longer you charge, the longer they stay in bird form.");
+                yield return speechBubble.Speech.SayAndWaitForButton("Charging also makes the arrow faster!");
+                yield return speechBubble.Speech.Say("Onto the final lesson...");
 
                 dummyEntity.TeleportOut(false);
                 player.DespawnEntities();
@@ -205,9 +205,9 @@ namespace WandWars
 
                 SpawnCharacter(player, false, true);
 
-                yield return speechBox.Speech.SayAndWaitForButton("Wand Wars arenas are filled with mysterious spells.");
-                yield return speechBox.Speech.SayAndWaitForButton("Ultimate powerup magic will help you obliterate and outwit your opponents.");
-                yield return speechBox.Speech.Say("Here's another training dummy.");
+                yield return speechBubble.Speech.SayAndWaitForButton("Wand Wars arenas are filled with mysterious spells.");
+                yield return speechBubble.Speech.SayAndWaitForButton("Ultimate powerup magic will help you obliterate and outwit your opponents.");
+                yield return speechBubble.Speech.Say("Here's another training dummy.");
 
                 dummySpawn = Level.BallSpawners[0].transform.position;
                 Scene.InstantiateInScene(Game.GlobalResources.TeleportEffect, dummySpawn, Quaternion.identity);
@@ -216,7 +216,7 @@ namespace WandWars
                 dummyEntity.SetStartingDirection(Vector2.left);
                 dummy.AddComponent<TrainingDummyAI>();
 
-                speechBox.Speech.SayAndWait("Collect a powerup gem, face the target you want to aim at, and use the magical item!");
+                speechBubble.Speech.SayAndWait("Collect a powerup gem, face the target you want to aim at, and use the magical item!");
                 level.ShowInstruction(3);
 
                 yield return new WaitForSeconds(2f);
@@ -242,7 +242,7 @@ namespace WandWars
 
                 level.HideInstruction(3);
 
-                yield return speechBox.Speech.Say("Exceptional!; You are ready to compete in the tournaments.; Good luck, " + player.Character.ShortName + ".");
+                yield return speechBubble.Speech.Say("Exceptional!; You are ready to compete in the tournaments.; Good luck, " + player.Character.ShortName + ".");
 
                 tutor.TeleportOut();
                 yield return new WaitForSeconds(1f);

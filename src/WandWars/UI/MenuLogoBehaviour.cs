@@ -23,9 +23,9 @@ namespace WandWars
    
         void Awake()
         {
-            foreach (Graphic text in GraphicsToFlash)
+            foreach (Graphic graphic in GraphicsToFlash)
             {
-                text.material = new Material(text.material);
+                graphic.material = new Material(graphic.material);
             }           
         }
 
@@ -33,9 +33,9 @@ namespace WandWars
         {
             if (GraphicsToFlash.Length > 0)
             {
-                foreach (Graphic text in GraphicsToFlash)
+                foreach (Graphic graphic in GraphicsToFlash)
                 {
-                    RendererRoutines.BlinkColor(text, "_FlashColor", BlinkTime, Start, End, BlinkCycles * BlinkTime * 2);
+                    RendererRoutines.BlinkColor(graphic, "_FlashColor", BlinkTime, Start, End, BlinkCycles * BlinkTime * 2);
                 }
             }
 

@@ -87,11 +87,11 @@ namespace WandWars
             TrailItem prevTrailItem = trailItems[0];
             prevTrailItem.Update(this.transform, DampValue);
 
-            for (int trailIndex = trailItems.Count, i = 1; i < trailIndex; i++)
+            for (int trailCount = trailItems.Count, i = 1; i < trailCount; i++)
             {
                 TrailItem trailItem = trailItems[i];
                 trailItem.Update(trailItems[i - 1].Transform, DampValue);
-                trailItem.Alpha = ((float)(trailIndex - i) / (float)trailIndex) * Alpha;
+                trailItem.Alpha = ((float)(trailCount - i) / (float)trailCount) * Alpha;
             }
         }
 

@@ -24,11 +24,11 @@ namespace WandWars
                 if (target.NormalizedSpeed > SpeedThreshold)
                 {
                     float targetIntensity = 0;
-                    float spellfactor = (target.NormalizedSpeed - SpeedThreshold) / 95f;
+                    float speedFactor = (target.NormalizedSpeed - SpeedThreshold) / 95f;
                     if (target.CurrentCatchSpell != null)
-                        targetIntensity = 1.5f + spellfactor * 4;
+                        targetIntensity = 1.5f + speedFactor * 4;
                     sunShafts.sunColor = target.SpellOutline.color;
-                    sunShafts.sunShaftIntensity = Mathf.MoveTowards(sunShafts.sunShaftIntensity, targetIntensity, (3 - spellfactor) * Time.deltaTime);
+                    sunShafts.sunShaftIntensity = Mathf.MoveTowards(sunShafts.sunShaftIntensity, targetIntensity, (3 - speedFactor) * Time.deltaTime);
                 }
                 else
                 {
