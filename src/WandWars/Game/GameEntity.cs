@@ -122,8 +122,8 @@ namespace WandWars
             get { return currentImmunityTime > 0.0f; }
         }
 
-        protected int playAreaMask = 1 << 11 | 1 << 15;
-        protected int platformMask = 1 << 15;
+        protected int playAreaMask = 1 << UnitySettings.Layers.PlayerOnly | 1 << UnitySettings.Layers.Platforms;
+        protected int platformMask = 1 << UnitySettings.Layers.Platforms;
 
         public EntityAvatar OriginalAvatar { get; protected set; }
 
@@ -163,7 +163,7 @@ namespace WandWars
             if (FeetTrigger == null)
             {
                 GameObject go = new GameObject("feet_trigger");
-                go.layer = 18;
+                go.layer = UnitySettings.Layers.PlayerGround;
                 go.transform.SetParent(transform);
                 FeetTrigger = go.AddComponent<CircleCollider2D>();
             }
@@ -647,7 +647,7 @@ namespace WandWars
                                 {
                                     EventType = CinematicEventType.Death,
                                     Duration = 0.5f,
-                                    ClockIDsToPause = new int[] { 0, 1 }
+                                    ClockIDsToPause = new int[] { TimeClock.Game, TimeClock.Intense }
                                 }
                             );
                     }

@@ -65,7 +65,7 @@ namespace WandWars
 		{
 			this.SetEntity(GetComponentInParent<GameEntity>());
 
-			this.ItemPickupTrigger = this.gameObject.AddTriggerHelperCircle<TriggerHelper>(12, new Vector2(0, -0.1f), PickupRadius, true, false);
+			this.ItemPickupTrigger = this.gameObject.AddTriggerHelperCircle<TriggerHelper>(UnitySettings.Layers.Sensors, new Vector2(0, -0.1f), PickupRadius, true, false);
 
 			this.itemsContainer = new GameObject("items_container").transform;
 			this.itemsContainer.SetParent(this.transform, false);
@@ -84,7 +84,7 @@ namespace WandWars
 		
 		private void itemPickupTrigger_TriggerStay(Collider2D col)
 		{
-			if (this.Disabled || col.gameObject.layer != 13)
+			if (this.Disabled || col.gameObject.layer != UnitySettings.Layers.Items)
 			{
 				return;
 			}

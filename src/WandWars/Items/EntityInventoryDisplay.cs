@@ -43,7 +43,7 @@ namespace WandWars
 			{
 				//display it
 				var go = new GameObject("item_" + itemHUDSpritePairs.Count);
-				go.layer = 13;
+				go.layer = UnitySettings.Layers.Items;
 				var spriteRenderer = go.AddComponent<SpriteRenderer>();
 				spriteRenderer.material = Game.GlobalResources.DefaultSpriteMaterial;
 				spriteRenderer.sprite = item.HUDSprite;

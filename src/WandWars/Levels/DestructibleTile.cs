@@ -136,7 +136,7 @@ namespace WandWars {
         }
 
         private IEnumerator DamageNeighbourTilesAsync(GameObject damageSource) {
-            var hits = Physics2D.OverlapCircleAll(transform.position + Vector3.one, 1f, 512);
+            var hits = Physics2D.OverlapCircleAll(transform.position + Vector3.one, 1f, 1 << UnitySettings.Layers.Barrier);
             //wait one bounce of the explosion
             yield return new WaitForSeconds(.07f);
             foreach (var hit in hits) {

@@ -57,7 +57,7 @@ namespace WandWars
         void Awake()
         {
             audio = gameObject.AddComponent<AudioSource>();
-            audio.minDistance = 25;
+            audio.minDistance = UnitySettings.Audio.AudioSourceMinDistance;
 
             SetState(FenceState.Normal);
         }

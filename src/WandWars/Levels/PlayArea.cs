@@ -103,21 +103,21 @@ namespace WandWars
             boxCollider2D.size      = Rectangle.size;
             boxCollider2D.isTrigger = true;
 
-            gameObject.layer = 11;
+            gameObject.layer = UnitySettings.Layers.PlayerOnly;
 
             if (GeneratePlatformTrigger)
             {
-                gameObject.layer = 15;
+                gameObject.layer = UnitySettings.Layers.Platforms;
             }
 
             Colliders = new List<Collider2D>();
 
             if (BuildFence)
             {
-                CreateFence(Rectangle, 9, ShowFenceGraphics);
+                CreateFence(Rectangle, UnitySettings.Layers.Barrier, ShowFenceGraphics);
             }
 
-            CreateFence(PlayerRectangle, 14, false);
+            CreateFence(PlayerRectangle, UnitySettings.Layers.PlayerBarrier, false);
         }
 
         void CreateFence(Rect rectangle, int layer, bool showGraphics)

@@ -437,7 +437,7 @@ namespace WandWars
                     {
                         EventType = CinematicEventType.Death,
                         Duration = finalRoundVictoryPauseDuration,
-                        ClockIDsToPause = new[] { 0, 1 }
+                        ClockIDsToPause = new[] { TimeClock.Game, TimeClock.Intense }
                     });
                 }
 

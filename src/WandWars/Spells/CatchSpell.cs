@@ -192,7 +192,7 @@ namespace WandWars
                     for (int i = 0; i < heldBalls.Count; i++)
                         if (heldBalls[i].Ball.Speed > 120)
                         {
-                            SpellDirector.Instance.QueueCinematicEvent(new CinematicEvent { Duration = 0.2f, ClockIDsToPause = new int[] { 0, 1 }, EventType = CinematicEventType.Death });
+                            SpellDirector.Instance.QueueCinematicEvent(new CinematicEvent { Duration = 0.2f, ClockIDsToPause = new int[] { TimeClock.Game, TimeClock.Intense }, EventType = CinematicEventType.Death });
                         }
                     ReleaseAllBalls();
                 }
@@ -337,7 +337,7 @@ namespace WandWars
 
         void OnTriggerEnter2D(Collider2D col)
         {
-            if (col.gameObject.layer == 10)
+            if (col.gameObject.layer == UnitySettings.Layers.Spells)
             {
                 Ball ball = col.gameObject.GetComponent<Ball>();
                 if (ball != null)
