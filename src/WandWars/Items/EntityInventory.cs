@@ -58,7 +58,7 @@ namespace WandWars
 		public void SetEntity(GameEntity entity)
 		{
 			this.Entity = entity;
-			transform.SetParent((Transform) this.Entity.transform, false);
+			transform.SetParent(this.Entity.transform, false);
 		}
 
 		void Awake()
@@ -78,7 +78,7 @@ namespace WandWars
 
 		void Start()
 		{
-			this.ItemPickupTrigger.TriggerStay += new Action<Collider2D>(itemPickupTrigger_TriggerStay);
+			this.ItemPickupTrigger.TriggerStay += itemPickupTrigger_TriggerStay;
 			this.Entity.SpellOwner.EntityColliders.Add(this.ItemPickupTrigger.TriggerCollider2D);
 		}
 		
@@ -104,7 +104,7 @@ namespace WandWars
 			PowerupLogic newPowerup = powerupItem.Powerup;
 			if (newPowerup.SetEntity(this.Entity))
 			{
-				newPowerup.Expired += new Action<PowerupLogic>(this.powerup_Expired);
+				newPowerup.Expired += this.powerup_Expired;
 				
 				powerupItem.DisablePickupEffect = disablePickupEffect;
 				powerupItem.Pickup(this.Entity);
@@ -143,7 +143,7 @@ namespace WandWars
 
 		private void powerup_Expired(PowerupLogic powerup)
 		{
-			powerup.Expired -= new Action<PowerupLogic>(this.powerup_Expired);
+			powerup.Expired -= this.powerup_Expired;
 			this.RemovePowerup(powerup);
 		}
 
@@ -205,11 +205,11 @@ namespace WandWars
 				if (Game.GlobalResources.Items.ContainsKey(powerup.Item.PowerupName))
 				{
 					var item = Scene.InstantiateInScene<PowerupItem>(Game.GlobalResources.Items[powerup.Item.PowerupName].Prefab, transform.position, Quaternion.identity);
-					var collider = item.GetOrAddComponent<Rigidbody2D>();
-					if (collider != null)
+					var rigidbody = item.GetOrAddComponent<Rigidbody2D>();
+					if (rigidbody != null)
 					{
 						Vector2 force = UnityEngine.Random.insideUnitCircle * UnityEngine.Random.Range(10, 50);
-						collider.AddForce(force, ForceMode2D.Impulse);
+						rigidbody.AddForce(force, ForceMode2D.Impulse);
 					}
 				}
 				
