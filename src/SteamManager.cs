@@ -18,7 +18,7 @@ public class SteamManager : MonoBehaviour
         }
     }
 
-	private static bool s_EverInialized;
+	private static bool s_EverInitialized;
 
 	private bool m_bInitialized = false;
 
@@ -47,7 +47,7 @@ public class SteamManager : MonoBehaviour
         
         DeleteSteamAppID();
 
-		if (s_EverInialized)
+		if (s_EverInitialized)
 		{
 			throw new System.Exception("Tried to Initialize the SteamAPI twice in one session!");
 		}
@@ -95,7 +95,7 @@ public class SteamManager : MonoBehaviour
 			return;
 		}
 
-		s_EverInialized = true;
+		s_EverInitialized = true;
 	}
 
 	// This should only ever get called on first load and after an Assembly reload, You should never Disable the Steamworks Manager yourself.

@@ -92,8 +92,8 @@ namespace WandWars
       PlayerTypeCarousel.Items.Add(new SimpleCarousel.ListItem() { Label = "Player", Value = -1 });
       for (int i = 1; i < 11; i++)
       {
-        int diff = i * 10;
-        PlayerTypeCarousel.Items.Add(new SimpleCarousel.ListItem() { Label = "CPU " + CharacterSelectionConfig.GetDifficultyString(diff), Value = diff });
+        int difficulty = i * 10;
+        PlayerTypeCarousel.Items.Add(new SimpleCarousel.ListItem() { Label = "CPU " + CharacterSelectionConfig.GetDifficultyString(difficulty), Value = difficulty });
       }
 
       PlayerTypeCarousel.ValueBindingGetter = () => { return CharacterBox.SelectionConfig.Difficulty; };

@@ -18,7 +18,7 @@ namespace WandWars {
             StartCoroutine(Auto.ScaleTo(transform, Vector3.zero, 0.2f, EaseType.BackIn));
         }
 
-        public IEnumerator Count(int start, int end, float secondLenght = 1f, System.Action callback = null) {
+        public IEnumerator Count(int start, int end, float secondLength = 1f, System.Action callback = null) {
             Text.text = string.Empty;
             transform.localScale = initialScale;
             var diff = end - start;
@@ -38,7 +38,7 @@ namespace WandWars {
                     break;
                 }
                 count++;
-                yield return new WaitForSeconds(secondLenght);
+                yield return new WaitForSeconds(secondLength);
             }
         }
     }

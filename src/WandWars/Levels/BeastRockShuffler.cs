@@ -70,14 +70,14 @@ namespace WandWars {
 
             if (spawnMonster)
             {
-                SpellOwner spell = null;
+                SpellOwner spellOwner = null;
                 // "pass the torch" on the beast rock to the the monster spawn point
                 for (int i = 0; i < activeBeastRocks.Count; i++)
                 {
                     var beastRock = activeBeastRocks[i];
                     if (beastRock.State == BeastRock.BeastRockState.Lit)
                     {
-                        spell = beastRock.SpellOwner;
+                        spellOwner = beastRock.SpellOwner;
                         // play particle effect
                         beastRock.PlayBeamEffect(MonsterSpawnPoint.position);
                         beastRock.SetState(BeastRock.BeastRockState.Unlit);
@@ -85,9 +85,9 @@ namespace WandWars {
                         
                     }
                 }
-                if (spell != null)
+                if (spellOwner != null)
                 {
-                    SummoningSpell.CastSummoningSpell(spell, MonsterPrefabs.PickRandom(), CastEffect, CastEffectDuration, MonsterSpawnPoint.transform.position, MonsterAIDifficulty);
+                    SummoningSpell.CastSummoningSpell(spellOwner, MonsterPrefabs.PickRandom(), CastEffect, CastEffectDuration, MonsterSpawnPoint.transform.position, MonsterAIDifficulty);
                 }
                 spawnCooldown = 1f;
             }

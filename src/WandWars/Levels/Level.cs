@@ -29,7 +29,7 @@ namespace WandWars
         public static TrialSpawner TrialSpawner;
         public static List<MerlinBallTarget> MerlinBallTargets = new List<MerlinBallTarget>();
         private static List<ILevelResetHandler> levelResetHandlers = new List<ILevelResetHandler>();
-        private static List<ILevelStartHandler> levelStarthandlers = new List<ILevelStartHandler>();
+        private static List<ILevelStartHandler> levelStartHandlers = new List<ILevelStartHandler>();
 
         private int aliveTreasureTileCount;
 
@@ -89,12 +89,12 @@ namespace WandWars
 
         public static void AddStartHandler(ILevelStartHandler startHandler)
         {
-            levelStarthandlers.Add(startHandler);
+            levelStartHandlers.Add(startHandler);
         }
 
         public static void RemoveStartHandler(ILevelStartHandler startHandler)
         {
-            levelStarthandlers.Remove(startHandler);
+            levelStartHandlers.Remove(startHandler);
         }
 
         public static void AddResetable(ILevelResetHandler resetHandler)
@@ -109,8 +109,8 @@ namespace WandWars
 
         public static void StartLevel()
         {
-            var levelStartHandlers = levelStarthandlers.ToArray();
-            foreach (var startHandler in levelStartHandlers)
+            var startHandlers = levelStartHandlers.ToArray();
+            foreach (var startHandler in startHandlers)
             {
                 startHandler.OnLevelStart();
             }

@@ -144,8 +144,8 @@ namespace WandWars
                             light.AngleRate = DirectionChangeAngleRate.PickRandom();
                             light.TargetDirection = Quaternion.AngleAxis(Staple.RandomUtility.Sign() * light.AngleRemaining, Vector3.back) * light.Direction;
 
-                            float verticalPoweblity = Vector2.Dot(light.TargetDirection, Vector2.up);
-                            float diff = verticalPoweblity * VerticalDirectionReduction;
+                            float verticalAlignment = Vector2.Dot(light.TargetDirection, Vector2.up);
+                            float diff = verticalAlignment * VerticalDirectionReduction;
                             float verticalAngle = Staple.RandomUtility.Sign() * diff * 90;
 
                             light.TargetDirection = Quaternion.AngleAxis(verticalAngle, Vector3.back) * light.TargetDirection;

@@ -373,19 +373,19 @@ namespace WandWars
                 if (MatchTypeExtensions.IsSkippable(Config.MatchType))
                 {
                     // check if there is at least one living human player in the game
-                    bool freezeForCinematic = false;
+                    bool anyHumanAlive = false;
                     for (int i = 0; i < Players.Count; i++)
                     {
                         Player player = Players[i];
                         if (!player.IsBot && player.Entities.Count > 0)
                         {
-                            freezeForCinematic = true;
+                            anyHumanAlive = true;
                             break;
                         }
                     }
 
                     // check end round condition only here ignoring loss of all bot players
-                    if (!freezeForCinematic && !EndRoundCondition() && !matchEnded)
+                    if (!anyHumanAlive && !EndRoundCondition() && !matchEnded)
                     {
                         // grace period
                         float time = 1f;
@@ -397,10 +397,10 @@ namespace WandWars
                         }
 
                         // process skip functionality
-                        Player player2 = GetLastDeadHumanPlayer();
-                        if (player2 != null)
+                        Player lastDeadHuman = GetLastDeadHumanPlayer();
+                        if (lastDeadHuman != null)
                         {
-                            skipInstructions.DeviceButton.SetInputDevice(player2.InputDevice);
+                            skipInstructions.DeviceButton.SetInputDevice(lastDeadHuman.InputDevice);
                         }
                         skipInstructions.Show();
                         while (!matchEnded && !EndRoundCondition() && !matchEnded)

@@ -48,10 +48,10 @@ namespace WandWars
                 StartCoroutine("Run");
             });
 
-            var pcExists = InControl.InputManager.Devices.All(x => x.Name.ToLower().StartsWith("keyboard"));
+            var onlyKeyboards = InControl.InputManager.Devices.All(x => x.Name.ToLower().StartsWith("keyboard"));
             InControl.InputDevice newDevice = null;
 
-            if (pcExists)
+            if (onlyKeyboards)
             {
                 newDevice = InControl.InputManager.Devices[0];
             }

@@ -38,10 +38,10 @@ namespace WandWars
                 }
                 else
                 {
-                    var instantiate = Instantiate(PerkCardPrefab);
-                    instantiate.transform.SetParent(CardContainer, false);
-                    instantiate.PerkMetaData = perk.MetaData;
-                    perkCards.Add(instantiate);
+                    var perkCard = Instantiate(PerkCardPrefab);
+                    perkCard.transform.SetParent(CardContainer, false);
+                    perkCard.PerkMetaData = perk.MetaData;
+                    perkCards.Add(perkCard);
                 }
             }
             while (perkCards.Count > perks.Count)

@@ -252,9 +252,9 @@ namespace WandWars
                 BallInfo ballInfo = HeldBalls[i];
                 if (ballInfo.Rigidbody2D != null)
                 {
-                    float num = (int)(ballInfo.LaunchDelayPercent * 3);
-                    num += num * AccelerationBonus;
-                    ballInfo.Ball.NormalizedSpeed += (int)num;
+                    float speedBonus = (int)(ballInfo.LaunchDelayPercent * 3);
+                    speedBonus += speedBonus * AccelerationBonus;
+                    ballInfo.Ball.NormalizedSpeed += (int)speedBonus;
                     ballInfo.Ball.SetDirection(Direction);
                     ballInfo.Ball.UnlockOwner();
                     ballInfo.Ball.CurrentCatchSpell = null;
@@ -361,14 +361,14 @@ namespace WandWars
 
                 return;
             }
-            ISmackable part = col.GetComponent<ISmackable>();
-            if (part == null && col.attachedRigidbody)
+            ISmackable smackable = col.GetComponent<ISmackable>();
+            if (smackable == null && col.attachedRigidbody)
             {
-                part = col.attachedRigidbody.GetComponent<ISmackable>();
+                smackable = col.attachedRigidbody.GetComponent<ISmackable>();
             }
-            if (part != null)
+            if (smackable != null)
             {
-                Vector2 direction = part.gameObject.transform.GetDirection2D(transform);
+                Vector2 direction = smackable.gameObject.transform.GetDirection2D(transform);
 
                 Vector2 smackDirection = new Vector2(-direction.x, -direction.y);
 
@@ -376,15 +376,15 @@ namespace WandWars
                 {
                     smackDirection = CastDirection;
                 }
-                bool smacked = part.ReceiveSmack(SmackForce * smackDirection, Owner.Entity.gameObject);
+                bool smacked = smackable.ReceiveSmack(SmackForce * smackDirection, Owner.Entity.gameObject);
                 if (smacked && SmackEffectPrefab != null)
                 {
-                    GameObject gameObject = SmackEffectPrefab.Spawn(part.gameObject.transform.position, Quaternion.identity);
-                    SpriteRenderer component = gameObject.GetComponent<SpriteRenderer>();
-                    component.color = Owner.Color;
+                    GameObject smackEffect = SmackEffectPrefab.Spawn(smackable.gameObject.transform.position, Quaternion.identity);
+                    SpriteRenderer spriteRenderer = smackEffect.GetComponent<SpriteRenderer>();
+                    spriteRenderer.color = Owner.Color;
                     if (SmackedObject != null)
                     {
-                        SmackedObject(part);
+                        SmackedObject(smackable);
                     }
                 }
             }
@@ -395,9 +395,9 @@ namespace WandWars
             Ball ball = ballInfo.Ball;
             if (ball != null)
             {
-                float num = Vector2.Distance(ball.transform.position, transform.position + circleColliders[0].offset.x * CastDirection.ToVector3());
-                float num2 = Vector2.Distance(ball.transform.position, transform.position + circleColliders[1].offset.x * CastDirection.ToVector3());
-                if (num > ball.Radius + circleColliders[0].radius && num2 > ball.Radius + circleColliders[1].radius)
+                float distanceToFirst = Vector2.Distance(ball.transform.position, transform.position + circleColliders[0].offset.x * CastDirection.ToVector3());
+                float distanceToSecond = Vector2.Distance(ball.transform.position, transform.position + circleColliders[1].offset.x * CastDirection.ToVector3());
+                if (distanceToFirst > ball.Radius + circleColliders[0].radius && distanceToSecond > ball.Radius + circleColliders[1].radius)
                 {
                     return;
                 }
@@ -407,9 +407,7 @@ namespace WandWars
                     CatchCount++;
                     ballInfo.Rigidbody2D.position = ballInfo.RigidbodyCatchPosition;
                     ballInfo.Rigidbody2D.velocity = Vector2.zero;
-                    var p = (MinLaunchDelay + HoldTimeCurve.Evaluate(ballInfo.Ball.Speed / 200f) * 2.65f) ;
-
-                    ballInfo.LaunchDelay = p;
+                    ballInfo.LaunchDelay = (MinLaunchDelay + HoldTimeCurve.Evaluate(ballInfo.Ball.Speed / Ball.MaxSpeed) * 2.65f) ;
                     ball.Owner = Owner;
                     ball.LockOwner(this, ballInfo.LaunchDelay);
                     ball.LastCatchTimeStamp = LastCastTimeStamp;
@@ -452,10 +450,10 @@ namespace WandWars
         private void CreateDeflectionEffect(BallInfo ballInfo, Vector2 direction)
         {
             Vector3 localPosition = ballInfo.CatchPosition;
-            Transform transform = DeflectionEffect.Spawn(localPosition, direction.ToZQuaternion());
-            transform.rotation = UnityEngine.Random.insideUnitCircle.normalized.ToZQuaternion();
-            SpriteRenderer component = transform.gameObject.GetComponent<SpriteRenderer>();
-            component.color = Owner.Color;
+            Transform deflectionEffect = DeflectionEffect.Spawn(localPosition, direction.ToZQuaternion());
+            deflectionEffect.rotation = UnityEngine.Random.insideUnitCircle.normalized.ToZQuaternion();
+            SpriteRenderer spriteRenderer = deflectionEffect.gameObject.GetComponent<SpriteRenderer>();
+            spriteRenderer.color = Owner.Color;
         }
 
         private void CreateMadRipple(BallInfo ballInfo)

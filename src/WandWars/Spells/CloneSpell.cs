@@ -25,15 +25,15 @@ namespace WandWars
             {
                 if (Owner.Entity != null)
                 {
-                    PlayerController PCprefab = Resources.Load<PlayerController>("Entities/" + Owner.Entity.name);
-                    if (PCprefab != null)
+                    PlayerController clonePrefab = Resources.Load<PlayerController>("Entities/" + Owner.Entity.name);
+                    if (clonePrefab != null)
                     {
 
                         var kagebunshinNoPosition = transform.position + UnityEngine.Random.insideUnitCircle.normalized.ToVector3() * .3f;
-                        var clone = Scene.InstantiateInScene<PlayerController>(PCprefab, kagebunshinNoPosition, Quaternion.identity);
+                        var clone = Scene.InstantiateInScene<PlayerController>(clonePrefab, kagebunshinNoPosition, Quaternion.identity);
 
-                        var curme = Owner.Entity as PlayerController;
-                        clone.ArcaneShotDamageMode = curme.ArcaneShotDamageMode;
+                        var caster = Owner.Entity as PlayerController;
+                        clone.ArcaneShotDamageMode = caster.ArcaneShotDamageMode;
                         if (Owner.Entity.Player != null)
                         {
                             Owner.Entity.Player.AddEntity(clone,false);

@@ -34,15 +34,15 @@ namespace WandWars
                 Triggers.Add(transform.InstantiateAndParent(prefab));
             }
 
-            var previousDegree = 0.0f;
+            var angle = 0.0f;
             var slice = 360.0f / Triggers.Count;
             for (int i = 1; i < Triggers.Count; i++)
             {
-                previousDegree += slice;
+                angle += slice;
                 var col = Triggers[i];
          
-                col.transform.rotation = Quaternion.Euler(new Vector3(0, 0, previousDegree));
-                col.transform.position += Staple.MathUtils.DegToVector2(previousDegree).ToVector3();
+                col.transform.rotation = Quaternion.Euler(new Vector3(0, 0, angle));
+                col.transform.position += Staple.MathUtils.DegToVector2(angle).ToVector3();
              
             }
 

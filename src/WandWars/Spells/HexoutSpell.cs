@@ -8,15 +8,15 @@ namespace WandWars
 
         public override void Cast()
         {
-            var player = Owner.Entity as PlayerController;
-            if (player != null)
+            var playerController = Owner.Entity as PlayerController;
+            if (playerController != null)
             {
-                player.ArcaneShotDamageMode = ArcaneShot.DamageMode.Out;
+                playerController.ArcaneShotDamageMode = ArcaneShot.DamageMode.Out;
                 this.ExecuteAfter(Duration, () =>
                 {
-                    if (player != null)
+                    if (playerController != null)
                     {
-                        player.ArcaneShotDamageMode = ArcaneShot.DamageMode.Hex;
+                        playerController.ArcaneShotDamageMode = ArcaneShot.DamageMode.Hex;
                     }
                 });
             }
