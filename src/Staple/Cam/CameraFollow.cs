@@ -19,7 +19,7 @@ namespace Staple.Cam
         private Vector3 followPoint;
         private Vector3 destination;
         private Vector3 delta;
-        private Vector3 previousPostiion;
+        private Vector3 previousPosition;
 
         private Camera camera;
         private ScalePixelCamera cameraScaler;
@@ -123,7 +123,7 @@ namespace Staple.Cam
             while (Vector3.Distance(transform.position, target) > 0f && t < time)
             {
                 transform.position = MoveTowards(target, damp);
-                t += SingletonBehaviour<GameTime>.Instance.DeltaTime(3);
+                t += SingletonBehaviour<GameTime>.Instance.DeltaTime(TimeClock.HUD);
                 yield return null;
             }
         }
@@ -133,7 +133,7 @@ namespace Staple.Cam
             followPoint = camera.WorldToViewportPoint(position + Offset);
             delta = position - camera.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, followPoint.z));
             destination = transform.position + delta;
-            position = Vector3.SmoothDamp(transform.position, destination, ref velocity, damp, Mathf.Infinity, SingletonBehaviour<GameTime>.Instance.DeltaTime(3));
+            position = Vector3.SmoothDamp(transform.position, destination, ref velocity, damp, Mathf.Infinity, SingletonBehaviour<GameTime>.Instance.DeltaTime(TimeClock.HUD));
 
             if (PixelSnap)
             {
@@ -159,7 +159,7 @@ namespace Staple.Cam
             float t = 0;
             while (t < duration)
             {
-                t += SingletonBehaviour<GameTime>.Instance.DeltaTime(3);
+                t += SingletonBehaviour<GameTime>.Instance.DeltaTime(TimeClock.HUD);
                 cameraScaler.PixelsToUnits = Mathf.Lerp(start, end, t / duration);
                 yield return null;
             }
@@ -193,7 +193,7 @@ namespace Staple.Cam
             float elapsed = 0f;
             while (elapsed < duration)
             {
-                elapsed += SingletonBehaviour<GameTime>.Instance.DeltaTime(3);
+                elapsed += SingletonBehaviour<GameTime>.Instance.DeltaTime(TimeClock.HUD);
 
                 // how far along we are in this shake
                 shakeTime = duration - elapsed;

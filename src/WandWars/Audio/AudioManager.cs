@@ -262,14 +262,14 @@ namespace WandWars
         }
     }
 
-    public static class AudioMangerExtensions
+    public static class AudioManagerExtensions
     {
-        public static AudioSource SetupAudioSource(this GameObject obj, AudioMixerGroup mixerGroup = null)
+        public static AudioSource SetupAudioSource(this GameObject gameObject, AudioMixerGroup mixerGroup = null)
         {
-            AudioSource audioSource = obj.AddComponent<AudioSource>();
+            AudioSource audioSource = gameObject.AddComponent<AudioSource>();
             audioSource.outputAudioMixerGroup = mixerGroup ?? AudioManager.Instance.DefaultMixerGroup;
-            audioSource.minDistance = 25F;
-            audioSource.spatialBlend = 0.55F;
+            audioSource.minDistance = UnitySettings.Audio.AudioSourceMinDistance;
+            audioSource.spatialBlend = UnitySettings.Audio.AudioSourceSpatialBlend;
             audioSource.dopplerLevel = 0F;
             audioSource.playOnAwake = false;
             audioSource.loop = false;

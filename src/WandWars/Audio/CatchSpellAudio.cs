@@ -34,10 +34,8 @@ namespace WandWars
 
         void catchSpell_Launched(CatchSpell.BallInfo ballInfo)
         {
-            const float totalTime = 3F;
-            const float minTimeThreshold = 0.35F;
 
-            float fraction = (ballInfo.LaunchDelay - minTimeThreshold) / (totalTime - minTimeThreshold);
+            float fraction = (ballInfo.LaunchDelay - CatchSpell.MinLaunchDelay) / (CatchSpell.MaxLaunchDelay - CatchSpell.MinLaunchDelay);
             ballInfo.Ball.Audio.pitch = 1.2F + fraction * 0.8F + Random.Range(-0.1F, 0.1F);
             ballInfo.Ball.Audio.volume = Mathf.Min(1F, 0.7F + fraction);
 
@@ -46,14 +44,12 @@ namespace WandWars
 
         void catchSpell_CaughtBall(CatchSpell.BallInfo ballInfo)
         {
-            const float totalTime = 3F;
-            const float minTimeThreshold = 0.35F;
             const float volumeSubtract = 0.70F;
             const float longHoldDelayThreshold = 0.10F;
             const float goodCatchOffset = 0.25F;
             const float pitchOffset = 0.5F;
 
-            float fraction = (ballInfo.LaunchDelay - minTimeThreshold) / (totalTime - minTimeThreshold);
+            float fraction = (ballInfo.LaunchDelay - CatchSpell.MinLaunchDelay) / (CatchSpell.MaxLaunchDelay - CatchSpell.MinLaunchDelay);
 
             if (ballInfo.VelocityMagnitude > CatchSpell.RippleThreshold)
                 audioSource.PlayOneShot(LongCatchExtraBoom, Mathf.Min(0.8F, 0.3F + fraction));

@@ -38,7 +38,7 @@ namespace WandWars
             Audio = GetComponent<EntityAudio>();
             foreach (var c in GetComponentsInChildren<Collider2D>())
             {
-                if (!c.isTrigger && c.gameObject.layer == 16)
+                if (!c.isTrigger && c.gameObject.layer == UnitySettings.Layers.PlayerCollider)
                 {
                     Collider = c;
                     break;

@@ -17,7 +17,7 @@ namespace WandWars
 
       string[] allowedPowerups = new[] { "fireball", "death_ray", "firestorm", "nova", "freeze", "bok" };
 
-      while (entity.Inventory.ItemCount < 6)
+      while (entity.Inventory.ItemCount < EntityInventory.MaxItemCount)
       {
         var powerup = Staple.Scene.InstantiateInScene(Game.GlobalResources.Items[allowedPowerups.PickRandom()]
           .Prefab, entity.transform.position,

@@ -32,7 +32,7 @@ namespace WandWars
             this.collider2D = base.GetComponentInChildren<Collider2D>();
             this.collider2D.enabled = false;
             this.originalScale = this.collider2D.transform.localScale;
-            this.audioSource = AudioMangerExtensions.SetupAudioSource(base.gameObject);
+            this.audioSource = AudioManagerExtensions.SetupAudioSource(base.gameObject);
             this.transformFollower = MonoBehaviourExtensions.GetOrAddComponent<TransformFollower>(base.gameObject);
             base.CastDuration = this.rayGrowthTime + this.duration;
             if (this.WarningBeam != null)

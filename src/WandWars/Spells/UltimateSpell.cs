@@ -36,7 +36,7 @@ namespace WandWars
 
         void OnEnter(Collider2D col)
         {
-            if (col.gameObject.layer == 8 || col.gameObject.layer == 9)
+            if (col.gameObject.layer == UnitySettings.Layers.Player || col.gameObject.layer == UnitySettings.Layers.Barrier)
             {
                 var damagable = col.GetComponent<IDamagable>();
 
@@ -56,7 +56,7 @@ namespace WandWars
                 }
             }
 
-            if (col.gameObject.layer == 10)
+            if (col.gameObject.layer == UnitySettings.Layers.Spells)
             {
                 var ball = col.GetComponent<Ball>();
 
@@ -69,8 +69,8 @@ namespace WandWars
                     {
                         ball.IncreaseSize(0.6f);
                         ball.SetState(Ball.BallState.Floating);
-                        var exp = Scene.InstantiateInScene(ball.ExplosionPrefab, ball.transform.position, Quaternion.identity);
-                        exp.Setup(ball.SpellOutline.color, Owner == null);
+                        var explosion = Scene.InstantiateInScene(ball.ExplosionPrefab, ball.transform.position, Quaternion.identity);
+                        explosion.Setup(ball.SpellOutline.color, Owner == null);
                     }
                 }
                 else
@@ -92,7 +92,7 @@ namespace WandWars
 
         protected virtual void OnCollisionEnter2D(Collision2D col)
         {
-            if (col.gameObject.layer == 10)
+            if (col.gameObject.layer == UnitySettings.Layers.Spells)
             {
                 var ball = col.gameObject.GetComponent<Ball>();
 
