@@ -38,12 +38,12 @@ namespace Staple.Cam
                 height = Mathf.RoundToInt((TargetWidth / camera.pixelRect.width) * camera.pixelRect.height);
             }
 
-            float pixelRatio = height / PixelsToUnits / 2;
-            camera.orthographicSize = pixelRatio;
+            float orthographicSize = height / PixelsToUnits / 2;
+            camera.orthographicSize = orthographicSize;
 
             for (int i = 0; i < AdditionalCameras.Length; i++)
             {
-                AdditionalCameras[i].orthographicSize = pixelRatio;
+                AdditionalCameras[i].orthographicSize = orthographicSize;
             }
         }
     }

@@ -224,7 +224,7 @@ namespace WandWars {
             Vector3 lastPowerupPosition = Vector3.zero;
             Vector3 lastChestPosition = Vector3.zero;
             Vector3 lastDefensePointPosition = Vector3.zero;
-            float timeSinceRandomNode = 0f;
+            float timeUntilFarRandomNode = 0f;
             float unreachablePowerupRetryTime = 0f;
             float unreachableChestRetryTime = 0f;
             float unreachableDefensePointRetryTime = 0f;
@@ -270,12 +270,12 @@ namespace WandWars {
                     // --------------------
                     if (MovingState == AIMovingState.Wandering) {
                         pathingAgent.Wander(WanderNodeChangeRate);
-                        timeSinceRandomNode -= Time.deltaTime;
-                        if (timeSinceRandomNode < 0 &&
+                        timeUntilFarRandomNode -= Time.deltaTime;
+                        if (timeUntilFarRandomNode < 0 &&
                             pathingAgent.FindRandomWanderableNode()) // only when we actually find shared assigned node we trigger post delay for finding next random node
                         {
                             nextFarRandomNode = TargetNode;
-                            timeSinceRandomNode = FarRandomNodeInterval.PickRandom();
+                            timeUntilFarRandomNode = FarRandomNodeInterval.PickRandom();
                         }
                     }
                     else if (MovingState == AIMovingState.GoingToRandomNode) {

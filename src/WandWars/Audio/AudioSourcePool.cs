@@ -23,12 +23,12 @@ namespace WandWars
 
         private AudioSource AddAudioSource()
         {
-            GameObject obj = new GameObject("audio_source");
-            obj.transform.SetParent(containerObject.transform);
+            GameObject sourceObject = new GameObject("audio_source");
+            sourceObject.transform.SetParent(containerObject.transform);
 
-            var source = obj.SetupAudioSource();
+            var source = sourceObject.SetupAudioSource();
 
-            obj.SetActive(false);
+            sourceObject.SetActive(false);
 
             return source;
         }

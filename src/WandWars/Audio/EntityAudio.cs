@@ -77,7 +77,7 @@ namespace WandWars
             }
         }
 
-        public void ItemPickup(PowerupLogic obj)
+        public void ItemPickup(PowerupLogic powerup)
         {
             if (ItemPickupSound != null)
             {
@@ -85,7 +85,7 @@ namespace WandWars
             }
         }
 
-        public void Death(GameEntity obj, GameObject killSource)
+        public void Death(GameEntity entity, GameObject killSource)
         {
             if (DeathSounds.Length > 0)
             {

@@ -55,7 +55,7 @@ namespace WandWars
 
         public bool IsCampaignLocked()
         {
-            var lockedChars = Game.GlobalResources.GetCharacters(true).Where(x => x.CampaignType == this.CampaignType).ToDictionary(x => x.ShortName);
+            var campaignCharacters = Game.GlobalResources.GetCharacters(true).Where(x => x.CampaignType == this.CampaignType).ToDictionary(x => x.ShortName);
 
             if (CampaignOrderIndex == 0 || CampaignOrderIndex == 6)
             {
@@ -67,10 +67,10 @@ namespace WandWars
             var completed = Game.Progress.CampaignCompletion.Where(x => x.Value.Length > 0).ToArray();
             if (completed.Length > 0)
             {
-                foreach (var shortname in completed)
+                foreach (var completion in completed)
                 {
-                    if (!lockedChars.ContainsKey(shortname.Key)) continue;
-                    var orderIndex = lockedChars[shortname.Key].CampaignOrderIndex;
+                    if (!campaignCharacters.ContainsKey(completion.Key)) continue;
+                    var orderIndex = campaignCharacters[completion.Key].CampaignOrderIndex;
                     if (orderIndex > highestSoFar)
                     {
                         highestSoFar = orderIndex;

@@ -61,7 +61,7 @@ namespace WandWars
         }
     }
 
-    public static class PhysicsHeperExtensions
+    public static class PhysicsHelperExtensions
     {
         public static void ExecuteAfterCollisions(this MonoBehaviour behaviour, IEnumerator coroutine)
         {

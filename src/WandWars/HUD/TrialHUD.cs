@@ -21,8 +21,8 @@ namespace WandWars
 				if (i < players.Count && !players[i].DisableHud)
 				{
 					var player = Game.Match.Players[i];
-					var scoreColor = Lives[i];
-					scoreColor.color = player.Color;
+					var lifeIcon = Lives[i];
+					lifeIcon.color = player.Color;
 				}
 			}
 		}

@@ -29,7 +29,7 @@ namespace WandWars
             this.ItemBubble.DamageTaken -= this.OnDamageTaken;
         }
 
-        private void OnDamageTaken(ItemBubble obj)
+        private void OnDamageTaken(ItemBubble itemBubble)
         {
             Evaluate();
         }

@@ -12,7 +12,7 @@ namespace WandWars
 		float respawnDelay = 0.8f;
 		PlayerController referee;
 		
-		public class FeatherHUDScorePRovider : IScoreProvider
+		public class FeatherHUDScoreProvider : IScoreProvider
 		{
 			public string Name { get; set; }
 			public FractionInt Score { get; set; }
@@ -46,7 +46,7 @@ namespace WandWars
 			
 			foreach(Player player in players)
 			{
-				FeatherHUDScorePRovider playerScore = new FeatherHUDScorePRovider()
+				FeatherHUDScoreProvider playerScore = new FeatherHUDScoreProvider()
 				{
 					Name = player.Name,
 					Score = player.ChickensEaten,

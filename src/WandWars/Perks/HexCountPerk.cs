@@ -1,7 +1,7 @@
 
 namespace WandWars
 {
-  public class HexCount : Perk
+  public class HexCountPerk : Perk
   {
     public override void OnPlayerSpawned(Player player, GameEntity entity)
     {

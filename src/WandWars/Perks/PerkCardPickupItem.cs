@@ -20,9 +20,9 @@ namespace WandWars
       if (PerkCard == null)
       {
         List<PerkMetaData> perkCards = new List<PerkMetaData>();
-        foreach (var perk in ArcadeDirector.Players)
+        foreach (var player in ArcadeDirector.Players)
         {
-          perkCards.AddRange(ArcadeDirector.RollPerks(1, perk, perk.DroppablePool));
+          perkCards.AddRange(ArcadeDirector.RollPerks(1, player, player.DroppablePool));
         }
         PerkCard = perkCards.PickRandom();
       }

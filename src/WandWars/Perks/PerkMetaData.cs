@@ -29,7 +29,7 @@ namespace WandWars {
       { PerkType.Health, typeof(HealthPerk) },
       { PerkType.SpawnWithShield, typeof(SpawnWithShieldPerk) },
       { PerkType.QuickHex, typeof(QuickHexPerk) },
-      { PerkType.HexCount, typeof(HexCount) },
+      { PerkType.HexCount, typeof(HexCountPerk) },
       { PerkType.HexDuration, typeof(HexDurationPerk) },
       { PerkType.HexResistance, typeof(HexResistancePerk) },
       { PerkType.RandomPowerupOnSpawn, typeof(RandomPowerupOnSpawnPerk) },

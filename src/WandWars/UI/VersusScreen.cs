@@ -198,16 +198,16 @@ namespace WandWars
 
                 }
 
-                var monster = Instantiate(SpritePrefab);
-                monster.transform.SetParent(Container, false);
-                monster.transform.localScale = inverse ? new Vector3(-1f, 1f, 1f) : Vector3.one;
-                monster.GetComponentInChildren<Image>().sprite = player.HUDPortrait;
-                var text = monster.GetComponentInChildren<Text>();
+                var portrait = Instantiate(SpritePrefab);
+                portrait.transform.SetParent(Container, false);
+                portrait.transform.localScale = inverse ? new Vector3(-1f, 1f, 1f) : Vector3.one;
+                portrait.GetComponentInChildren<Image>().sprite = player.HUDPortrait;
+                var text = portrait.GetComponentInChildren<Text>();
                 text.text = !match.Config.IsCampaign && player.IsBot ? player.BotDifficultyName : string.Empty;
                 text.transform.localScale = inverse ? new Vector3(-1f, 1f, 1f) : Vector3.one;
 
-                animationTransforms.Add(monster.transform, monster.transform.localScale);
-                monster.transform.localScale = Vector3.zero;
+                animationTransforms.Add(portrait.transform, portrait.transform.localScale);
+                portrait.transform.localScale = Vector3.zero;
             }
         }
 
